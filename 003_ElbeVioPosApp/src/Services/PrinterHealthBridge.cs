@@ -1,0 +1,14 @@
+using ElbeVio.Pos.Printing;
+using ElbeVio.Pos.Sync;
+
+namespace ElbeVio.Pos.App.Services;
+
+/// <summary>Estado de las impresoras para el informe de salud (TPV-M5-PLAN §3.4).</summary>
+public sealed class PrinterHealthBridge(IPrinterStatusProvider status) : IPrinterHealth
+{
+    /// <summary>
+    /// Current is read twice; if the provider replaces its state between the reads, Ok and Message
+    /// could come from different updates.
+    /// </summary>
+    public (bool Ok, string Message) Current => (status.Current.Ok, status.Current.Message);
+}

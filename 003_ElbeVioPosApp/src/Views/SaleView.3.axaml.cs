@@ -1,0 +1,58 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Media.Immutable;
+using ElbeVio.Pos.App.Controls;
+
+namespace ElbeVio.Pos.App.Views;
+
+public partial class SaleView : UserControl
+{
+    private static Button BuildSiblingCategoryChip()
+    {
+        var chip = new Button();
+        chip.Classes.Add("sibling");
+        // Applies the "selected" class whenever SiblingCategory is truthy.
+        chip.BindClass("selected", new Binding("SiblingCategory"), null);
+        chip.Bind(Button.CommandProperty, new Binding("SelectSiblingCategory"));
+        chip.Name = "SiblingCategoryChip";
+
+        var panel = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            Spacing = 6d
+        };
+        chip.Content = panel;
+
+        var dot = new Ellipse();
+        panel.Children.Add(dot);
+        dot.Classes.Add("siblingDot");
+        dot.Bind(Shape.FillProperty, new Binding("SiblingDotBrush"));
+        // The "!" negates IsRetail, so the dot shows only outside retail mode.
+        dot.Bind(Visual.IsVisibleProperty, new Binding("!IsRetail"));
+
+        var name = new TextBlock();
+        panel.Children.Add(name);
+        name.Bind(TextBlock.TextProperty, new Binding("SiblingCategoryName"));
+        name.VerticalAlignment = VerticalAlignment.Center;
+        // Long names stop at 170 and end in an ellipsis instead of widening the chip.
+        name.MaxWidth = 170d;
+        name.TextTrimming = TextTrimming.CharacterEllipsis;
+
+        return chip;
+    }
+
+    private static FitGrid BuildCategoryGrid()
+    {
+        var grid = new FitGrid();
+        // The grid pages categories through CategoryPager.
+        grid.Bind(FitGrid.PagerProperty, new Binding("CategoryPager"));
+        // Transparent rather than null so empty areas still take pointer hits; Template priority
+        // lets a style or local value override it.
+        grid.SetValue(Panel.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu), BindingPriority.Template);
+        return grid;
+    }
+}

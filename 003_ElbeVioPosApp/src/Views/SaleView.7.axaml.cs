@@ -1,0 +1,37 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using ElbeVio.Pos.App.Models;
+using ElbeVio.Pos.App.ViewModels;
+using ElbeVio.Pos.Translations;
+using CommunityToolkit.Mvvm.Messaging;
+using ElbeVio.Pos.App.Controls;
+using ElbeVio.Pos.Core.Models;
+using Avalonia.Controls.Primitives;
+using Avalonia.Threading;
+using Avalonia.Data;
+using Avalonia.Media;
+
+namespace ElbeVio.Pos.App.Views;
+
+public partial class SaleView : UserControl
+{
+    private static FitGrid CreatePagedGrid()
+    {
+        var grid = new FitGrid();
+        grid.BeginInit();
+
+        // FallbackValue null leaves the grid without a pager when Catalog or its Pager can't be
+        // resolved.
+        grid.Bind(FitGrid.PagerProperty, new Binding("Catalog.Pager")
+        {
+            FallbackValue = null
+        });
+        // Transparent rather than null background lets empty areas of the grid receive touches;
+        // Template priority lets a style or local value override it.
+        grid.SetValue(Panel.BackgroundProperty, Brushes.Transparent, BindingPriority.Template);
+
+        grid.EndInit();
+        return grid;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElbeVio.Pos.App.Views;
+
+using Avalonia.Controls;
+
+public partial class SaleView : UserControl
+{
+}

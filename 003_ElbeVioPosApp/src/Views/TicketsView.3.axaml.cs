@@ -1,0 +1,120 @@
+namespace ElbeVio.Pos.App.Views
+{
+    using System;
+    using global::Avalonia;
+    using global::Avalonia.Controls;
+    using global::Avalonia.Data;
+    using global::Avalonia.Layout;
+    using global::Avalonia.Media;
+    using global::ElbeVio.Pos.Sync.Models;
+
+    public partial class TicketsView : UserControl
+    {
+        private partial class XamlClosure_29
+        {
+            /// <summary>
+            /// Builds one ticket row; every binding resolves against the row's data context,
+            /// expected to be a TicketSaleDetail.
+            /// </summary>
+            public static object Build_10(IServiceProvider serviceProvider)
+            {
+                var row = new Button { MinHeight = 60.0 };
+                row.Classes.Add("row");
+                // Toggles the "selected" style class with IsSelected, so the highlight follows the
+                // item state, not the click.
+                row.BindClass("selected", new Binding(nameof(TicketSaleDetail.IsSelected)), null);
+                // DetailsCommand is looked up by name on the data context, not on TicketSaleDetail
+                // through nameof.
+                row.Bind(Button.CommandProperty, new Binding("DetailsCommand"));
+
+                var grid = new Grid
+                {
+                    ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto"),
+                    ColumnSpacing = 12.0
+                };
+                row.Content = grid;
+
+                var info = new StackPanel
+                {
+                    VerticalAlignment = VerticalAlignment.Center,
+                    Spacing = 2.0
+                };
+                grid.Children.Add(info);
+
+                var label = new TextBlock { FontWeight = FontWeight.SemiBold };
+                label.Bind(TextBlock.FontSizeProperty, label.GetResourceObservable("FontSizeBodyLarge"));
+                label.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.TicketLabel)));
+                info.Children.Add(label);
+
+                var saleNumber = new TextBlock();
+                saleNumber.Classes.Add("muted");
+                saleNumber.Classes.Add("small");
+                saleNumber.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.TicketSaleNumber)));
+                info.Children.Add(saleNumber);
+
+                var notice = new TextBlock
+                {
+                    TextWrapping = TextWrapping.Wrap,
+                    MaxWidth = 420.0,
+                    HorizontalAlignment = HorizontalAlignment.Left
+                };
+                notice.Classes.Add("error");
+                notice.Classes.Add("small");
+                notice.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.IssueNotice)));
+                // Hidden when HasNotice is false, so no empty error line takes space under the
+                // sale number.
+                notice.Bind(Visual.IsVisibleProperty, new Binding(nameof(TicketSaleDetail.HasNotice)));
+                info.Children.Add(notice);
+
+                var badges = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 6.0,
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(badges, 1);
+                grid.Children.Add(badges);
+
+                // Badges are laid out in this order and each shows only while its flag is true, so
+                // several can show side by side.
+                badges.Children.Add(CreateBadge("Abono", nameof(TicketSaleDetail.IsAdvancesPaymentDeleted), "danger"));
+                badges.Children.Add(CreateBadge("Abonada", nameof(TicketSaleDetail.IsAdvancesPayment)));
+                badges.Children.Add(CreateBadge("Abono parcial", nameof(TicketSaleDetail.IsPartialAdvancesPayment)));
+                badges.Children.Add(CreateBadge("Pendiente", nameof(TicketSaleDetail.IsAdvancesPaymentPending), "warn"));
+                // "Rechazada" is bound to the same HasNotice flag as the notice text, so the two
+                // always appear together.
+                badges.Children.Add(CreateBadge("Rechazada", nameof(TicketSaleDetail.HasNotice), "danger"));
+                badges.Children.Add(CreateBadge("Facturado", nameof(TicketSaleDetail.AnyInvoiced), "ink"));
+
+                var amount = new TextBlock
+                {
+                    FontSize = 17.0,
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(amount, 2);
+                amount.Classes.Add("amount");
+                amount.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.TicketAmountText)));
+                grid.Children.Add(amount);
+
+                return row;
+            }
+
+            /// <summary>
+            /// visibilityPath is a binding path on the row's data context; a null extraClass adds
+            /// only the base "badge" class.
+            /// </summary>
+            private static Border CreateBadge(string text, string visibilityPath, string? extraClass = null)
+            {
+                var badge = new Border();
+                badge.Classes.Add("badge");
+                if (extraClass != null)
+                {
+                    badge.Classes.Add(extraClass);
+                }
+                badge.Bind(Visual.IsVisibleProperty, new Binding(visibilityPath));
+                badge.Child = new TextBlock { Text = text };
+                return badge;
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ElbeVio.Pos.Printing.Document;
+
+/// <summary>One step of a ticket.</summary>
+public abstract record TicketOp;

@@ -1,0 +1,13 @@
+using ElbeVio.Pos.Sync.Peripherals;
+
+namespace ElbeVio.Pos.Sync;
+
+/// <summary>
+/// Latest snapshot of the kitchen-printer drain worker (docs/PERIPHERAL-PLAN.md step 5):
+/// whether at least one kitchen printer (effective target set) printed its last drained
+/// docket, plus a short failure message when there's a gap. Drives the footer pill.
+/// </summary>
+public interface IPrinterHealth
+{
+    (bool AnyOk, string Message) Current { get; }
+}
