@@ -262,3 +262,24 @@ public static class GridFit
     /// </summary>
     private static bool IsUsable(double value) => value > 0 && !double.IsInfinity(value) && !double.IsNaN(value);
 }
+
+/// <summary>How a <see cref="GridFitLayout"/> was reached (see <see cref="GridFit"/>).</summary>
+public enum GridFitMode { Preferred, Fitted, Paged }
+
+/// <summary>The preferred column count of a tile grid.</summary>
+public static class AdaptiveGrid
+{
+    /// <summary>
+    /// As many columns of <paramref name="preferredWidth"/> as the width holds with
+    /// <paramref name="spacing"/> between them, kept between <paramref name="minColumns"/> and
+    /// <paramref name="maxColumns"/> (0 or less: no upper limit). An unmeasured width gives the minimum.
+    /// </summary>
+    public static int ColumnsFor(double width, double preferredWidth, double spacing, int maxColumns, int minColumns)
+    {
+        var min = Math.Max(1, minColumns);
+        if (!(width > 0) || double.IsInfinity(width)) return min;
+        var columns = (int)Math.Floor((width + spacing) / (Math.Max(1, preferredWidth) + spacing));
+        if (maxColumns > 0) columns = Math.Min(columns, maxColumns);
+        return Math.Max(min, columns);
+    }
+}

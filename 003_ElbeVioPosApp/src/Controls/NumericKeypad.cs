@@ -6,21 +6,11 @@ using global::Avalonia.Controls.Primitives;
 using global::Avalonia.Media;
 namespace ElbeVio.Pos.App.Controls;
 /// <summary>
-/// Code-behind for the keypad; all key behaviour lives in the bound view model's KeyCommand, this
+/// Code-behind for the keypad; all key behaviour lives in the bound NumericEntry's PressCommand, this
 /// class only loads the markup.
 /// </summary>
-public class NumericKeypad : UserControl {
+public partial class NumericKeypad : UserControl {
 	public NumericKeypad() {
 		this.InitializeComponent();
-	}
-	/// <summary>
-	/// loadXaml false skips loading the markup.
-	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.3.0")]
-	[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-	public void InitializeComponent(bool loadXaml = true) {
-		if (loadXaml) {
-			global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-		}
 	}
 }
