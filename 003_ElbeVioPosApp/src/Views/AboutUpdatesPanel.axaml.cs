@@ -4,16 +4,14 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using ElbeVio.Pos.App.ViewModels;
 using ElbeVio.Pos.Core;
-using ElbeVio.Pos.Core.Abstractions;
-using ElbeVio.Pos.Core.Models;
 
 namespace ElbeVio.Pos.App.Views;
 
 /// <summary>
-/// Binds to AboutUpdatesViewModel with compiled bindings, so renamed view-model properties fail the
+/// Binds to UpdatesViewModel with compiled bindings, so renamed view-model properties fail the
 /// build.
 /// </summary>
-public class AboutUpdatesPanel : UserControl
+public partial class AboutUpdatesPanel : UserControl
 {
     public AboutUpdatesPanel()
     {
