@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
@@ -21,7 +22,7 @@ public partial class ServerOrdersView : UserControl
     // The "selected" class is added and removed as IsSelected changes, so chip styles can
     // highlight the active filter.
     button.BindClass("selected", new Binding("IsSelected"), null);
-    button.Bind(ContentControl.ContentProperty, new Binding("Label"));
+    button.Bind(ContentControl.ContentProperty, new Binding("Text"));
     button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
     return button;
   });

@@ -5,7 +5,6 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using ElbeVio.Pos.App.Controls;
 using ElbeVio.Pos.App.ViewModels;
@@ -57,9 +56,9 @@ public partial class ServerOrdersView : UserControl
             dot.Classes.Add("dot");
             // All three classes can be on at once if more than one flag is true; the style order
             // then decides the colour.
-            dot.BindClass("brand", new Binding("IsBrand"), null);
-            dot.BindClass("ink", new Binding("IsInk"), null);
-            dot.BindClass("muted", new Binding("IsMuted"), null);
+            dot.BindClass("brand", new Binding("IsNew"), null);
+            dot.BindClass("ink", new Binding("IsPreparing"), null);
+            dot.BindClass("muted", new Binding("IsReady"), null);
             header.Children.Add(dot);
 
             var title = new TextBlock
@@ -80,7 +79,7 @@ public partial class ServerOrdersView : UserControl
             };
             Grid.SetColumn(count, 2);
             count.Classes.Add("muted");
-            count.Bind(TextBlock.TextProperty, new Binding("CountText"));
+            count.Bind(TextBlock.TextProperty, new Binding("Count"));
             header.Children.Add(count);
 
             var pager = new StackPanel
@@ -92,7 +91,7 @@ public partial class ServerOrdersView : UserControl
             };
             Grid.SetColumn(pager, 3);
             // The arrows and page text are hidden together whenever there is only one page.
-            pager.Bind(Visual.IsVisibleProperty, new Binding("Pager.HasMultiplePages"));
+            pager.Bind(Visual.IsVisibleProperty, new Binding("Pager.HasPages"));
             // Setting Name alone does not make the control findable here; it must also be
             // registered in the column's own scope.
             nameScope.Register("OrderColumnPager", pager);
@@ -170,7 +169,7 @@ public partial class ServerOrdersView : UserControl
             };
             // Binds only the current page's items, never the full order list, so the list shows
             // one page of cards at a time.
-            cards.Bind(ItemsControl.ItemsSourceProperty, new Binding("Pager.PageItems"));
+            cards.Bind(ItemsControl.ItemsSourceProperty, new Binding("Pager.Items"));
             nameScope.Register("OrderCards", cards);
             host.Children.Add(cards);
 
@@ -194,9 +193,20 @@ public partial class ServerOrdersView : UserControl
 
         private static object? FindResource(IServiceProvider serviceProvider, string key)
         {
-            // Goes through the markup extension so the lookup uses the same resource scope as a
-            // StaticResource written in markup.
-            return new StaticResourceExtension(key).ProvideValue(serviceProvider);
+            // The column is built in code, outside any markup scope, so the application's
+            // resources are where a StaticResource would be found.
+            return Application.Current!.FindResource(key);
         }
+
+        /// <summary>The cards of one page, laid out by the column's pager.</summary>
+        private static object Build_5(IServiceProvider serviceProvider)
+        {
+            var grid = new FitGrid { Background = Brushes.Transparent };
+            grid.Bind(FitGrid.PagerProperty, new Binding("Pager"));
+            return grid;
+        }
+
+        /// <summary>One order card, with its own name scope.</summary>
+        private static object Build_6(IServiceProvider serviceProvider) => BuildOrderCard(new NameScope());
     }
 }

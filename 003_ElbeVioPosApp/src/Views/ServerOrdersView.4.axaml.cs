@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 
 namespace ElbeVio.Pos.App.Views;
@@ -12,7 +11,7 @@ public partial class ServerOrdersView : UserControl
 {
     public ServerOrdersView()
     {
-        AvaloniaXamlLoader.Load(this);
+        InitializeComponent();
     }
 
     /// <summary>
@@ -49,7 +48,7 @@ public partial class ServerOrdersView : UserControl
         header.Children.Add(badge);
 
         var badgeText = new TextBlock();
-        badgeText.Bind(TextBlock.TextProperty, new Binding("TableLabel"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("NumberText"));
         badge.Child = badgeText;
 
         var subtitle = new TextBlock
@@ -72,7 +71,7 @@ public partial class ServerOrdersView : UserControl
         elapsed.Classes.Add("muted");
         Grid.SetColumn(elapsed, 2);
         elapsed.BindClass("late", new Binding("IsLate"), null!);
-        elapsed.Bind(TextBlock.TextProperty, new Binding("ElapsedText"));
+        elapsed.Bind(TextBlock.TextProperty, new Binding("AgeText"));
         header.Children.Add(elapsed);
 
         var title = new TextBlock
@@ -104,7 +103,7 @@ public partial class ServerOrdersView : UserControl
         };
         summary.Classes.Add("muted");
         Grid.SetRow(summary, 2);
-        summary.Bind(TextBlock.TextProperty, new Binding("ItemsSummary"));
+        summary.Bind(TextBlock.TextProperty, new Binding("ItemsText"));
         layout.Children.Add(summary);
 
         var footer = new Grid
@@ -126,7 +125,7 @@ public partial class ServerOrdersView : UserControl
         var status = new TextBlock();
         status.Classes.Add("muted");
         status.Classes.Add("caption");
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        status.Bind(TextBlock.TextProperty, new Binding("PaidText"));
         totals.Children.Add(status);
 
         var action = new Button
@@ -135,11 +134,11 @@ public partial class ServerOrdersView : UserControl
             FontSize = 14
         };
         Grid.SetColumn(action, 1);
-        action.BindClass("primary", new Binding("IsPrimaryAction"), null!);
-        action.Bind(ContentControl.ContentProperty, new Binding("ActionLabel"));
-        action.Bind(Button.CommandProperty, new Binding("ActionCommand"));
+        action.BindClass("primary", new Binding("ActionIsPrimary"), null!);
+        action.Bind(ContentControl.ContentProperty, new Binding("ActionText"));
+        action.Bind(Button.CommandProperty, new Binding("PrimaryCommand"));
         // The action button stays in the layout tree but is hidden whenever HasAction is false.
-        action.Bind(Visual.IsVisibleProperty, new Binding("HasAction"));
+        action.Bind(Visual.IsVisibleProperty, new Binding("HasPrimaryAction"));
         action.Name = "OrderCardAction";
         // Every card registers the same name, so each card needs its own name scope. Registering
         // one name twice in a single scope fails.

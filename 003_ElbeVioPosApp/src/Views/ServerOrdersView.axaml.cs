@@ -63,8 +63,8 @@ public partial class ServerOrdersView : UserControl
         var orderFilters = new ItemsControl
         {
             Name = "OrderFilters",
-            ItemsPanel = new FuncTemplate<Panel?>(CreateFilterPanel),
-            ItemTemplate = new FuncDataTemplate<OrderFilterViewModel>((_, _) => CreateFilterItem())
+            ItemsPanel = CreateChipPanelTemplate(),
+            ItemTemplate = CreateChipTemplate()
         };
         orderFilters.Bind(ItemsControl.ItemsSourceProperty, new Binding("Filters"));
         nameScope.Register("OrderFilters", orderFilters);
@@ -77,7 +77,7 @@ public partial class ServerOrdersView : UserControl
             CornerRadius = new CornerRadius(20)
         };
         Grid.SetColumn(refreshButton, 2);
-        refreshButton.Bind(Button.CommandProperty, new Binding("RefreshCommand"));
+        refreshButton.Bind(Button.CommandProperty, new Binding("LoadCommand"));
         ToolTip.SetTip(refreshButton, "Actualizar");
         nameScope.Register("RefreshOrdersButton", refreshButton);
         var refreshIcon = new StrokeIcon { Size = 18 };
@@ -123,23 +123,23 @@ public partial class ServerOrdersView : UserControl
             FontWeight = FontWeight.SemiBold
         };
         Grid.SetColumn(offlineText, 1);
-        offlineText.Bind(TextBlock.TextProperty, new Binding("OfflineMessage"));
+        offlineText.Bind(TextBlock.TextProperty, new Binding("OfflineText"));
         nameScope.Register("OfflineText", offlineText);
         offlineGrid.Children.Add(offlineText);
 
         var errorBorder = new Border { Classes = { "bad" } };
-        errorBorder.Bind(IsVisibleProperty, new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull });
+        errorBorder.Bind(IsVisibleProperty, new Binding("Error") { Converter = ObjectConverters.IsNotNull });
         notices.Children.Add(errorBorder);
 
         var errorText = new TextBlock { Classes = { "error" } };
-        errorText.Bind(TextBlock.TextProperty, new Binding("ErrorMessage"));
+        errorText.Bind(TextBlock.TextProperty, new Binding("Error"));
         errorBorder.Child = errorText;
 
         var orderColumns = new ItemsControl
         {
             Name = "OrderColumns",
-            ItemsPanel = new FuncTemplate<Panel?>(CreateColumnPanel),
-            ItemTemplate = new FuncDataTemplate<OrderColumnViewModel>((_, _) => CreateColumnItem())
+            ItemsPanel = CreateSummaryPanelTemplate(),
+            ItemTemplate = new FuncDataTemplate<OrderColumnViewModel>((_, _) => (Control)XamlClosure_23.Build_4(null!))
         };
         Grid.SetRow(orderColumns, 2);
         orderColumns.Bind(ItemsControl.ItemsSourceProperty, new Binding("Columns"));
@@ -154,7 +154,7 @@ public partial class ServerOrdersView : UserControl
             Padding = new Thickness(24, 20, 20, 20)
         };
         Grid.SetColumn(orderDetail, 1);
-        orderDetail.Bind(IsVisibleProperty, new Binding("IsDetailOpen"));
+        orderDetail.Bind(IsVisibleProperty, new Binding("HasSelection"));
         nameScope.Register("OrderDetail", orderDetail);
         root.Children.Add(orderDetail);
 
@@ -172,7 +172,7 @@ public partial class ServerOrdersView : UserControl
         detailHeader.Children.Add(titleStack);
 
         var channelText = new TextBlock { Classes = { "eyebrow", "brand" } };
-        channelText.Bind(TextBlock.TextProperty, new Binding("SelectedOrder.Channel") { FallbackValue = "" });
+        channelText.Bind(TextBlock.TextProperty, new Binding("Selected.ChannelText") { FallbackValue = "" });
         titleStack.Children.Add(channelText);
 
         var orderTitle = new TextBlock
@@ -182,7 +182,7 @@ public partial class ServerOrdersView : UserControl
             Margin = new Thickness(0, 4, 0, 0),
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        orderTitle.Bind(TextBlock.TextProperty, new Binding("SelectedOrder.Title") { FallbackValue = "" });
+        orderTitle.Bind(TextBlock.TextProperty, new Binding("Selected.Title") { FallbackValue = "" });
         nameScope.Register("OrderTitle", orderTitle);
         titleStack.Children.Add(orderTitle);
 
@@ -192,7 +192,7 @@ public partial class ServerOrdersView : UserControl
             Margin = new Thickness(0, 2, 0, 0),
             TextWrapping = TextWrapping.Wrap
         };
-        subtitleText.Bind(TextBlock.TextProperty, new Binding("SelectedOrder.Subtitle") { FallbackValue = "" });
+        subtitleText.Bind(TextBlock.TextProperty, new Binding("Selected.Subtitle") { FallbackValue = "" });
         titleStack.Children.Add(subtitleText);
 
         var closeButton = new Button
@@ -201,7 +201,7 @@ public partial class ServerOrdersView : UserControl
             VerticalAlignment = VerticalAlignment.Top
         };
         Grid.SetColumn(closeButton, 1);
-        closeButton.Bind(Button.CommandProperty, new Binding("CloseDetailCommand"));
+        closeButton.Bind(Button.CommandProperty, new Binding("ClearSelectionCommand"));
         ToolTip.SetTip(closeButton, "Cerrar");
         var closeIcon = new StrokeIcon { Size = 20 };
         BindResource(closeIcon, StrokeIcon.DataProperty, "IconClose");
@@ -223,7 +223,7 @@ public partial class ServerOrdersView : UserControl
             ItemsPanel = new FuncTemplate<Panel?>(CreateSummaryPanel),
             ItemTemplate = new FuncDataTemplate<SummaryRow>((_, _) => CreateSummaryItem())
         };
-        summaryRows.Bind(ItemsControl.ItemsSourceProperty, new Binding("SummaryRows"));
+        summaryRows.Bind(ItemsControl.ItemsSourceProperty, new Binding("DetailLines"));
         summaryBorder.Child = summaryRows;
 
         var notesText = new TextBlock
@@ -231,8 +231,8 @@ public partial class ServerOrdersView : UserControl
             Classes = { "muted", "small" },
             TextWrapping = TextWrapping.Wrap
         };
-        notesText.Bind(TextBlock.TextProperty, new Binding("OrderNotes"));
-        notesText.Bind(IsVisibleProperty, new Binding("OrderNotes") { Converter = ObjectConverters.IsNotNull });
+        notesText.Bind(TextBlock.TextProperty, new Binding("DetailNotes"));
+        notesText.Bind(IsVisibleProperty, new Binding("DetailNotes") { Converter = ObjectConverters.IsNotNull });
         detailBody.Children.Add(notesText);
 
         var deliveryText = new TextBlock
@@ -240,8 +240,8 @@ public partial class ServerOrdersView : UserControl
             Classes = { "muted", "small" },
             TextWrapping = TextWrapping.Wrap
         };
-        deliveryText.Bind(TextBlock.TextProperty, new Binding("DeliveryInfo"));
-        deliveryText.Bind(IsVisibleProperty, new Binding("DeliveryInfo") { Converter = ObjectConverters.IsNotNull });
+        deliveryText.Bind(TextBlock.TextProperty, new Binding("DetailDelivery"));
+        deliveryText.Bind(IsVisibleProperty, new Binding("DetailDelivery") { Converter = ObjectConverters.IsNotNull });
         detailBody.Children.Add(deliveryText);
 
         var footer = new StackPanel { Spacing = 10 };
@@ -257,7 +257,7 @@ public partial class ServerOrdersView : UserControl
             FontSize = 14,
             VerticalAlignment = VerticalAlignment.Bottom
         };
-        itemsText.Bind(TextBlock.TextProperty, new Binding("SelectedOrder.ItemsSummary") { FallbackValue = "" });
+        itemsText.Bind(TextBlock.TextProperty, new Binding("Selected.ItemsText") { FallbackValue = "" });
         totalGrid.Children.Add(itemsText);
 
         var orderDetailTotal = new TextBlock
@@ -267,7 +267,7 @@ public partial class ServerOrdersView : UserControl
         };
         Grid.SetColumn(orderDetailTotal, 1);
         BindResource(orderDetailTotal, TextBlock.FontSizeProperty, "FontSizeHeading");
-        orderDetailTotal.Bind(TextBlock.TextProperty, new Binding("SelectedOrderTotal"));
+        orderDetailTotal.Bind(TextBlock.TextProperty, new Binding("DetailTotal"));
         nameScope.Register("OrderDetailTotal", orderDetailTotal);
         totalGrid.Children.Add(orderDetailTotal);
 
@@ -277,12 +277,12 @@ public partial class ServerOrdersView : UserControl
             ItemsPanel = new FuncTemplate<Panel?>(CreateActionPanel),
             ItemTemplate = new FuncDataTemplate<OrderActionViewModel>((_, _) => CreateActionItem())
         };
-        statusActions.Bind(ItemsControl.ItemsSourceProperty, new Binding("SelectedOrder.StatusActions") { FallbackValue = null });
+        statusActions.Bind(ItemsControl.ItemsSourceProperty, new Binding("Selected.DetailActions") { FallbackValue = null });
         nameScope.Register("OrderStatusActions", statusActions);
         footer.Children.Add(statusActions);
 
         var modifyGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,10,*") };
-        modifyGrid.Bind(IsVisibleProperty, new Binding("CanModifyOrder"));
+        modifyGrid.Bind(IsVisibleProperty, new Binding("SelectedCanCancel"));
         footer.Children.Add(modifyGrid);
 
         var cancelButton = new Button
@@ -292,7 +292,7 @@ public partial class ServerOrdersView : UserControl
             MinHeight = 52
         };
         BindResource(cancelButton, TemplatedControl.CornerRadiusProperty, "RadiusField");
-        cancelButton.Bind(ContentControl.ContentProperty, new Binding("CancelOrderText"));
+        cancelButton.Bind(ContentControl.ContentProperty, new Binding("CancelText"));
         cancelButton.Bind(Button.CommandProperty, new Binding("CancelOrderCommand"));
         nameScope.Register("CancelOrderButton", cancelButton);
         modifyGrid.Children.Add(cancelButton);
@@ -307,7 +307,7 @@ public partial class ServerOrdersView : UserControl
         Grid.SetColumn(refundButton, 2);
         BindResource(refundButton, TemplatedControl.CornerRadiusProperty, "RadiusField");
         refundButton.Bind(Button.CommandProperty, new Binding("RefundLineCommand"));
-        refundButton.Bind(IsVisibleProperty, new Binding("CanRefundLine"));
+        refundButton.Bind(IsVisibleProperty, new Binding("SelectedCanRefundLine"));
         nameScope.Register("RefundOrderLineButton", refundButton);
         modifyGrid.Children.Add(refundButton);
 
@@ -317,7 +317,7 @@ public partial class ServerOrdersView : UserControl
             Classes = { "primary", "large", "stretch" }
         };
         chargeButton.Bind(Button.CommandProperty, new Binding("ChargeCommand"));
-        chargeButton.Bind(ContentControl.ContentProperty, new Binding("SelectedOrder.ChargeLabel") { FallbackValue = "Cobrar" });
+        chargeButton.Bind(ContentControl.ContentProperty, new Binding("Selected.ChargeButtonText") { FallbackValue = "Cobrar" });
         chargeButton.Bind(IsVisibleProperty, new Binding("CanCharge"));
         nameScope.Register("ChargeOrderButton", chargeButton);
         footer.Children.Add(chargeButton);
@@ -333,6 +333,38 @@ public partial class ServerOrdersView : UserControl
 
         NameScope.SetNameScope(this, nameScope);
         nameScope.Complete();
+    }
+
+    private static Panel? CreateSummaryPanel() => new StackPanel { Spacing = 6 };
+
+    /// <summary>One label/value line of the order detail; a strong line is the total.</summary>
+    private static Control CreateSummaryItem()
+    {
+        var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), ColumnSpacing = 8 };
+        var label = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        label.Bind(TextBlock.TextProperty, new Binding("Label"));
+        label.BindClass("h3", new Binding("IsStrong"), null!);
+        grid.Children.Add(label);
+        var value = new TextBlock { Classes = { "amount" } };
+        Grid.SetColumn(value, 1);
+        value.Bind(TextBlock.TextProperty, new Binding("Value"));
+        value.BindClass("h3", new Binding("IsStrong"), null!);
+        grid.Children.Add(value);
+        return grid;
+    }
+
+    private static Panel? CreateActionPanel() => new UniformGrid { Columns = 2, ColumnSpacing = 10, RowSpacing = 10 };
+
+    /// <summary>One status action of the selected order (accept, ready, reject...).</summary>
+    private Control CreateActionItem()
+    {
+        var button = new Button { Classes = { "stretch" }, MinHeight = 52 };
+        button.BindClass("primary", new Binding("IsPrimary"), null!);
+        button.BindClass("danger", new Binding("IsDanger"), null!);
+        BindResource(button, TemplatedControl.CornerRadiusProperty, "RadiusField");
+        button.Bind(ContentControl.ContentProperty, new Binding("Label"));
+        button.Bind(Button.CommandProperty, new Binding("RunCommand"));
+        return button;
     }
 
     /// <summary>

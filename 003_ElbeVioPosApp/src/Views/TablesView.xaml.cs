@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -17,6 +18,11 @@ namespace ElbeVio.Pos.App.Views;
 /// </summary>
 public partial class TablesView : UserControl
 {
+    public TablesView()
+    {
+        InitializeComponent();
+    }
+
     /// <summary>
     /// Builds the view in code and registers each named control in a NameScope, attached to the
     /// view only after the whole tree is built, so lookups by name resolve.
@@ -224,7 +230,7 @@ public partial class TablesView : UserControl
         floorArea.Bind(FitViewport.PagerProperty, new Binding("TablePager"));
         floorCard.Child = floorArea;
 
-        var floorPlan = Named(new ItemsControl { ItemsPanel = new FuncTemplate<Panel?>(CreateFloorPlanPanel) }, "FloorPlan");
+        var floorPlan = Named(new ItemsControl { ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)BuildFloorPlanPanel()) }, "FloorPlan");
         floorPlan.Bind(ItemsControl.ItemsSourceProperty, new Binding("FloorTables"));
         floorPlan.Bind(Visual.IsVisibleProperty, new Binding("IsPlanLayout"));
         floorArea.Children.Add(floorPlan);
@@ -236,9 +242,9 @@ public partial class TablesView : UserControl
         var tableGrid = Named(new ItemsControl
         {
             VerticalAlignment = VerticalAlignment.Top,
-            ItemsPanel = new FuncTemplate<Panel?>(CreateTableGridPanel),
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)BuildFitGrid()),
         }, "TableGrid");
-        tableGrid.Bind(ItemsControl.ItemsSourceProperty, new Binding("TablePager.PageItems"));
+        tableGrid.Bind(ItemsControl.ItemsSourceProperty, new Binding("TablePager.Items"));
         tableGridHost.Children.Add(tableGrid);
 
         var tablesPager = Named(new PagerBar(), "TablesPager");
@@ -313,7 +319,7 @@ public partial class TablesView : UserControl
 
         var stateText = Named(new TextBlock { Classes = { "eyebrow", "brand" } }, "SelectedTableState");
         stateText.SetValue(TextBlock.FontSizeProperty, Resource("FontSizeSmall"));
-        stateText.Bind(TextBlock.TextProperty, new Binding("SelectedTable.StateLabel") { FallbackValue = "" });
+        stateText.Bind(TextBlock.TextProperty, new Binding("SelectedTable.StateText") { FallbackValue = "" });
         var titleText = Named(new TextBlock { Classes = { "title" }, Margin = new Thickness(0, 4, 0, 0) }, "SelectedTableTitle");
         titleText.Bind(TextBlock.TextProperty, new Binding("SelectedTable.Name") { FallbackValue = "" });
         var subtitleText = new TextBlock { Classes = { "muted" }, FontSize = 14, Margin = new Thickness(0, 2, 0, 0), TextWrapping = TextWrapping.Wrap };
@@ -330,8 +336,8 @@ public partial class TablesView : UserControl
 
         var roundsList = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(CreateRoundsPanel),
-            ItemTemplate = new FuncDataTemplate<TableRoundRow>((_, _) => CreateRoundRow()),
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)BuildCardStack()),
+            ItemTemplate = new FuncDataTemplate<TableRoundRow>((_, _) => BuildCardRow()),
         };
         roundsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("SelectedTableRounds"));
         roundsGrid.Children.Add(Named(new ScrollViewer
