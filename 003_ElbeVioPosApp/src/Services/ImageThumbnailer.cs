@@ -215,3 +215,12 @@ public static class ImageThumbnailer
         return null;
     }
 }
+
+/// <summary>El formato reconocido por la cabecera de los bytes.</summary>
+public enum ImageKind
+{
+    Unknown,
+    Jpeg,
+    Png,
+    Webp,
+}

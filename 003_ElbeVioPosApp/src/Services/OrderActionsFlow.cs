@@ -204,7 +204,7 @@ public sealed class OrderActionsFlow
             n == available && available < lineQuantity
                 ? "Ya abonadas " + (lineQuantity - available) + " de " + lineQuantity
                 : null,
-            n == available ? ChoiceKind.Primary : ChoiceKind.Normal,
+            n == available ? ChoiceKind.Primary : ChoiceKind.Neutral,
             false));
         var choice = await _overlay.ShowAsync(new ChoiceDialogViewModel(
             "¿Cuántas unidades abonas? · " + lineName,

@@ -109,6 +109,29 @@ public sealed partial class OverlayHost : ObservableObject, IOverlayService
             period: Timeout.InfiniteTimeSpan);
     }
 
+    /// <summary>Texto del trabajo en curso (el shell lo pinta como capa de progreso); null si no hay ninguno.</summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasProgress))]
+    public partial string? ProgressText { get; private set; }
+
+    public bool HasProgress => ProgressText is not null;
+
+    public async Task<T> RunWithProgressAsync<T>(string text, Func<Task<T>> work)
+    {
+        ArgumentNullException.ThrowIfNull(work);
+        // A nested call shows its own text and gives the outer one back when it ends.
+        var previous = ProgressText;
+        ProgressText = text;
+        try
+        {
+            return await work().ConfigureAwait(true);
+        }
+        finally
+        {
+            ProgressText = previous;
+        }
+    }
+
     public void CancelTop()
     {
         DialogViewModel? cambio = Current;

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using ElbeVio.Pos.Core.Contract;
-using ElbeVio.Pos.Core.Printing;
 using ElbeVio.Pos.Core.Sales;
 
 namespace ElbeVio.Pos.App.Services;
@@ -17,9 +16,9 @@ public sealed record ParkedTicketPayload
 
     /// <summary>
     /// Tipo del ticket aparcado. Los payloads que no llevan <c>orderType</c> se abren como
-    /// consumo (<see cref="SaleOrderType.EatIn"/> por omisión).
+    /// consumo (<see cref="SaleOrderType.Table"/> por omisión).
     /// </summary>
-    public SaleOrderType OrderType { get; init; } = SaleOrderType.EatIn;
+    public SaleOrderType OrderType { get; init; } = SaleOrderType.Table;
 
     /// <summary>Descuento porcentual del ticket completo (v2); <c>null</c> = ninguno.</summary>
     public int? DiscountPercent { get; init; }
@@ -126,3 +125,6 @@ public sealed record ParkedTicketLine
     /// </summary>
     public IReadOnlyList<ParkedTicketModifier> Modifiers { get; init; } = [];
 }
+
+/// <summary>Un modificador de una línea aparcada: id, nombre y precio.</summary>
+public sealed record ParkedTicketModifier(string ModifierId, string Name, long PriceCents);

@@ -139,7 +139,7 @@ public sealed partial class PosPreferences : ObservableObject
             TileSize = Enum.TryParse(json?["tileSize"]?.GetValue<string>(), ignoreCase: true, out ProductTileSize size)
                 && Enum.IsDefined(size) ? size : ProductTileSize.Normal;
             CatalogView = Enum.TryParse(json?["catalogView"]?.GetValue<string>(), ignoreCase: true, out CatalogView view)
-                && Enum.IsDefined(view) ? view : CatalogView.Structure;
+                && Enum.IsDefined(view) ? view : CatalogView.Categories;
             ReturnToCategoriesAfterAdd = json?["returnToCategoriesAfterAdd"]?.GetValue<bool>() ?? false;
             Theme = Enum.TryParse(json?["theme"]?.GetValue<string>(), ignoreCase: true, out ThemeMode theme)
                 && Enum.IsDefined(theme) ? theme : ThemeMode.System;
@@ -203,4 +203,34 @@ public sealed partial class PosPreferences : ObservableObject
             return ex.Message;
         }
     }
+}
+
+/// <summary>Tema de la interfaz.</summary>
+public enum ThemeMode
+{
+    Light,
+    Dark,
+    System,
+}
+
+/// <summary>Tamaño de los botones de producto.</summary>
+public enum ProductTileSize
+{
+    Compact,
+    Normal,
+    Large,
+}
+
+/// <summary>Qué muestra el panel de productos: la cuadrícula de categorías o las pestañas.</summary>
+public enum CatalogView
+{
+    Categories,
+    Tabs,
+}
+
+/// <summary>Disposición de la pestaña Mesas.</summary>
+public enum TablesLayout
+{
+    Grid,
+    List,
 }

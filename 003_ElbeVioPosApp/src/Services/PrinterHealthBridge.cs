@@ -7,8 +7,8 @@ namespace ElbeVio.Pos.App.Services;
 public sealed class PrinterHealthBridge(IPrinterStatusProvider status) : IPrinterHealth
 {
     /// <summary>
-    /// Current is read twice; if the provider replaces its state between the reads, Ok and Message
+    /// Current is read twice; if the provider replaces its state between the reads, AnyOk and Message
     /// could come from different updates.
     /// </summary>
-    public (bool Ok, string Message) Current => (status.Current.Ok, status.Current.Message);
+    public (bool AnyOk, string Message) Current => (status.Current.Ok, status.Current.Message);
 }

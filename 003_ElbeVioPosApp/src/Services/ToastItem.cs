@@ -31,3 +31,12 @@ public sealed partial class ToastItem(string message, ToastKind kind, Action<Toa
     [RelayCommand]
     private void Dismiss() => _dismiss(this);
 }
+
+/// <summary>Tipo de aviso: decide el color y cuánto dura.</summary>
+public enum ToastKind
+{
+    Info,
+    Success,
+    Warning,
+    Error,
+}

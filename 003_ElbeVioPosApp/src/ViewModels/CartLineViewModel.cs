@@ -118,6 +118,8 @@ public sealed partial class CartLineViewModel : ObservableObject
     [NotifyPropertyChangedFor(nameof(HasCourse), nameof(CourseText), nameof(CourseButtonText))]
     public partial int? Course { get; set; }
 
+    public bool HasCourse => Course is not null;
+
     /// <summary>
     /// Without a course this is empty, whereas CourseButtonText still shows the bare label.
     /// </summary>

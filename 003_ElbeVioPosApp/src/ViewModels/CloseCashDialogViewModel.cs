@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
-using ElbeVio.Pos.Core.Printing;
 
 namespace ElbeVio.Pos.App.ViewModels;
 

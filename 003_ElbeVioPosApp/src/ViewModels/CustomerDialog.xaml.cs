@@ -8,4 +8,4 @@ namespace ElbeVio.Pos.App.ViewModels;
 /// What the cashier decided for the ticket: the customer, how it is served,
 /// and the delivery details.
 /// </summary>
-public sealed record CustomerDialogResult(TicketCustomer Customer, SaleOrderType OrderType, DeliveryDetails Delivery);
+public sealed record CustomerDialogResult(TicketCustomer? Customer, SaleOrderType OrderType, DeliveryDetails? Delivery);

@@ -587,3 +587,17 @@ public sealed partial class CustomerDialogViewModel : DialogViewModel<CustomerDi
         _ = DebouncedSearchAsync(value, _searchCts.Token);
     }
 }
+
+/// <summary>El campo del diálogo que recibe el teclado.</summary>
+public enum CustomerField
+{
+    Search,
+    Name,
+    Phone,
+    Email,
+    Address,
+    PostalCode,
+    City,
+    Province,
+    Notes,
+}

@@ -366,3 +366,12 @@ public sealed partial class ChoiceOptionViewModel(ChoiceOption option, Action<st
     [RelayCommand]
     private void Pick() => pick(option.Key);
 }
+
+/// <summary>Cómo se pinta una opción: neutra, destacada, secundaria o peligrosa.</summary>
+public enum ChoiceKind
+{
+    Neutral,
+    Primary,
+    Secondary,
+    Danger,
+}

@@ -6,6 +6,14 @@ using CommunityToolkit.Mvvm.Input;
 
 namespace ElbeVio.Pos.App.ViewModels;
 
+/// <summary>What a fitted grid needs from its pager: the layout to draw and where to report its viewport.</summary>
+public interface IFitPager
+{
+    GridFitLayout Layout { get; }
+    GridFitSpec Spec { get; }
+    void SetViewport(double width, double height);
+}
+
 /// <summary>Page state for a view whose grid must fit its viewport in one piece, without scrolling.
 /// The spec gives each table's cell budget; this decides how many rows one window can show and
 /// which window is on display. The ViewModel keeps the whole list; the view binds only the page.
@@ -151,9 +159,7 @@ public abstract partial class FitPager : ObservableObject, IFitPager
         // Paging is off: one window that takes every row, with unbounded height.
         GridFitLayout joined = GridFit.Compute(_width, double.PositiveInfinity, Count, _spec);
         // The whole list becomes one page, so PageCount is 1 and navigation stays disabled.
-        joined.PageSize = Count;
-        joined.PageCount = 1;
-        return joined;
+        return joined with { PageSize = Count, PageCount = 1 };
     }
 }
 

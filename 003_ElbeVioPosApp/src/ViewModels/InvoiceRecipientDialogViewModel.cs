@@ -777,3 +777,12 @@ public sealed partial class InvoiceRecipientDialogViewModel : DialogViewModel<In
         IsSearchActive = false;
     }
 }
+
+/// <summary>Qué se hace con la ficha del cliente al confirmar los datos fiscales.</summary>
+public enum CustomerSaveAction
+{
+    None,
+    Create,
+    Complete,
+    CreateNew,
+}

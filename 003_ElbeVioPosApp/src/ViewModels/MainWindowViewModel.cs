@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ElbeVio.Pos.App.Messages;
 using ElbeVio.Pos.App.Navigation;
 using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.Sync;

@@ -1,16 +1,12 @@
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using Avalonia.Media;
-using ElbeVio.Pos.App.Authentication.Operations;
-using ElbeVio.Pos.App.Data;
 using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.Core.Contract;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 namespace ElbeVio.Pos.App.ViewModels;
-
-public sealed record OpenAccountRow(string Title, string Subtitle, string AmountText);
 
 public static class CatalogColors
 {

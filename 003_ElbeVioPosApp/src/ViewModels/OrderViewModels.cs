@@ -289,3 +289,12 @@ public sealed partial class OrderColumnViewModel : ObservableObject
         Pager.Show(Cards.ToList(), key, true);
     }
 }
+
+/// <summary>Columna del tablero de pedidos, en el orden en que se muestran.</summary>
+public enum OrderStage
+{
+    New,
+    Preparing,
+    Ready,
+    Closed,
+}

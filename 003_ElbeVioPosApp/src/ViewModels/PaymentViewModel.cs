@@ -795,3 +795,12 @@ public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, 
 
     partial void OnIsBusyChanged(bool value) => CanCancel = !value;
 }
+
+/// <summary>Forma de cobro elegida en el diálogo.</summary>
+public enum PaymentMode
+{
+    Cash,
+    Card,
+    Other,
+    Split,
+}

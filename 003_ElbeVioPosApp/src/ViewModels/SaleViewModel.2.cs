@@ -14,20 +14,12 @@ using ElbeVio.Pos.App.Navigation;
 using ElbeVio.Pos.App.Controls;
 using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.Core;
-using ElbeVio.Pos.Core.Categories;
 using ElbeVio.Pos.Core.Contract;
-using ElbeVio.Pos.Core.Printing;
 using ElbeVio.Pos.Core.Permissions;
-using ElbeVio.Pos.Core.Sections;
 using ElbeVio.Pos.Core.Sales;
 using ElbeVio.Pos.Data.Sales;
 using ElbeVio.Pos.Data.Storage;
-using ElbeVio.Pos.App.Emulation;
 using ElbeVio.Pos.Sync;
-using static ElbeVio.Pos.App.ViewModels.AccountMixClassifier;
-using static ElbeVio.Pos.App.ViewModels.AccountRoundMapper;
-using static ElbeVio.Pos.App.ViewModels.CatalogMapper;
-using static ElbeVio.Pos.App.ViewModels.ConflictFacts;
 
 namespace ElbeVio.Pos.App.ViewModels;
 
@@ -139,6 +131,59 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         catch (PosApiException ex)
         {
             await _overlay.AlertAsync("No se han guardado las notas", OrderActionMessages.Describe(ex));
+        }
+    }
+
+    /// <summary>El cliente de la cuenta: se busca o se escribe y se guarda en la cuenta del servidor.</summary>
+    public async Task EditAccountCustomerAsync(OpenOrder account)
+    {
+        ArgumentNullException.ThrowIfNull(account);
+        if (!IsOnline)
+        {
+            await _overlay.AlertAsync("Cliente", "El cliente de una cuenta se guarda en el servidor: hace falta conexión.");
+            return;
+        }
+
+        TicketCustomer? before = TicketCustomer.From(account);
+        var outcome = await _overlay.ShowAsync<CustomerDialogResult>(new CustomerDialogViewModel(
+            _customers, IsOnline, _clock, before,
+            account.TableId is null ? SaleOrderType.Counter : SaleOrderType.Table, null, false,
+            "Cliente de la cuenta", AccountTitle(account) + ": el cliente va con la cuenta y el ticket."));
+        if (outcome is null)
+        {
+            return;
+        }
+
+        var patch = new AccountCustomerPatch
+        {
+            CustomerId = TextFieldChange(before?.CustomerId, outcome.Customer?.CustomerId),
+            Name = TextFieldChange(before?.Name, outcome.Customer?.Name),
+            Phone = TextFieldChange(before?.Phone, outcome.Customer?.Phone),
+            Email = TextFieldChange(before?.Email, outcome.Customer?.Email),
+        };
+        if (!patch.HasChanges)
+        {
+            return;
+        }
+
+        try
+        {
+            var updated = await _tables.UpdateAsync(account.Id, new UpdateAccountRequest
+            {
+                TpvUserId = _session.RequireUser().Id,
+                ExpectedVersion = account.Version,
+                Customer = patch,
+            });
+            ReplaceIfLoaded(updated);
+            _overlay.Toast(outcome.Customer is null ? "Cliente quitado de la cuenta" : "Cliente de la cuenta guardado", ToastKind.Success);
+        }
+        catch (PosApiException ex) when (ex.Code == "ORDER_CONFLICT")
+        {
+            await ShowConflictAsync(account, ex, "No se ha guardado el cliente. Vuelve a intentarlo.");
+        }
+        catch (PosApiException ex)
+        {
+            await _overlay.AlertAsync("No se ha guardado el cliente", OrderActionMessages.Describe(ex));
         }
     }
 
@@ -546,7 +591,6 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     [ObservableProperty]
     private string receivableButtonLabel = "Cobrar";
 
-    [ObservableProperty]
     private string _levelKey = string.Empty;
 
     /// <summary>The category tiles shown at the category level.</summary>
@@ -555,13 +599,19 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     [ObservableProperty]
     private bool categoryLevelEmpty = true;
 
+    /// <summary>The category or virtual pill being shown; its change refreshes the top sellers.</summary>
+    [ObservableProperty]
+    public partial CategoryItemViewModel? SelectedCategory { get; private set; }
+
+    private static bool IsOfferProduct(CatalogProduct product) => product.IsOffer;
+
     /// <summary>The product area's fit.</summary>
     public FitPager<ProductTileViewModel> ProductPager { get; } = new(
-        GridFit.ForTiles(minCellWidth: 150, baseCellHeight: 76, cellAspect: 0.72, maxColumns: 6, gap: 12, maxRowHeight: 96, quantum: 96));
+        GridFit.ForTiles(preferredWidth: 150, baseHeight: 76, aspect: 0.72, maxColumns: 6, spacing: 12, minWidthFloor: 0, minHeightFloor: 96));
 
     /// <summary>The category area owns its own fit, with up to two lines.</summary>
     public FitPager<CategoryItemViewModel> CategoryPager { get; } = new(
-        GridFit.ForTiles(minCellWidth: 220, baseCellHeight: 0, cellAspect: 0.68, maxColumns: 5, gap: 14, maxRowHeight: 120, quantum: 96, maxLines: 2));
+        GridFit.ForTiles(preferredWidth: 220, baseHeight: 0, aspect: 0.68, maxColumns: 5, spacing: 14, minWidthFloor: 0, minHeightFloor: 96));
 
     /// <summary>productId to its rank among the top sellers.</summary>
     private Dictionary<string, int> _topSellerRank = new(StringComparer.Ordinal);

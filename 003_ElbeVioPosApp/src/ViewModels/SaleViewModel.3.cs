@@ -7,7 +7,6 @@ using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Core.Permissions;
-using ElbeVio.Pos.Core.Pricing;
 using ElbeVio.Pos.Core.Sales;
 using ElbeVio.Pos.Sync;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -462,14 +462,14 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     {
         // Choosing counter, takeaway or delivery releases any table first.
         ReleaseTable();
-        OrderType = SaleOrderType.CounterPickup;
+        OrderType = SaleOrderType.Counter;
     }
 
     [RelayCommand]
     private void SetTakeaway()
     {
         ReleaseTable();
-        OrderType = SaleOrderType.TakeAway;
+        OrderType = SaleOrderType.Takeaway;
     }
 
     [RelayCommand]

@@ -93,7 +93,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
             return;
         }
 
-        var choice = await _overlay.ShowAsync<DiscountChoice>(new DiscountDialogViewModel(linesTotal, HasDiscount, canRemove: false));
+        var choice = await _overlay.ShowAsync<DiscountChoice>(new DiscountDialogViewModel(linesTotal, HasDiscount));
         if (choice is null)
         {
             return;
@@ -127,7 +127,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
             return;
         }
 
-        var ok = await _overlay.ConfirmAsync("Vaciar ticket", "Se quitan todas las líneas del ticket actual.", confirmLabel: "Vaciar", danger: true, cancelLabel: "Cancelar");
+        var ok = await _overlay.ConfirmAsync("Vaciar ticket", "Se quitan todas las líneas del ticket actual.", confirmText: "Vaciar", danger: true, cancelText: "Cancelar");
         if (ok)
         {
             ResetCart();
@@ -206,7 +206,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
             "Aparcar",
             Customer?.Name,
             suggestions: ["Barra", "Terraza", "Para llevar", "Espera"],
-            multiline: false,
+            required: false,
             maxLength: 60));
         if (label is null)
         {
@@ -260,7 +260,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
             var picked = await _overlay.ShowAsync<ParkedTicket>(new ParkedTicketsDialogViewModel(_parked, _session, _overlay, nameById, _clock));
             if (picked is not null)
             {
-                await RecoverAsync(picked);
+                await RecoverParkedAsync(picked);
             }
         }
         catch (Exception ex)
@@ -292,7 +292,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         {
             ResetCart();
             // «Mesa» sin mesa vuelve a mostrador.
-            OrderType = payload.OrderType == SaleOrderType.DineIn && !forTable ? SaleOrderType.Counter : payload.OrderType;
+            OrderType = payload.OrderType == SaleOrderType.Table && !forTable ? SaleOrderType.Counter : payload.OrderType;
             _discountPercent = payload.DiscountPercent;
             _discountFixedCents = payload.DiscountFixedCents;
             Customer = payload.ToCustomer();
@@ -419,7 +419,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         {
             TpvUserId = tpvUserId,
             // Una mesa siempre es para comer en el local; sin mesa manda el tipo de servicio (v0.3.12).
-            OrderType = Table is null ? OrderType : SaleOrderType.DineIn,
+            OrderType = Table is null ? OrderType : SaleOrderType.Table,
             TableId = Table?.Id,
             Lines = Lines.Select(l => l.ToDraft()).ToList(),
             DiscountCents = DiscountCents(linesTotal),
@@ -567,9 +567,9 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         await _backup.Save(BuildBackup(draft.SaleId));
         var customerLine = HasCustomer ? "Cliente: " + Customer?.Summary + " · " + user.Name : user.Name;
         var payment = new PaymentViewModel(DestinationTitle, draft, d => _checkout.IssueLocalAsync(d), customerLine, overlay: _overlay,
-            printReceipt: _checkout.Preferences.PrintReceiptOnCharge,
-            recipient: Customer?.ToRecipientInput(), invoiceCustomers: _invoiceCustomers,
-            quickCustomer: Customer);
+            printByDefault: _checkout.Preferences.PrintReceiptOnCharge,
+            recipientPreset: Customer?.ToRecipientInput(), invoiceCustomers: _invoiceCustomers,
+            customer: Customer);
         var outcome = await _overlay.ShowAsync<PaymentOutcome>(payment);
         if (outcome is null)
         {

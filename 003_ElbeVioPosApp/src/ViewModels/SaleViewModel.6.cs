@@ -22,8 +22,8 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         ArgumentNullException.ThrowIfNull(issued);
 
         var number = issued.Sale.Invoice.Number;
-        var document = issued.Sale.Invoice.Type == InvoiceType.Invoice ? "Factura" : "Ticket";
-        var emitted = issued.Sale.Invoice.Type == InvoiceType.Invoice ? "emitida" : "emitido";
+        var document = issued.Sale.Invoice.Type == InvoiceType.F1 ? "Factura" : "Ticket";
+        var emitted = issued.Sale.Invoice.Type == InvoiceType.F1 ? "emitida" : "emitido";
         // The sale id is stored before any printing, so Reprint is available even when this print
         // fails.
         _lastSaleId = issued.Sale.SaleId;
@@ -41,7 +41,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         {
             // The connection state is read once at issue time; the notice does not update if the
             // connection changes afterwards.
-            var connected = _sync.Current.Connection == ConnectionState.Connected;
+            var connected = _sync.Current.Connection == ConnectionState.Online;
             KitchenNoticeIsWarning = !connected;
             KitchenNotice = connected
                 ? "Enviado a cocina"
@@ -76,7 +76,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
                 return;
             }
 
-            var printed = await _checkout.PrintSaleAsync(issued.Sale.SaleId);
+            var printed = await _checkout.PrintSaleAsync(issued.Sale.SaleId, copy: false);
             if (!printed.Ok)
             {
                 BannerIsWarning = true;
@@ -108,9 +108,9 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         IsPrinting = true;
         try
         {
-            // Tras una venta impresa sin avisos, reimprimir abre también el cajón;
-            // con un aviso o una venta sin imprimir, no lo abre.
-            var result = await _checkout.PrintSaleAsync(_lastSaleId, openDrawer: !BannerIsWarning && !BannerIsNotPrinted);
+            // Tras una venta impresa sin avisos, reimprimir va como original y abre también el cajón;
+            // con un aviso o una venta sin imprimir va como copia y no lo abre.
+            var result = await _checkout.PrintSaleAsync(_lastSaleId, copy: BannerIsWarning || BannerIsNotPrinted);
             // Any reprint attempt, successful or not, ends the "not printed" state; a failure is
             // shown through BannerIsWarning instead.
             BannerIsNotPrinted = false;
@@ -495,25 +495,25 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     /// </summary>
     public GridFitSpec ProductGridSpec => GridFit.ForTiles(
         TileMinWidth, TileBaseHeight, TileAspect, TileMaxColumns, ProductSpacing,
-        bottomReserve: 96, minimumHeight: ShowImages ? 96 : 72, minimumColumns: 1,
-        cellMinAspect: 0.72, cellMaxAspect: 1.25);
+        minWidthFloor: 0, minHeightFloor: ShowImages ? 96 : 72, minColumns: 1,
+        shrink: 0.72, maxStretch: 1.25) with { PagerHeight = 96 };
 
     /// <summary>
     /// Paginación de la cuadrícula de categorías (nivel 1).
     /// </summary>
     public GridFitSpec CategoryGridSpec => GridFit.ForTiles(
-        CategoryTileMinWidth, minHeight: 0, CategoryTileAspect, CategoryTileMaxColumns, CategorySpacing,
-        bottomReserve: 120, minimumHeight: ShowImages ? 96 : 72, minimumColumns: 2,
-        cellMinAspect: 0.72, cellMaxAspect: 1.25);
+        CategoryTileMinWidth, 0, CategoryTileAspect, CategoryTileMaxColumns, CategorySpacing,
+        minWidthFloor: 0, minHeightFloor: ShowImages ? 96 : 72, minColumns: 2,
+        shrink: 0.72, maxStretch: 1.25) with { PagerHeight = 120 };
 
     private void InitPaging()
     {
         ProductPager.SetSpec(ProductGridSpec);
         CategoryPager.SetSpec(CategoryGridSpec);
         // Each search term and category has its own page key, so the pager can go back to the page
-        // it was on. Search results change without animation because they update while typing.
-        Products.CollectionChanged += (_, _) => ProductPager.Show(Products, ProductPageKey(), animate: !HasSearch);
-        CategoryTiles.CollectionChanged += (_, _) => CategoryPager.Show(CategoryTiles, "home", animate: true);
+        // it was on.
+        Products.CollectionChanged += (_, _) => ProductPager.Show(Products, ProductPageKey());
+        CategoryTiles.CollectionChanged += (_, _) => CategoryPager.Show(CategoryTiles, "home");
         // Las tarjetas visibles se vuelven a decorar cada vez que cambia la página.
         ProductPager.Items.CollectionChanged += (_, _) => DecorateTiles(ProductPager.Items);
     }
@@ -632,9 +632,9 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         // A missing stock record passes a null quantity, and StockRules decides what that means.
         switch (StockRules.Decide(stock?.StockQuantity, tile.QuantityInTicket, fresh))
         {
-            case StockDecision.AddSilently:
+            case StockDecision.Allow:
                 return true;
-            case StockDecision.AddWithInfo:
+            case StockDecision.Warn:
                 var dato = _stock.Current.ProductsFetchedAt is { } t
                     ? " (dato de las " + DisplayText.Time(t) + ")"
                     : string.Empty;
@@ -650,9 +650,9 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
                 return await _overlay.ConfirmAsync(
                     "Sin stock",
                     $"Quedan {disponibles} de «{tile.Name}»{enTicket}: ¿vender igualmente?",
-                    acceptLabel: "Vender igualmente",
+                    confirmText: "Vender igualmente",
                     danger: false,
-                    cancelLabel: "Cancelar");
+                    cancelText: "Cancelar");
         }
     }
 

@@ -1,5 +1,4 @@
 using ElbeVio.Pos.App.Services;
-using ElbeVio.Pos.App.ValueConverters;
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Core.Sales;
@@ -179,7 +178,7 @@ public sealed partial class SaleViewModel
 
         Table = table;
         Guests = guests ?? account?.Guests;
-        OrderType = SaleOrderType.DineIn;
+        OrderType = SaleOrderType.Table;
         // A closed account is never loaded. The table is still assigned, so new lines go to it as
         // a fresh order.
         Account = account is { IsOpen: true } ? account : null;
@@ -216,6 +215,13 @@ public sealed partial class SaleViewModel
     [RelayCommand(CanExecute = nameof(CanSend))]
     private async Task SendToKitchenAsync()
     {
+        // Sin conexión no se puede mandar: lo nuevo se aparca en la mesa en este TPV.
+        if (!IsOnline && Table is not null)
+        {
+            await ParkAtTableAsync();
+            return;
+        }
+
         // The title is read before sending because a successful send clears the table context.
         // After that, DestinationTitle would no longer name this table.
         string destino = DestinationTitle;
@@ -256,28 +262,55 @@ public sealed partial class SaleViewModel
             _roundRequestId = null;
         }
 
-        // Without a loaded account, the table's account is fetched by table id. This line requires
-        // Table to be set whenever there is no Account.
-        OpenOrder before = Account ?? await _tables.AccountForTableAsync(Table!.Id);
-        RoundRequest request = Round(before, sendToKitchen);
+        // Without a loaded account, the table's open account comes from the last snapshot; with
+        // none, the round opens a new account on the table.
+        OpenOrder? before = Account ?? (Table is { } mesa ? _tables.Current?.ForTable(mesa.Id) : null);
+        var lines = Lines.Select(l => l.ToAccountLine()).ToList();
         // The id is reused while the composition stays the same. A retry after a network error or
         // conflict then carries the same id, so the server can recognise a round it may already
-        // have applied and not add it twice. Only ClearTableContext, after a successful send,
-        // drops it.
-        _roundRequestId ??= IdFactory.New();
+        // have applied and not add it twice. Only a successful send drops it.
+        _roundRequestId ??= PosIds.New();
         _roundRequestKey = roundKey;
         IsSending = true;
 
         try
         {
-            OpenOrder closed = await _tables.SendAsync(_roundRequestId, request);
-            Account = closed.IsOpen ? closed : null;
-            // ClearTableContext also clears _roundRequestId and _roundRequestKey. That way the
-            // next round starts with a fresh idempotency id rather than replaying this one.
-            ClearTableContext();
-            return (closed, request.Round);
+            OpenOrder sent;
+            int? round;
+            if (before is null)
+            {
+                OpenAccountResponse opened = await _tables.OpenAsync(new OpenAccountRequest
+                {
+                    TpvUserId = _session.RequireUser().Id,
+                    ClientRequestId = _roundRequestId,
+                    OrderType = SaleOrderType.Table,
+                    TableId = Table?.Id,
+                    Guests = Guests,
+                    Lines = lines,
+                    SendToKitchen = sendToKitchen,
+                });
+                (sent, round) = (opened.Account, opened.Round);
+            }
+            else
+            {
+                AddRoundResponse added = await _tables.AddRoundAsync(before.Id, new AddRoundRequest
+                {
+                    TpvUserId = _session.RequireUser().Id,
+                    ExpectedVersion = before.Version,
+                    ClientRequestId = _roundRequestId,
+                    Lines = lines,
+                    SendToKitchen = sendToKitchen,
+                });
+                (sent, round) = (added.Account, added.Round);
+            }
+
+            Account = sent.IsOpen ? sent : null;
+            // The next round starts with a fresh idempotency id rather than replaying this one.
+            _roundRequestId = null;
+            _roundRequestKey = null;
+            return (sent, round);
         }
-        catch (PosApiException ex) when (ex.Code == "ORDER_CONFLICT")
+        catch (PosApiException ex) when (ex.Code == "ORDER_CONFLICT" && before is not null)
         {
             await ShowConflictAsync(before, ex, "No se ha añadido nada: repasa lo de la mesa y vuelve a mandar la ronda desde el ticket.");
             return null;
@@ -365,6 +398,8 @@ public sealed partial class SaleViewModel
                 return;
             }
             account = sent.Value.cuenta;
+            // Lo nuevo ya está en la cuenta: si se cancela el cobro no debe volver a mandarse.
+            Lines.Clear();
         }
         else
         {
@@ -396,8 +431,8 @@ public sealed partial class SaleViewModel
             "El total ha cambiado",
             $"La cuenta suma {Money.FromCents(due).ToDisplayString()} (en pantalla había {Money.FromCents(expected).ToDisplayString()}): otro puesto la ha modificado. ¿Cobrar {Money.FromCents(due).ToDisplayString()}?",
             "Cobrar",
-            destructive: false,
-            cancel: "Cancelar"))
+            danger: false,
+            cancelText: "Cancelar"))
         {
             return;
         }
@@ -425,21 +460,28 @@ public sealed partial class SaleViewModel
     /// </summary>
     private async Task RemoveAccountLineAsync(AccountLineViewModel lineVm, int? quantity)
     {
-        TableSpot? table = Table;
-        if (table is null)
+        OpenOrder? account = Account;
+        if (account is null)
         {
             return;
         }
 
         try
         {
-            await _tables.RemoveLineAsync(table.Id, lineVm.Line.Id, quantity, _session.RequireUser().Id);
+            RemoveLineResponse removed = await _tables.RemoveLineAsync(account.Id, lineVm.Line.Id, new RemoveLineRequest
+            {
+                TpvUserId = _session.RequireUser().Id,
+                ExpectedVersion = account.Version,
+                ClientRequestId = PosIds.New(),
+                Quantity = quantity,
+            });
             _overlay.Toast("Quitado de la cuenta", ToastKind.Success);
-            await _tables.RefreshAsync();
-            TableSpot? refreshed = _tables.Current?.Find(table.Id);
-            // After removing the line, the account is reread only if the refreshed table still has
-            // points. Otherwise it is unloaded.
-            Account = refreshed?.FreePoints > 0 ? await _tables.GetAsync(refreshed.AccountOrderId!) : null;
+            // The server's copy replaces the one on screen; a closed account is unloaded.
+            ReplaceIfLoaded(removed.Account);
+        }
+        catch (PosApiException ex) when (ex.Code == "ORDER_CONFLICT")
+        {
+            await ShowConflictAsync(account, ex, "No se ha quitado. Repasa la cuenta y vuelve a intentarlo.");
         }
         catch (PosApiException ex)
         {
@@ -460,10 +502,10 @@ public sealed partial class SaleViewModel
             "Pase de " + line.Name,
             "Los segundos y los postres esperan en cocina hasta que se marchan.",
             [
-                new ChoiceOption("0", "Sale ya", "Bebidas, raciones para compartir…", ChoiceKind.Neutral, Selected: line.Course is null),
-                new ChoiceOption("1", Courses.Plural(1), Selected: line.Course == 1),
-                new ChoiceOption("2", Courses.Plural(2), Selected: line.Course == 2),
-                new ChoiceOption("3", Courses.Plural(3), Selected: line.Course == 3),
+                new ChoiceOption("0", "Sale ya", "Bebidas, raciones para compartir…", ChoiceKind.Neutral, IsSelected: line.Course is null),
+                new ChoiceOption("1", Courses.Plural(1), IsSelected: line.Course == 1),
+                new ChoiceOption("2", Courses.Plural(2), IsSelected: line.Course == 2),
+                new ChoiceOption("3", Courses.Plural(3), IsSelected: line.Course == 3),
             ],
             "Cancelar"));
 
@@ -541,7 +583,7 @@ public sealed partial class SaleViewModel
                 if (Lines.Count == 0 || await _overlay.ConfirmAsync(
                     "Cerrar la cuenta en pantalla",
                     "Las " + ItemsText + " nuevas se quedan en el ticket como mostrador.",
-                    "Cerrar", destructive: false, cancel: "Cancelar"))
+                    "Cerrar", danger: false, cancelText: "Cancelar"))
                 {
                     ReleaseTable();
                     OrderType = SaleOrderType.Counter;
@@ -624,8 +666,8 @@ public sealed partial class SaleViewModel
             "Juntar mesas",
             $"La {AccountText.TableTitle(target.Name).ToLowerInvariant()} tiene cuenta abierta ({Money.FromCents(occupied.TotalCents - occupied.PaidCents).ToDisplayString()}). Las dos cuentas se juntan en una.",
             "Juntar",
-            destructive: false,
-            cancel: "Cancelar"))
+            danger: false,
+            cancelText: "Cancelar"))
         {
             return null;
         }
@@ -668,19 +710,30 @@ public sealed partial class SaleViewModel
 
         try
         {
-            // The account is reread just before printing, so the pre-bill shows the server's
-            // current lines and not the copy on screen.
-            OpenOrder fresh = await _tables.GetAsync(account.Id);
-            await _printer.PrintAsync(_printService.BuildPreBill(fresh));
-            _overlay.Toast("Cuenta impresa", ToastKind.Success);
+            // The server computes the pre-bill from its current lines, not from the copy on screen.
+            PreBillResponse response = await _tables.PreBillAsync(account.Id, new PreBillRequest
+            {
+                TpvUserId = _session.RequireUser().Id,
+                ExpectedVersion = account.Version,
+            });
+            ReplaceIfLoaded(response.Account);
+            PrintResult printed = await _checkout.PrintPreBillAsync(response.Bill);
+            if (printed.Ok)
+            {
+                _overlay.Toast("Cuenta impresa", ToastKind.Success);
+            }
+            else
+            {
+                await _overlay.AlertAsync("No se ha podido imprimir", printed.Error);
+            }
+        }
+        catch (PosApiException ex) when (ex.Code == "ORDER_CONFLICT")
+        {
+            await ShowConflictAsync(account, ex, "No se ha impreso la cuenta. Repasa la cuenta y vuelve a intentarlo.");
         }
         catch (PosApiException ex)
         {
             await _overlay.AlertAsync("No se ha podido imprimir", AccountText.Error(ex));
-        }
-        catch (PrinterException ex)
-        {
-            await _overlay.AlertAsync("No se ha podido imprimir", ex.Message);
         }
     }
 
@@ -692,7 +745,7 @@ public sealed partial class SaleViewModel
         string? picked = await _overlay.ShowAsync<string>(new ChoiceDialogViewModel(
             "Comensales",
             AccountText.TableTitle(account.TableName),
-            Enumerable.Range(1, 8).Select(n => new ChoiceOption(n.ToString(CultureInfo.InvariantCulture), AccountText.Guests(n), Selected: account.Guests == n)),
+            Enumerable.Range(1, 8).Select(n => new ChoiceOption(n.ToString(CultureInfo.InvariantCulture), AccountText.Guests(n), IsSelected: account.Guests == n)),
             "Cancelar"));
 
         if (picked is not null)

@@ -6,7 +6,6 @@ using ElbeVio.Pos.App.Views;
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Core.Permissions;
 using ElbeVio.Pos.Core.Sales;
-using ElbeVio.Pos.Core.Settings;
 using ElbeVio.Pos.Data.Sales;
 using ElbeVio.Pos.Printing;
 using ElbeVio.Pos.Sync;
@@ -14,49 +13,34 @@ using Microsoft.Extensions.Logging;
 
 namespace ElbeVio.Pos.App.ViewModels;
 
-public sealed partial class SaleViewModel(
-    ICatalogService catalogService,
-    PosSession session,
-    IOverlayService overlay,
-    CheckoutService checkout,
-    TimeProvider clock,
-    ParkedTickets parked,
-    ISyncStatus sync,
-    ITableAccountsService tables,
-    INavigationService navigation,
-    PinLockout lockout,
-    CartBackupService backup,
-    ICustomerDirectory customers,
-    OrderActionsFlow actions,
-    ILogger<SaleViewModel> log,
-    InvoiceCustomerService invoiceCustomers) : ViewModelBase, INavigationAware, ISectionPage
+public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISectionPage
 {
     private string? _roundRequestId;
     private string? _roundRequestKey;
     private CatalogImageCache? _images;
     private PosPreferences? _catalogPrefs;
-    private readonly ICatalogService _catalogService = catalogService;
-    private readonly PosSession _session = session;
-    private readonly IOverlayService _overlay = overlay;
-    private readonly CheckoutService _checkout = checkout;
-    private readonly TimeProvider _clock = clock;
-    private readonly ParkedTickets _parked = parked;
-    private readonly ISyncStatus _sync = sync;
-    private readonly ITableAccountsService _tables = tables;
-    private readonly INavigationService _navigation = navigation;
-    private readonly PinLockout _lockout = lockout;
-    private readonly CartBackupService _backup = backup;
-    private readonly ICustomerDirectory _customers = customers;
-    private readonly OrderActionsFlow _actions = actions;
-    private readonly ILogger<SaleViewModel> _log = log;
-    private readonly InvoiceCustomerService _invoiceCustomers = invoiceCustomers;
+    private readonly ICatalogService _catalogService;
+    private readonly PosSession _session;
+    private readonly IOverlayService _overlay;
+    private readonly CheckoutService _checkout;
+    private readonly TimeProvider _clock;
+    private readonly ParkedTickets _parked;
+    private readonly ISyncStatus _sync;
+    private readonly ITableAccountsService _tables;
+    private readonly INavigationService _navigation;
+    private readonly PinLockout _lockout;
+    private readonly CartBackupService _backup;
+    private readonly ICustomerDirectory _customers;
+    private readonly OrderActionsFlow _actions;
+    private readonly ILogger<SaleViewModel> _log;
+    private readonly InvoiceCustomerService _invoiceCustomers;
     private CatalogResponse? _catalog;
     private int? _discountPercent;
     private long _discountFixedCents;
     private string? _lastSaleId;
     private DateTimeOffset? _startedAt;
     private SaleOrderType _orderType = SaleOrderType.Counter;
-    private DisplaySettings _display = new();
+    private DisplaySettings? _display;
     private const double ProductSpacing = 12;
     private const double CategorySpacing = 14;
     public const int TopSellersMax = 24;
@@ -99,10 +83,10 @@ public sealed partial class SaleViewModel(
         : null;
 
     /// <summary>
-    /// Removing lines already sent to the kitchen is limited to Manager and Admin roles. With no
+    /// Removing lines already sent to the kitchen is limited to the Manager role. With no
     /// current user, it is false.
     /// </summary>
-    public bool CanRemoveSentLines => _session.CurrentUser?.Role is TpvRole.Manager or TpvRole.Admin;
+    public bool CanRemoveSentLines => _session.CurrentUser?.Role is TpvRole.Manager;
 
     [ObservableProperty]
     public partial AccountLineViewModel? SelectedAccountLine { get; private set; }

@@ -1233,3 +1233,22 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
 
     partial void OnQrModuleChanged(int value) => RefreshPreview();
 }
+
+/// <summary>Las páginas de Ajustes.</summary>
+public enum SettingsPage
+{
+    Printer,
+    Display,
+    Catalog,
+    Device,
+    About,
+}
+
+/// <summary>El paso del asistente tras una prueba de impresión.</summary>
+public enum PrinterWizardStep
+{
+    None,
+    Ask,
+    Suggest,
+    Exhausted,
+}

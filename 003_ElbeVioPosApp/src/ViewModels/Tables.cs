@@ -10,6 +10,25 @@ using ElbeVio.Pos.Sync;
 
 namespace ElbeVio.Pos.App.ViewModels;
 
+/// <summary>The state of a table on the floor.</summary>
+public enum TableState
+{
+    Free,
+    Occupied,
+    BillRequested,
+    PendingSend,
+}
+
+/// <summary>A tile placed on the floor plan by its position and size in the room.</summary>
+public interface IFloorItem
+{
+    double X { get; }
+    double Y { get; }
+    double Width { get; }
+    double Height { get; }
+    bool IsRound { get; }
+}
+
 public sealed partial class TableTileViewModel : ObservableObject, IFloorItem
 {
     /// <summary>

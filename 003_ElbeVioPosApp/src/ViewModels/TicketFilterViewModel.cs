@@ -35,3 +35,13 @@ public sealed partial class TicketFilterViewModel: ObservableObject
     [RelayCommand]
     private void Apply() => _apply(Filter);
 }
+
+/// <summary>Filtro de la lista de tickets de este TPV.</summary>
+public enum TicketStatusFilter
+{
+    All,
+    Charged,
+    Refunded,
+    PendingSync,
+    Rejected,
+}

@@ -52,3 +52,24 @@ public sealed partial class VenueFilterViewModel: ObservableObject
     [RelayCommand]
     private void Apply() => _apply(this);
 }
+
+/// <summary>Filtro por estado del historial del restaurante.</summary>
+public enum VenueStatusFilter
+{
+    All,
+    Paid,
+    Unpaid,
+    Cancelled,
+    Invoiced,
+}
+
+/// <summary>Filtro por canal del historial del restaurante.</summary>
+public enum VenueChannelFilter
+{
+    All,
+    Tpv,
+    Comandero,
+    Online,
+    Delivery,
+    WhatsApp,
+}

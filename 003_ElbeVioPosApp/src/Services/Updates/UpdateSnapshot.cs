@@ -25,3 +25,15 @@ public sealed record UpdateSnapshot(
         false,
         null);
 }
+
+/// <summary>Where the update cycle stands.</summary>
+public enum UpdatePhase
+{
+    Idle,
+    Unavailable,
+    Checking,
+    UpToDate,
+    Downloading,
+    Ready,
+    Failed,
+}
