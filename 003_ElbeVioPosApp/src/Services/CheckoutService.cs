@@ -85,7 +85,7 @@ public sealed class CheckoutService
     /// persona usuaria con sesión. Precondición: la persona usuaria tiene el permiso y el
     /// servidor tiene subida la configuración (secuencia y sello).
     /// </summary>
-    public async Task<TicketInvoiceResult> InvoiceTicketAsync(
+    public async Task<TicketInvoiceResult?> InvoiceTicketAsync(
         string ticketSaleId,
         InvoiceRecipient recipient,
         string? performedBy = null,
@@ -104,9 +104,8 @@ public sealed class CheckoutService
         catch (PosException ex)
         {
             await overlay.AlertAsync("No se ha podido facturar el ticket", ex.Message).ConfigureAwait(true);
-            // Failures are returned as a Failed outcome with the message rather than rethrown,
-            // after the alert has already been shown.
-            return new TicketInvoiceResult(TicketInvoiceOutcome.Failed, null, ex.Message);
+            // Failures return null rather than rethrowing, after the alert has already been shown.
+            return null;
         }
     }
 
@@ -206,14 +205,14 @@ public sealed class CheckoutService
     /// </summary>
     public async Task<bool> AskToOpenCashAsync(string message)
     {
-        if (!session.Can(TpvAction.CashOpen))
+        if (!session.Can(TpvAction.OpenSession))
         {
-            await overlay.AlertAsync("No hay caja abierta", $"{message} {UserText.MissingPermission(TpvAction.CashOpen)}")
+            await overlay.AlertAsync("No hay caja abierta", $"{message} {UserText.MissingPermission(TpvAction.OpenSession)}")
                 .ConfigureAwait(true);
             return false;
         }
 
-        if (!await overlay.ConfirmAsync("No hay caja abierta", message, "Abrir caja", isDestructive: false).ConfigureAwait(true))
+        if (!await overlay.ConfirmAsync("No hay caja abierta", message, "Abrir caja", danger: false).ConfigureAwait(true))
         {
             return false;
         }
@@ -233,7 +232,7 @@ public sealed class CheckoutService
             "Efectivo con el que empieza el cajón (fondo de cambio).",
             "Abrir caja",
             quickAmounts: OpeningQuickAmounts,
-            confirmCount: previous => overlay.ShowAsync(new CashCountDialogViewModel(
+            countCash: previous => overlay.ShowAsync(new CashCountDialogViewModel(
                 "Contar el fondo de caja",
                 previous)));
         // A null result means the dialog was cancelled, and then no cash session is opened.
@@ -302,9 +301,9 @@ public sealed class CheckoutService
     public async Task<PaymentOutcome?> ChargeServerAccountAsync(OpenOrder order, string title, string subtitle)
     {
         ArgumentNullException.ThrowIfNull(order);
-        if (!session.Can(TpvAction.PosCharge))
+        if (!session.Can(TpvAction.MarkPaid))
         {
-            await overlay.AlertAsync("Cobrar cuenta", UserText.MissingPermission(TpvAction.PosCharge)).ConfigureAwait(true);
+            await overlay.AlertAsync("Cobrar cuenta", UserText.MissingPermission(TpvAction.MarkPaid)).ConfigureAwait(true);
             return null;
         }
 
@@ -335,7 +334,7 @@ public sealed class CheckoutService
             {
                 throw Unexpected(ex, d.SaleId);
             }
-        }, subtitle, order.PaidCents, overlay, preferences.PrintReceiptOnCharge, customers: invoiceCustomers, invoiceCustomer: TicketCustomer.From(order));
+        }, subtitle, order.PaidCents, overlay, preferences.PrintReceiptOnCharge, invoiceCustomers: invoiceCustomers, customer: TicketCustomer.From(order));
 
         var outcome = await overlay.ShowAsync(dialog).ConfigureAwait(true);
         // Sync is only started when something was charged; a cancelled dialog returns null and

@@ -130,7 +130,7 @@ public sealed class GlobalExceptionHandler
         try
         {
             var task = _events.WriteAsync(
-                fatal ? EventLevel.Error : EventLevel.Warning,
+                fatal ? EventLevel.Error : EventLevel.Warn,
                 "UNHANDLED_EXCEPTION",
                 $"[{source}] {exception.GetType().Name}: {exception.Message}");
             // Wait returns false on timeout and throws if the write faulted; the catch below

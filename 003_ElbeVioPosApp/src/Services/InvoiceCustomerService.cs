@@ -23,8 +23,8 @@ public sealed class InvoiceCustomerService
         _overlay = overlay;
     }
 
-    /// <summary>El servidor contesta ahora mismo (<c>ConnectionState.Connected</c>).</summary>
-    public bool IsOnline => _sync.Current.Connection == ConnectionState.Connected;
+    /// <summary>El servidor contesta ahora mismo (<c>ConnectionState.Online</c>).</summary>
+    public bool IsOnline => _sync.Current.Connection == ConnectionState.Online;
 
     /// <summary>
     /// Las opciones del diálogo del receptor para el empleado en curso, con los datos

@@ -120,7 +120,7 @@ public sealed class OrderActionsFlow
         // A paid order also moves cash out of the till, so the authorizer must be allowed to
         // register cash movements as well as to refund.
         var required = order.IsPaid
-            ? new[] { TpvAction.RefundOrder, TpvAction.RegisterCashMovements }
+            ? new[] { TpvAction.RefundOrder, TpvAction.OpenSession }
             : new TpvAction[] { TpvAction.RefundOrder };
         var actor = await AuthorizeAsync(required, title, order.IsPaid
             ? "Devolver un pedido cobrado emite un abono en el servidor."
@@ -139,7 +139,7 @@ public sealed class OrderActionsFlow
             order.IsPaid
                 ? new[] { "Error al cobrar", "Devolución del cliente", "Pedido duplicado", "Producto en mal estado" }
                 : new[] { "El cliente se ha ido", "Pedido duplicado", "Error al pedir", "Lo pide el cliente" },
-            requireReason: true, maxReasonLength: 200)).ConfigureAwait(true);
+            required: true, maxLength: 200)).ConfigureAwait(true);
         if (reason == null)
         {
             return null;
@@ -235,7 +235,7 @@ public sealed class OrderActionsFlow
 
         // A line refund always asks for cash-movement rights too, because part of it may be paid
         // back in cash.
-        var actor = await AuthorizeAsync(new[] { TpvAction.RefundOrder, TpvAction.RegisterCashMovements },
+        var actor = await AuthorizeAsync(new[] { TpvAction.RefundOrder, TpvAction.OpenSession },
             title, "Abonar una línea cobrada emite un abono en el servidor.").ConfigureAwait(true);
         if (actor == null)
         {
@@ -248,7 +248,7 @@ public sealed class OrderActionsFlow
                 : $"Se {(quantity == 1 ? "abona 1 unidad" : $"abonan {quantity} unidades")} de {lineQuantity} con su parte del descuento (rectificativa del servidor). Motivo (queda registrado):",
             "Abonar línea", null,
             new[] { "Producto en mal estado", "Error al cobrar", "El cliente no lo quiere", "Tarda demasiado" },
-            requireReason: true, maxReasonLength: 200)).ConfigureAwait(true);
+            required: true, maxLength: 200)).ConfigureAwait(true);
         if (reason == null)
         {
             return null;
@@ -297,7 +297,7 @@ public sealed class OrderActionsFlow
             return null;
         }
 
-        var actor = await AuthorizeAsync(new[] { TpvAction.EmitTicketInvoice }, "Factura",
+        var actor = await AuthorizeAsync(new[] { TpvAction.MarkPaid }, "Factura",
             "Emitir la factura de un pedido cobrado.").ConfigureAwait(true);
         if (actor == null)
         {

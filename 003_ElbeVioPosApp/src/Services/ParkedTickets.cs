@@ -102,7 +102,7 @@ public sealed partial class ParkedTickets : ObservableObject
         }
         // An unknown numeric order type, for example one written by a newer build, falls back to
         // TakeAway instead of failing.
-        SaleOrderType orderType = Enum.IsDefined(payload.OrderType) ? payload.OrderType : SaleOrderType.TakeAway;
+        SaleOrderType orderType = Enum.IsDefined(payload.OrderType) ? payload.OrderType : SaleOrderType.Takeaway;
         // The cleaned line list replaces the original, so callers never see null lines or null
         // modifiers.
         return payload with { OrderType = orderType, Lines = lines };

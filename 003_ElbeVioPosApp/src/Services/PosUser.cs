@@ -35,7 +35,7 @@ public sealed record PosUser(string Id, string Name, TpvRole? Role, string Avata
     {
         TpvRole.Waiter => "Camarero",
         TpvRole.Cashier => "Cajero",
-        TpvRole.BranchManager => "Encargado",
+        TpvRole.Manager => "Encargado",
         _ => "Usuario",
     };
 }

@@ -49,7 +49,7 @@ public sealed partial class CashCountDialogViewModel : DialogViewModel<CashCount
     {
         Title = title;
         ExpectedCents = expectedCents;
-        Entry = NumericEntry.ForDigits(4, allowDecimal: false);
+        Entry = NumericEntry.ForDigits(4);
         // Rows follow the euro denomination order, which keypad Submit uses to step through them;
         // rows missing from the initial count start at zero.
         Rows = CashDenominations.Euro

@@ -68,13 +68,13 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
     [ObservableProperty]
     public partial string? Error { get; private set; }
 
-    public bool CanOpen => _session.Can(TpvAction.OpenCash);
+    public bool CanOpen => _session.Can(TpvAction.OpenSession);
 
-    public bool CanClose => _session.Can(TpvAction.CloseCash);
+    public bool CanClose => _session.Can(TpvAction.CloseSession);
 
-    public bool CanMove => _session.Can(TpvAction.OpenCash) || _session.Can(TpvAction.CloseCash);
+    public bool CanMove => _session.Can(TpvAction.OpenSession) || _session.Can(TpvAction.CloseSession);
 
-    public string? OpenPermissionText => CanOpen ? null : UserText.MissingPermission(TpvAction.OpenCash);
+    public string? OpenPermissionText => CanOpen ? null : UserText.MissingPermission(TpvAction.OpenSession);
 
     public CashViewModel(
         ICashRegister cash,
@@ -196,7 +196,7 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
     {
         if (!CanOpen)
         {
-            await _overlay.AlertAsync("Abrir caja", UserText.MissingPermission(TpvAction.OpenCash));
+            await _overlay.AlertAsync("Abrir caja", UserText.MissingPermission(TpvAction.OpenSession));
 
             return;
         }
@@ -220,7 +220,7 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
     {
         if (!CanMove)
         {
-            await _overlay.AlertAsync("Movimiento de caja", UserText.MissingPermission(TpvAction.OpenCash));
+            await _overlay.AlertAsync("Movimiento de caja", UserText.MissingPermission(TpvAction.OpenSession));
 
             return;
         }
@@ -244,8 +244,8 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
             isIn
                 ? ["Cambio para el cajón", "Devolución de préstamo", "Otro ingreso"]
                 : ["Pago a proveedor", "Retirada a banco", "Compra de material", "Propinas al personal"],
-            HasLimit: true,
-            MaxLines: 500));
+            required: false,
+            maxLength: 500));
         // A null reason means the dialog was cancelled. An empty string is still passed on to be
         // stored.
         if (reason is null)
@@ -274,7 +274,7 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
     {
         if (!CanClose)
         {
-            await _overlay.AlertAsync("Cerrar caja", UserText.MissingPermission(TpvAction.CloseCash));
+            await _overlay.AlertAsync("Cerrar caja", UserText.MissingPermission(TpvAction.CloseSession));
 
             return;
         }
@@ -336,9 +336,9 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
                 "Guardar notas",
                 current,
                 ["Faltan monedas de cambio", "Descuadre por cambio mal dado", "Retirada a banco pendiente", "Incidencia con el datáfono", "Propinas repartidas"],
-                HasLimit: false,
-                MaxLines: 500)),
-            hasOpenAccounts: HasOpenAccounts ? OpenAccountsText + ": no entran en este cierre." : null);
+                required: false,
+                maxLength: 500)),
+            openAccountsWarning: HasOpenAccounts ? OpenAccountsText + ": no entran en este cierre." : null);
 
         // The dialog returns the cents taken out of the drawer, or null when cancelled. Nothing is
         // closed on cancel.
@@ -385,12 +385,12 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
             LastClose.Add(row);
         }
 
-        LastClose.Add(new SummaryRow("Efectivo contado", Money.FromCents(result.CountedCents).ToDisplayString(), Emphasis: true));
-        LastClose.Add(new SummaryRow("Descuadre", DifferenceText(result.DifferenceCents), Emphasis: true));
+        LastClose.Add(new SummaryRow("Efectivo contado", Money.FromCents(result.CountedCents).ToDisplayString(), IsStrong: true));
+        LastClose.Add(new SummaryRow("Descuadre", DifferenceText(result.DifferenceCents), IsStrong: true));
         var notes = result.Event.Close.Notes;
         if (notes is not null)
         {
-            LastClose.Add(new SummaryRow("Notas", notes, Emphasis: false));
+            LastClose.Add(new SummaryRow("Notas", notes, IsStrong: false));
         }
 
         LastCloseTitle = "Cierre Z · caja cerrada";
@@ -486,7 +486,7 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
     {
         ArgumentNullException.ThrowIfNull(z);
 
-        yield return new SummaryRow("Tickets", (z.SalesCount ?? 0).ToString(System.Globalization.CultureInfo.InvariantCulture), Emphasis: false);
+        yield return new SummaryRow("Tickets", (z.SalesCount ?? 0).ToString(System.Globalization.CultureInfo.InvariantCulture), IsStrong: false);
         // Refunds, discounts and tips rows appear only when non-zero. Tickets, payment methods and
         // cash flow rows always appear, with null shown as zero.
         if ((z.RefundCount ?? 0) > 0)
@@ -494,31 +494,31 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
             yield return new SummaryRow($"Abonos ({z.RefundCount})", Fmt(z.RefundsCents), false);
         }
 
-        yield return new SummaryRow("Efectivo", Fmt(z.CashCents), Emphasis: false);
-        yield return new SummaryRow("Tarjeta", Fmt(z.CardCents), Emphasis: false);
-        yield return new SummaryRow("Otros", Fmt(z.OtherCents), Emphasis: false);
-        yield return new SummaryRow("Total cobrado", Fmt(z.TotalSalesCents), Emphasis: true);
+        yield return new SummaryRow("Efectivo", Fmt(z.CashCents), IsStrong: false);
+        yield return new SummaryRow("Tarjeta", Fmt(z.CardCents), IsStrong: false);
+        yield return new SummaryRow("Otros", Fmt(z.OtherCents), IsStrong: false);
+        yield return new SummaryRow("Total cobrado", Fmt(z.TotalSalesCents), IsStrong: true);
         if ((z.DiscountsCents ?? 0) != 0)
         {
-            yield return new SummaryRow("Descuentos", Fmt(z.DiscountsCents), Emphasis: false);
+            yield return new SummaryRow("Descuentos", Fmt(z.DiscountsCents), IsStrong: false);
         }
 
         if ((z.TipsCents ?? 0) != 0)
         {
-            yield return new SummaryRow("Propinas", Fmt(z.TipsCents), Emphasis: false);
+            yield return new SummaryRow("Propinas", Fmt(z.TipsCents), IsStrong: false);
         }
 
-        yield return new SummaryRow("Fondo inicial", Fmt(z.OpeningCashCents), Emphasis: false);
-        yield return new SummaryRow("Entradas", Fmt(z.MovementsInCents), Emphasis: false);
+        yield return new SummaryRow("Fondo inicial", Fmt(z.OpeningCashCents), IsStrong: false);
+        yield return new SummaryRow("Entradas", Fmt(z.MovementsInCents), IsStrong: false);
         // Outflows are stored as a positive amount and shown with a minus. Zero is shown without a
         // sign.
-        yield return new SummaryRow("Salidas", (z.MovementsOutCents ?? 0) == 0 ? Fmt(0) : "−" + Fmt(z.MovementsOutCents), Emphasis: false);
-        yield return new SummaryRow("Efectivo esperado en caja", Fmt(z.ExpectedCashCents), Emphasis: true);
+        yield return new SummaryRow("Salidas", (z.MovementsOutCents ?? 0) == 0 ? Fmt(0) : "−" + Fmt(z.MovementsOutCents), IsStrong: false);
+        yield return new SummaryRow("Efectivo esperado en caja", Fmt(z.ExpectedCashCents), IsStrong: true);
         // The invoice range is shown only when a first invoice exists. The last number is taken as
         // it is.
         if (z.FirstInvoiceNumber is not null)
         {
-            yield return new SummaryRow("Facturas", z.FirstInvoiceNumber + " – " + z.LastInvoiceNumber, Emphasis: false);
+            yield return new SummaryRow("Facturas", z.FirstInvoiceNumber + " – " + z.LastInvoiceNumber, IsStrong: false);
         }
     }
 
@@ -639,7 +639,7 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
                 movement.Reason,
                 $"{(inward ? "Entrada" : "Salida")} · {movement.At.ToString("HH:mm", SpanishDates)} · {names.GetValueOrDefault(movement.TpvUserId, "otro usuario")}",
                 (inward ? "+" : "−") + Money.FromCents(movement.AmountCents).ToDisplayString(),
-                inward)));
+                inward, false)));
         }
 
         // Un abono en efectivo sale de la caja: es un movimiento más.
@@ -661,7 +661,7 @@ public sealed partial class CashViewModel : ViewModelBase, INavigationAware, ISe
                 "Devolución en efectivo · abono " + stored.InvoiceNumber,
                 "Abono · " + stored.IssuedAt.ToString("HH:mm", SpanishDates) + " · " + names.GetValueOrDefault(sale.TpvUserId, "otro usuario"),
                 "−" + Money.FromCents(cash).ToDisplayString(),
-                Inward: false, Detail: true)));
+                IsIn: false, IsRefund: true)));
         }
 
         // The sort runs over both sources together, so a refund is shown between the movements

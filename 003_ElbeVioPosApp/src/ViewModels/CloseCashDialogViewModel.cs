@@ -35,7 +35,7 @@ public sealed partial class CloseCashDialogViewModel : DialogViewModel<long?>, I
         // A preview without an expected cash figure is treated as zero expected, so the difference
         // then equals the whole counted amount.
         ExpectedCents = preview.ExpectedCashCents ?? 0L;
-        Counted = ElbeVio.Pos.Core.NumericEntry.ForMoney();
+        Counted = NumericEntry.ForMoney();
         Counted.Changed += (_, _) =>
         {
             // Any keypad edit, including the programmatic SetCents from CountedIsExpected or a

@@ -215,8 +215,8 @@ public sealed partial class CustomerDialogViewModel : DialogViewModel<CustomerDi
             return;
         }
 
-        // DineIn is never kept. It becomes Counter, and the options are reselected to match.
-        OrderType = type == SaleOrderType.DineIn ? SaleOrderType.Counter : type;
+        // Table is never kept. It becomes Counter, and the options are reselected to match.
+        OrderType = type == SaleOrderType.Table ? SaleOrderType.Counter : type;
         foreach (OrderTypeOptionViewModel option in OrderTypes)
         {
             option.IsSelected = option.Type == OrderType;
@@ -485,12 +485,12 @@ public sealed partial class CustomerDialogViewModel : DialogViewModel<CustomerDi
         {
             List<DeliveryIssue> issues = DeliveryDetails
                 .Validate(Name, Phone, Delivery)
-                .Where(i => RequirePostalCode || i.Field is not (DeliveryField.PostalCode or DeliveryField.City))
+                .Where(i => RequirePostalCode || i.Field is not (DeliveryField.PostalCode or DeliveryField.Place))
                 .ToList();
             NameError = issues.FirstOrDefault(i => i.Field == DeliveryField.Name)?.Message;
             PhoneError = issues.FirstOrDefault(i => i.Field == DeliveryField.Phone)?.Message;
             AddressError = issues.FirstOrDefault(i => i.Field == DeliveryField.Address)?.Message;
-            PlaceError = issues.FirstOrDefault(i => i.Field is DeliveryField.PostalCode or DeliveryField.City)?.Message;
+            PlaceError = issues.FirstOrDefault(i => i.Field is DeliveryField.PostalCode or DeliveryField.Place)?.Message;
 
             if (issues.Count > 0)
             {

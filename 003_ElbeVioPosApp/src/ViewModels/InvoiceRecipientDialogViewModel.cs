@@ -51,6 +51,28 @@ public sealed partial class InvoiceRecipientDialogViewModel : DialogViewModel<In
         Results = [];
     }
 
+    /// <summary>
+    /// The dialog with the caller's own texts, pre-filled with <paramref name="preset"/> (the
+    /// ticket's fiscal data, when it has them).
+    /// </summary>
+    public InvoiceRecipientDialogViewModel(string title, string subtitle, string confirmText,
+        RecipientInput? preset, InvoiceCustomerOptions? customers)
+        : this(customers)
+    {
+        Title = title;
+        Subtitle = subtitle;
+        ConfirmText = confirmText;
+        if (preset is not null)
+        {
+            Nif = preset.Nif ?? string.Empty;
+            Name = preset.Name ?? string.Empty;
+            Address = preset.Address ?? string.Empty;
+            PostalCode = preset.PostalCode ?? string.Empty;
+            City = preset.City ?? string.Empty;
+            Country = preset.Country;
+        }
+    }
+
     /// <inheritdoc />
     public override string Title { get; }
 
@@ -242,7 +264,7 @@ public sealed partial class InvoiceRecipientDialogViewModel : DialogViewModel<In
     /// <summary>Country the invoice is sent to.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(SaveAction), nameof(CanSaveAsCustomer), nameof(SaveAsCustomerText))]
-    private string _country = InvoiceRecipient.DefaultCountry;
+    private string _country = RecipientInput.DefaultCountry;
 
     /// <summary>The ficha the ticket ends up linked to, when there is one.</summary>
     public TicketCustomer? SavedCustomer { get; private set; }
@@ -286,7 +308,7 @@ public sealed partial class InvoiceRecipientDialogViewModel : DialogViewModel<In
             {
                 TaxIdKind.Cif => "CIF válido",
                 TaxIdKind.Nie => "NIE válido",
-                TaxIdKind.VatId => "NIF-IVA de " + result.Country,
+                TaxIdKind.NifIva => "NIF-IVA de " + result.Country,
                 _ => "NIF válido"
             };
         }

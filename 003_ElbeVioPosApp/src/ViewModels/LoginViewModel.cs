@@ -35,7 +35,7 @@ public sealed partial class LoginViewModel : ViewModelBase, INavigationAware, ID
         _lockout = lockout;
         _clock = clock;
         _ui = ui;
-        Pin = NumericEntry.ForDigits(6, readOnly: true);
+        Pin = NumericEntry.ForDigits(6, masked: true);
         // Any edit clears the previous error and re-evaluates submit, because CanSubmit depends on
         // the PIN format.
         Pin.Changed += (_, _) =>

@@ -42,7 +42,7 @@ public sealed partial class PairingViewModel : ViewModelBase, IKeypadHost
         _server = server;
         _catalog = catalog;
         _lockout = lockout;
-        Code = NumericEntry.ForDigits(maxLength: 6, obscure: false);
+        Code = NumericEntry.ForDigits(maxLength: 6, masked: false);
         Code.Changed += (_, _) =>
         {
             Error = null;
@@ -59,7 +59,7 @@ public sealed partial class PairingViewModel : ViewModelBase, IKeypadHost
                 PairCommand.Execute(null);
         };
 
-        ManagerPin = NumericEntry.ForDigits(maxLength: 6, obscure: true);
+        ManagerPin = NumericEntry.ForDigits(maxLength: 6, masked: true);
         ManagerPin.Changed += (_, _) =>
         {
             ForceError = null;
@@ -287,7 +287,7 @@ public sealed partial class PairingViewModel : ViewModelBase, IKeypadHost
     {
         var catalog = await _catalog.GetLocalAsync();
         return catalog?.Users
-                   .Where(u => u.IsActive && u.CanUseTpv && PosUser.From(u).Can(TpvAction.ManagerApproval))
+                   .Where(u => u.IsActive && u.CanUseTpv && PosUser.From(u).Can(TpvAction.ManageTpvUsers))
                    .ToList()
                ?? [];
     }

@@ -109,7 +109,7 @@ public sealed partial class ProductTileViewModel : ObservableObject
     /// the charged price; a tile whose price is equal or lower shows none.
     /// </summary>
     public string OriginalPriceText =>
-        !IsOffer || IsOff || Product.PriceCents <= UnitPriceCents
+        !Product.IsOffer || IsOff || Product.PriceCents <= UnitPriceCents
             ? null
             : Money.FromCents(Product.PriceCents).ToDisplayString();
 
@@ -160,15 +160,15 @@ public sealed partial class ProductTileViewModel : ObservableObject
     public string HintText =>
         StateText
         ?? StockText
-        ?? (IsCombo ? "Menú" : HasModifiers ? "Con opciones" : IsOffer ? "Oferta" : null);
+        ?? (IsCombo ? "Menú" : HasModifiers ? "Con opciones" : Product.IsOffer ? "Oferta" : null);
 
-    public bool HintIsOffer => IsSellable && !HasModifiers && IsOffer;
+    public bool HintIsOffer => IsSellable && !HasModifiers && Product.IsOffer;
 
-    public bool HintIsBrand => !IsOff && (IsStockLow || (!HasModifiers && IsOffer));
+    public bool HintIsBrand => !IsOff && (IsStockLow || (!HasModifiers && Product.IsOffer));
 
     public bool ShowOptionsHint => !IsOff && HasModifiers;
 
-    public bool ShowOfferBadge => !IsOff && IsOffer;
+    public bool ShowOfferBadge => !IsOff && Product.IsOffer;
 
     public bool ShowComboBadge => !IsOff && IsCombo;
 

@@ -63,14 +63,14 @@ public sealed partial class RefundDialogViewModel : DialogViewModel<RefundSelect
             .Select(l => new RefundLineViewModel(l, ledger.RemainingQuantity(l.LineId), Recalculate))
             .ToList();
 
-        // Efectivo / tarjeta, plus bizum only when the ticket was paid with it.
+        // Efectivo / tarjeta, plus «otro» only when the ticket was paid with it.
         var available = new List<PaymentMethod> { PaymentMethod.Cash, PaymentMethod.Card };
-        if (original.Payments.Any(p => p.Method == PaymentMethod.Bizum))
+        if (original.Payments.Any(p => p.Method == PaymentMethod.Other))
         {
-            available.Add(PaymentMethod.Bizum);
+            available.Add(PaymentMethod.Other);
         }
 
-        // Cash and card are always offered; bizum joins only when some payment on the original
+        // Cash and card are always offered; other joins only when some payment on the original
         // ticket used it.
         Methods = available.Select(m => new RefundMethodViewModel(m, SplitPartViewModel.MethodLabel(m), SelectMethod)).ToList();
         // Pre-select the original ticket's paying method.

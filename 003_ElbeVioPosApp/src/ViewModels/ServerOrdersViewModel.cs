@@ -143,7 +143,7 @@ public sealed partial class ServerOrdersViewModel : ViewModelBase, Navigation.IN
     /// <summary>The delivery details (phone, address, instructions), when any were captured.</summary>
     [ObservableProperty] public partial string? DetailDelivery { get; private set; }
 
-    public bool CanCharge => _session.Can(TpvAction.ChargeOrder);
+    public bool CanCharge => _session.Can(TpvAction.MarkPaid);
 
     public PosSection Section => PosSection.ServerOrders;
 
@@ -170,7 +170,7 @@ public sealed partial class ServerOrdersViewModel : ViewModelBase, Navigation.IN
         _ui = ui;
         _orders.OrdersChanged += OnOrdersChanged;
         _status.Changed += OnStatusChanged;
-        IsOnline = status.Current.Connection == ConnectionState.Connected;
+        IsOnline = status.Current.Connection == ConnectionState.Online;
         // The sale is given this board so it can work with the loaded orders.
         sale.AttachOrdersBoard(this);
     }
@@ -306,7 +306,7 @@ public sealed partial class ServerOrdersViewModel : ViewModelBase, Navigation.IN
         {
             PanelOrders.Add(o);
         }
-        PanelPager.Show(PanelOrders.ToList(), "panel", scrollToEnd: true);
+        PanelPager.Show(PanelOrders.ToList(), "panel");
         PanelTitle = Orders.Count == 0 ? "Pedidos" : $"Pedidos · {Orders.Count}";
         OrdersReloaded?.Invoke(this, EventArgs.Empty);
     }
@@ -499,7 +499,7 @@ public sealed partial class ServerOrdersViewModel : ViewModelBase, Navigation.IN
         var reject = action == "REJECT";
         // Rejecting needs the cancel permission, and every other status change needs the manage
         // permission.
-        var required = reject ? TpvAction.CancelOrder : TpvAction.ManageOrders;
+        var required = reject ? TpvAction.CancelOrder : TpvAction.AdvanceOrder;
         if (!_session.Can(required))
         {
             await _overlay.AlertAsync(ServerOrderRowViewModel.ActionLabel(action, row.IsPaid), UserText.MissingPermission(required));
@@ -653,10 +653,10 @@ public sealed partial class ServerOrdersViewModel : ViewModelBase, Navigation.IN
         }
 
         // A table id decides the type regardless of order.Type. Otherwise DELIVERY maps to
-        // Delivery, PICKUP or TAKEAWAY maps to Pickup (case-insensitive), and anything else maps
+        // Delivery, PICKUP or TAKEAWAY maps to Takeaway (case-insensitive), and anything else maps
         // to Counter.
-        var orderType = order.TableId is not null ? SaleOrderType.Dine
-            : order.Type.ToUpperInvariant() switch { "DELIVERY" => SaleOrderType.Delivery, "PICKUP" or "TAKEAWAY" => SaleOrderType.Pickup, _ => SaleOrderType.Counter };
+        var orderType = order.TableId is not null ? SaleOrderType.Table
+            : order.Type.ToUpperInvariant() switch { "DELIVERY" => SaleOrderType.Delivery, "PICKUP" or "TAKEAWAY" => SaleOrderType.Takeaway, _ => SaleOrderType.Counter };
         // A customer is attached when any single identifying field is present, even if the others
         // are empty.
         var hasCustomer = !string.IsNullOrWhiteSpace(order.CustomerName) || !string.IsNullOrWhiteSpace(order.CustomerPhone)
@@ -718,7 +718,7 @@ public sealed partial class ServerOrdersViewModel : ViewModelBase, Navigation.IN
     private void OnStatusChanged(object? sender, SyncSnapshot s) =>
         _ui.Post(() =>
         {
-            var online = s.Connection == ConnectionState.Connected;
+            var online = s.Connection == ConnectionState.Online;
             // Only an actual change of connectivity triggers a reload. Going offline clears the
             // board through LoadAsync, and coming back online refetches it.
             if (online == IsOnline)

@@ -700,7 +700,7 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
         // count or the confirmation.
         if (!CanUnpair)
         {
-            await _overlay.AlertAsync("Desemparejar", UserText.MissingPermission(TpvAction.CashUnpair));
+            await _overlay.AlertAsync("Desemparejar", UserText.MissingPermission(TpvAction.ManageTpvUsers));
             return;
         }
         var snapshot = _sync.Current;
@@ -757,15 +757,15 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
     }
 
     /// <summary>Si el usuario puede desemparejar el equipo y, si no, por qué.</summary>
-    public bool CanUnpair => _session.Can(TpvAction.CashUnpair);
-    public string? UnpairHint => CanUnpair ? null : UserText.MissingPermission(TpvAction.CashUnpair);
+    public bool CanUnpair => _session.Can(TpvAction.ManageTpvUsers);
+    public string? UnpairHint => CanUnpair ? null : UserText.MissingPermission(TpvAction.ManageTpvUsers);
 
     // --- Impresora: tipo de impresión, opciones avanzadas y asistente ---
 
     /// <summary>Cómo se manda el ticket a la impresora: texto, imagen o controlador de Windows.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ModeName))]
-    public partial PrintMode Mode { get; private set; } = PrintMode.Normal;
+    public partial PrintMode Mode { get; private set; } = PrintMode.EscPosText;
 
     public string ModeName => PrintProfile.ModeName(Mode);
 
@@ -861,14 +861,14 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
 
         PrintModes =
         [
-            new(PrintMode.Normal, PrintProfile.ModeName(PrintMode.Normal), "El de siempre y el más rápido. Para impresoras Epson y compatibles.", SelectMode),
-            new(PrintMode.Image, PrintProfile.ModeName(PrintMode.Image), "El ticket se manda como imagen. Si salen símbolos raros en lugar de acentos o del €.", SelectMode),
-            new(PrintMode.Driver, PrintProfile.ModeName(PrintMode.Driver), "Imprime con el controlador instalado en Windows. Vale para cualquier impresora (también Star TSP100).", SelectMode),
+            new(PrintMode.EscPosText, PrintProfile.ModeName(PrintMode.EscPosText), "El de siempre y el más rápido. Para impresoras Epson y compatibles.", SelectMode),
+            new(PrintMode.EscPosImage, PrintProfile.ModeName(PrintMode.EscPosImage), "El ticket se manda como imagen. Si salen símbolos raros en lugar de acentos o del €.", SelectMode),
+            new(PrintMode.WindowsDriver, PrintProfile.ModeName(PrintMode.WindowsDriver), "Imprime con el controlador instalado en Windows. Vale para cualquier impresora (también Star TSP100).", SelectMode),
         ];
         ColumnChoices = Choices([("Auto", string.Empty), ("32", "32"), ("42", "42"), ("48", "48")], string.Empty, SelectColumns);
         DrawerPulseChoices = Choices([("50 ms", "50"), ("100 ms", "100"), ("200 ms", "200")], "50", SelectDrawerPulse);
         PreviewKinds = Choices([("Prueba", "test"), ("Ticket de ejemplo", "sample")], "test", SelectPreviewKind);
-        MarkMode(PrintMode.Normal);
+        MarkMode(PrintMode.EscPosText);
     }
 
     /// <summary>Lo que hay guardado de las opciones avanzadas.</summary>
@@ -947,7 +947,7 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
     /// y se manda a imprimir es la imagen.
     /// </summary>
     private PrintMode EffectiveScreenMode()
-        => IsNetworkKind && Mode == PrintMode.Driver ? PrintMode.Image : Mode;
+        => IsNetworkKind && Mode == PrintMode.WindowsDriver ? PrintMode.EscPosImage : Mode;
 
     private void SelectMode(PrintModeOptionViewModel option)
     {
@@ -968,10 +968,10 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
     private void UpdateModeAvailability()
     {
         // Driver mode is only offered when the transport is not network.
-        foreach (var option in PrintModes) option.IsAvailable = option.Mode != PrintMode.Driver || !IsNetworkKind;
+        foreach (var option in PrintModes) option.IsAvailable = option.Mode != PrintMode.WindowsDriver || !IsNetworkKind;
         // If network is chosen while Driver is selected, the selection moves to Image so the
         // screen matches what will be saved.
-        if (IsNetworkKind && Mode == PrintMode.Driver) MarkMode(PrintMode.Image);
+        if (IsNetworkKind && Mode == PrintMode.WindowsDriver) MarkMode(PrintMode.EscPosImage);
     }
 
     [RelayCommand]
@@ -1147,9 +1147,9 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
         if (next is { } suggested)
         {
             SuggestedMode = suggested;
-            WizardTitle = suggested == PrintMode.Image ? "Probemos a imprimir el ticket como imagen"
+            WizardTitle = suggested == PrintMode.EscPosImage ? "Probemos a imprimir el ticket como imagen"
                 : "Probemos con el controlador de Windows";
-            WizardText = suggested == PrintMode.Image
+            WizardText = suggested == PrintMode.EscPosImage
                 ? "La impresora recibe el ticket pero no entiende bien el texto. Como imagen, los acentos, la ñ y el € salen siempre bien."
                 : "Hay impresoras (por ejemplo, las Star TSP100) que no entienden los comandos de tickets. Con el controlador de Windows se imprime como cualquier documento.";
             WizardActionText = "Probar con «" + PrintProfile.ModeName(suggested) + "»";
@@ -1205,8 +1205,8 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
     /// </summary>
     public PrintMode? NextMode(PrintMode current) => current switch
     {
-        PrintMode.Normal => PrintMode.Image,
-        PrintMode.Image => IsNetworkKind ? null : PrintMode.Driver, // por red no hay controlador de Windows
+        PrintMode.EscPosText => PrintMode.EscPosImage,
+        PrintMode.EscPosImage => IsNetworkKind ? null : PrintMode.WindowsDriver, // por red no hay controlador de Windows
         _ => null,
     };
 

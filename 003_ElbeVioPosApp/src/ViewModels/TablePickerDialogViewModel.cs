@@ -131,7 +131,7 @@ public sealed partial class TablePickerDialogViewModel : DialogViewModel<TablePi
     public ObservableCollection<TableTileViewModel> Tables { get; } = [];
 
     public FitPager<TableTileViewModel> TablePager { get; } =
-        new(GridFit.ForTiles(tileWidth: 118, tileHeight: 92, minColumns: 6, maxColumns: 12));
+        new(GridFit.ForTiles(preferredWidth: 118, baseHeight: 92, aspect: 0, maxColumns: 12, spacing: 12, minWidthFloor: 0, minHeightFloor: 0, minColumns: 6));
 
     /// <summary>
     /// What is still owed on the account, never below zero: total 2500 with 3000 paid shows 0.
@@ -168,9 +168,9 @@ public sealed partial class TablePickerDialogViewModel : DialogViewModel<TablePi
             Tables.Add(tile);
         }
 
-        // reset: true sends each room back to its first page; Reveal then moves to the page of the
-        // picked tile.
-        TablePager.Show(Tables.ToList(), key: "room:" + room.Room.Id, reset: true);
+        // remember: false sends each room back to its first page; Reveal then moves to the page of
+        // the picked tile.
+        TablePager.Show(Tables.ToList(), key: "room:" + room.Room.Id, remember: false);
         var selected = Tables.FirstOrDefault(t => t.IsSelected);
         if (selected is not null)
         {

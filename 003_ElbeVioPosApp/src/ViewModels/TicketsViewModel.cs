@@ -181,7 +181,7 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
     [ObservableProperty]
     public partial bool IsEmpty { get; private set; }
 
-    public bool CanRefund => _session.Can(TpvAction.SaleCreditNoteIssue);
+    public bool CanRefund => _session.Can(TpvAction.RefundOrder);
 
     public bool CanRefundSelected => Selected is { IsRefund: false, IsRefunded: false } && CanRefund;
 
@@ -191,7 +191,7 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
         null => null,
         { IsRefund: true } => "Es un abono: no se puede abonar.",
         { IsRefunded: true } => "Este ticket ya está abonado.",
-        _ => CanRefund ? null : "Abonar: " + UserText.MissingPermission(TpvAction.SaleCreditNoteIssue),
+        _ => CanRefund ? null : "Abonar: " + UserText.MissingPermission(TpvAction.RefundOrder),
     };
 
     partial void OnSelectedChanged(TicketRowViewModel? value)
@@ -236,7 +236,7 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
         var sale = row.Stored.ToSale();
         // A refund is labelled "Abono" whatever its invoice type. Otherwise, full invoices show
         // "Factura" and simplified ones "Ticket".
-        DetailTitle = (row.IsRefund ? "Abono" : sale.Invoice.Type == InvoiceType.Full ? "Factura" : "Ticket")
+        DetailTitle = (row.IsRefund ? "Abono" : sale.Invoice.Type == InvoiceType.F1 ? "Factura" : "Ticket")
             + " " + sale.Invoice.Number;
         DetailSubtitle = $"{row.TimeText} · {OrderTypeText(sale.OrderType)} · {row.SyncText}"
             + (row.Stored.PrintCount > 0 ? $" · impreso {row.Stored.PrintCount}×" : " · sin imprimir");
@@ -727,10 +727,10 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
 
         // Without the permission, the list is emptied and the reason is shown as the error. No
         // server call is made.
-        if (!_session.Can(TpvAction.CustomerOrdersManage))
+        if (!_session.Can(TpvAction.ViewOrders))
         {
             SetVenueRows([], "No tienes permiso para ver los pedidos del local. "
-                + UserText.MissingPermission(TpvAction.CustomerOrdersManage));
+                + UserText.MissingPermission(TpvAction.ViewOrders));
             return;
         }
 
@@ -950,7 +950,7 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
     {
         if (SelectedVenue is null) return;
 
-        await _actions.CancelOrderAsync(ServerOrderRef.From(SelectedVenue.Order));
+        await _actions.CancelOrderAsync(ServerOrderRef.From(SelectedVenue.Order), null);
         // The list is reloaded after a cancel attempt whatever its outcome, so the order's state
         // reflects the server.
         await LoadVenueAsync();
@@ -1023,11 +1023,11 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
     /// </summary>
     private static bool IsInvoiceable(TicketRowViewModel row) =>
         !row.IsRefund && !row.IsRefunded && !row.IsPartiallyRefunded
-        && row.Stored.InvoiceType == InvoiceType.Simplified
+        && row.Stored.InvoiceType == InvoiceType.F2
         && row.Stored.InvoicedByNumber is null
         && row.Stored.TotalCents > 0;
 
-    public bool CanInvoice => _session.Can(TpvAction.SaleCreditNoteIssue);
+    public bool CanInvoice => _session.Can(TpvAction.RefundOrder);
 
     /// <summary>El ticket seleccionado se puede sustituir por una factura completa.</summary>
     public bool CanInvoiceSelected => Selected is not null && IsInvoiceable(Selected);
@@ -1053,7 +1053,7 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
         var row = Selected;
         // Authorization comes first. Its approver id is then used for the customer options and for
         // issuing the invoice.
-        if (row is null || !(await _actions.AuthorizeAsync([TpvAction.SaleCreditNoteIssue], "Factura",
+        if (row is null || !(await _actions.AuthorizeAsync([TpvAction.RefundOrder], "Factura",
                 "Facturar un ticket lo anula con un abono.") is { } approverId))
             return;
 
@@ -1212,7 +1212,7 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
         if (!CanRefund)
         {
             await _overlay.AlertAsync("Abonar ticket",
-                "No tienes permiso para abonar tickets. " + UserText.MissingPermission(TpvAction.SaleCreditNoteIssue));
+                "No tienes permiso para abonar tickets. " + UserText.MissingPermission(TpvAction.RefundOrder));
             return;
         }
 
@@ -1246,13 +1246,14 @@ public sealed partial class TicketsViewModel : ViewModelBase, INavigationAware, 
                 $"Abonar {row.Number} · {Money.FromCents(selection.TotalCents)}",
                 $"Se emite una factura rectificativa por {what} y se devuelve {MethodText(selection.Method)}. No se puede deshacer.",
                 "Emitir abono",
-                Examples:
+                null,
                 [
                     "Error al cobrar",
                     "Devolución del cliente",
                     "Producto en mal estado",
                     "Pedido duplicado",
-                ]));
+                ],
+                true));
 
             // A cancelled reason dialog (null) ends the flow without issuing anything.
             if (reason is null)

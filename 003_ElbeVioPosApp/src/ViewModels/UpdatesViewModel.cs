@@ -179,7 +179,7 @@ public sealed partial class UpdatesViewModel : ViewModelBase
 
         try
         {
-            var blockers = await _updates.GetBlockersAsync(refreshLocal: false);
+            var blockers = await _updates.GetBlockersAsync();
             CashOpen = blockers.CashOpen;
             BlockersText = blockers.CanApply ? null : string.Join("\n", blockers.Reasons);
         }
@@ -245,7 +245,7 @@ public sealed partial class UpdatesViewModel : ViewModelBase
         var details = "El TPV se cerrará, instalará la versión " + AvailableVersion +
                       " y se abrirá solo (menos de un minuto). Las ventas y la caja se conservan.";
         var confirmed = await _overlay.ConfirmAsync(
-            "Actualizar ahora", details, "Actualizar y reiniciar", isDanger: false, cancelText: "Cancelar");
+            "Actualizar ahora", details, "Actualizar y reiniciar", danger: false, cancelText: "Cancelar");
         if (!confirmed)
         {
             return;

@@ -4,4 +4,4 @@ namespace ElbeVio.Pos.App.Services.Updates;
 /// <param name="Started"><b>true</b> when the app is being replaced.</param>
 /// <param name="Blockers">Why not, if <paramref name="Started"/> is false.</param>
 /// <param name="Message">Operator message; <b>null</b> when the result speaks for itself.</param>
-public sealed record UpdateApplyResult(bool Started, UpdateBlockers Blockers, string? Message);
+public sealed record UpdateApplyResult(bool Started, UpdateBlockers? Blockers = null, string? Message = null);
