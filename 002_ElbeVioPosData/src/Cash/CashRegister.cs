@@ -152,7 +152,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
     {
         await using var connection = await _db.OpenAsync(cancellationToken).ConfigureAwait(false);
         // A read-only transaction gives the session lookup and the Z inputs one consistent view.
-        await using var tx = connection.BeginTransaction(isReadOnly: true);
+        await using var tx = connection.BeginTransaction(deferred: true);
         var sessionId = await RequireOpenSessionAsync(connection, tx, cancellationToken).ConfigureAwait(false);
         return await ComputeZAsync(connection, tx, sessionId, cancellationToken).ConfigureAwait(false);
     }
@@ -205,7 +205,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
         string? cashSessionId = null, CancellationToken cancellationToken = default)
     {
         await using var connection = await _db.OpenAsync(cancellationToken).ConfigureAwait(false);
-        await using var tx = connection.BeginTransaction(isReadOnly: true);
+        await using var tx = connection.BeginTransaction(deferred: true);
         // An explicit session id is used as given, open or closed. Without one the open session is
         // required and its absence throws.
         var sessionId = cashSessionId ?? await RequireOpenSessionAsync(connection, tx, cancellationToken).ConfigureAwait(false);

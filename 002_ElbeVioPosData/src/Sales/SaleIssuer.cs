@@ -51,7 +51,7 @@ public sealed class SaleIssuer : ISaleIssuer
             connection = await _database.OpenAsync(cancellationToken).ConfigureAwait(false);
             tx = connection.BeginTransaction();
 
-            // Existencia bajo el lock: un reintento del mismo saleId devuelve lo ya emitido, marcado como Replay.
+            // Existencia bajo el lock: un reintento del mismo saleId devuelve lo ya emitido, marcado como AlreadyExisted.
             if (draft.SaleId is not null)
             {
                 var existing = await connection.QuerySingleOrDefaultAsync<string>(new CommandDefinition(
@@ -64,7 +64,7 @@ public sealed class SaleIssuer : ISaleIssuer
                     await tx.DisposeAsync().ConfigureAwait(false);
                     await connection.DisposeAsync().ConfigureAwait(false);
                     gate.Release();
-                    return new AlreadyIssued(new IssuedSale(PosJson.Deserialize<Sale>(existing), existing, Replay: true));
+                    return new AlreadyIssued(new IssuedSale(PosJson.Deserialize<Sale>(existing), existing, AlreadyExisted: true));
                 }
             }
 
@@ -291,7 +291,7 @@ public sealed class SaleIssuer : ISaleIssuer
             $"{sale.Invoice.Number} total {VerifactuFormat.FormatAmount(sale.TotalCents)} (cadena {sale.Verifactu.ChainSequence})",
             null, ct).ConfigureAwait(false);
 
-        return new IssuedSale(sale, payloadJson, Replay: false);
+        return new IssuedSale(sale, payloadJson, AlreadyExisted: false);
     }
 
     private sealed class ConflictRow

@@ -24,6 +24,7 @@ public sealed record DeviceRecord
     public string? Cif { get; init; }
     public required DateTimeOffset PairedAt { get; init; }
     public DateTimeOffset? RevokedAt { get; init; }
+    public bool IsRevoked => RevokedAt is not null;
 
     /// <summary>
     /// Only the series code, installation number, CIF and the series set make up the terminal

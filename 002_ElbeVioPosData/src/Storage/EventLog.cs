@@ -52,7 +52,7 @@ public sealed class EventLog : IEventLog
 
     /// <summary>Append an entry on an existing connection (and optional transaction) so callers can fold it atomically.</summary>
     internal static Task WriteAsync(SqliteConnection connection, SqliteTransaction? transaction, TimeProvider clock,
-        EventLevel level, string kind, string message, string? dataJson, CancellationToken cancellationToken)
+        EventLevel level, string kind, string message, string? dataJson = null, CancellationToken cancellationToken = default)
     {
         // The timestamp comes from the injected clock at insert time, not from the database, so
         // tests with a fixed TimeProvider get predictable `at` values.

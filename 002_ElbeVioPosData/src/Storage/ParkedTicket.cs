@@ -10,14 +10,14 @@ namespace ElbeVio.Pos.Data.Storage;
 public sealed record ParkedTicket(
     string ParkedId,
     ParkedTicketStatus Status,
-    string Label,
+    string? Label,
     string? TpvUserId,
     string? CashSessionId,
     DateTimeOffset ParkedAt,
     int ItemCount,
     long TotalCents,
     string PayloadJson,
-    DateTimeOffset? EndedAt)
+    DateTimeOffset? EndedAt = null)
 {
     /// <summary>Slot id of the resto table this ticket is bound to, or null when the ticket
     /// is not bound to a table.</summary>

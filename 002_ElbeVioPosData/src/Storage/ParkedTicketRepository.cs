@@ -4,15 +4,6 @@ using Microsoft.Data.Sqlite;
 
 namespace ElbeVio.Pos.Data.Storage;
 
-/// <summary>What the park flow hands the repository: who parked it, a display label, the line
-/// count and total (denormalised for the parked-ticket list), the verbatim cart JSON, and
-/// optionally the table it belongs to.</summary>
-public sealed record ParkedTicketDraft(string TpvUserId, string Label, int ItemCount, long TotalCents, string PayloadJson)
-{
-    public string? TableId { get; init; }
-    public string? TableName { get; init; }
-}
-
 /// <summary>The parked-ticket store (design.md §2, ParkedTicket). Tickets live here only
 /// until they are settled (finalised into a paid sale) or cancelled — parking is not an
 /// outbox operation and touches nothing else. Payloads are stored verbatim: the repository
