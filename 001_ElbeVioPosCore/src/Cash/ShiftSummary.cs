@@ -2,12 +2,6 @@ using ElbeVio.Pos.Core.Contract;
 
 namespace ElbeVio.Pos.Core.Cash;
 
-/// <summary>Un escalón del resumen del turno: una fila por tipo de pedido o una hora de la evolución temporal (<see cref="ShiftSummaryCalculator"/>).</summary>
-/// <param name="Key">Clave del escalón: el prefijo del tipo de pedido (<c>"COUNTER"</c>…) o la hora en formato <c>"yyyy-MM-ddTHH"</c>.</param>
-/// <param name="Label">Etiqueta para mostrar (<c>"Mostrador"</c>… o la hora <c>"09:00"</c>).</param>
-/// <param name="TicketCount">Tickets que no son devolución en el escalón.</param>
-/// <param name="SalesCents">Total en céntimos del escalón.</param>
-public sealed record ShiftBucket(string Key, string Label, int TicketCount, long SalesCents);
 
 /// <summary>Resumen del turno: el informe de cierre (<see cref="Contract.ZReport"/>) más las ventas brutas, el ticket medio, los tickets por tipo de pedido, por usuario, el top de productos y la evolución por horas.</summary>
 public sealed record ShiftSummary

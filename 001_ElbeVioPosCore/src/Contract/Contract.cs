@@ -1,4 +1,3 @@
-using ElbeVio.Pos.Core.Domain;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 

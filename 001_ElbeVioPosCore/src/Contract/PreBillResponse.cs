@@ -1,5 +1,3 @@
-using ElbeVio.Pos.Core.Model;
-
 namespace ElbeVio.Pos.Core.Contract;
 
 /// <summary>

@@ -114,7 +114,7 @@ public static partial class InvoiceNumbering
         return new ParsedInvoiceNumber(
             Series: match.Groups[1].Value + match.Groups[2].Value,
             Letter: letter,
-            TerminalSeries: match.Groups[2].Value,
+            SeriesCode: match.Groups[2].Value,
             FiscalYear: int.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture),
             Sequence: sequence);
     }

@@ -52,11 +52,13 @@ public static class InvoiceDrafts
             CashSessionId = cashSessionId,
             OrderType = ticket.OrderType,
             TableId = ticket.TableId,
-            Lines = [.. ticket.Lines.Select(l => new SaleLineDraft(
-                l.ProductId, l.Name, Math.Abs(l.Quantity), l.UnitPriceCents,
-                [.. l.Modifiers.Select(m => new SaleModifierDraft(
+            Lines = [.. ticket.Lines.Select(l => new SaleLineDraft
+            {
+                ProductId = l.ProductId, Name = l.Name, Quantity = Math.Abs(l.Quantity), UnitPriceCents = l.UnitPriceCents,
+                Modifiers = [.. l.Modifiers.Select(m => new SaleModifierDraft(
                     m.ModifierId, m.Name, m.PriceCents))],
-                l.TaxRate, Math.Abs(l.DiscountCents), l.Notes))],
+                TaxRate = l.TaxRate, DiscountCents = Math.Abs(l.DiscountCents), Notes = l.Notes,
+            })],
             DiscountCents = Math.Abs(ticket.DiscountCents),
             TipCents = Math.Abs(ticket.TipCents),
             Payments = [.. ticket.Payments.Select(p => new SalePaymentDraft(

@@ -79,20 +79,15 @@ public static class SaleBuilder
             Notes = string.IsNullOrWhiteSpace(l.Draft.Notes) ? null : l.Draft.Notes,
         }).ToList();
 
+        // Refund payments carry the sale's sign, so a refund's cash is negative in the Z report.
+        // Change is only given on cash handed over above the amount.
         var payments = draft.Payments.Select(p => new SalePayment
         {
             PaymentId = p.PaymentId ?? PosIds.New(),
             Method = p.Method,
-            Label = !isRefund && !string.IsNullOrWhiteSpace(p.Label)
-                ? JsMath.Trim(p.Label)
-                : (isRefund ? PosRefund.RefundLabelFor(p) : PosCheckout.PaymentLabel(p.Method)),
-            AmountCents = p.AmountCents,
-            Tendered = p.ChangeCents != null ? (p.AmountCents + p.ChangeCents.Value) : p.TenderedCents,
-            Change = p.ChangeCents,
-            SourceProductId = string.IsNullOrWhiteSpace(p.SourceProductId) ? null : JsMath.Trim(p.SourceProductId),
-            SourceSportName = string.IsNullOrWhiteSpace(p.SourceSportName) ? null : JsMath.Trim(p.SourceSportName),
-            BankEntryId = p.BankEntryId,
-            PaymentId2 = string.IsNullOrWhiteSpace(p.PaymentId2) ? null : p.PaymentId2,
+            AmountCents = sign * Math.Abs(p.AmountCents),
+            TenderedCents = isRefund ? null : p.TenderedCents,
+            ChangeCents = !isRefund && p.TenderedCents > Math.Abs(p.AmountCents) ? p.TenderedCents - Math.Abs(p.AmountCents) : null,
         }).ToList();
 
         var breakdown = totals.Breakdown.Entries.Select(e => new SaleTaxBreakdownEntry
@@ -118,14 +113,14 @@ public static class SaleBuilder
         // string, and ComputeHash must use the same fields and the same substitution to verify the
         // chain.
         string hash = VerifactuHash.ComputeAltaHash(new AltaHashFields(
-            IssuerNif: terminal.IssuerNifForHash,
-            InvoiceNumber: number,
-            IssuedAtAeat: VerifactuFormat.AeatDateFromIso(PosTime.ToIso(issuedAt)),
-            InvoiceType: type.ToString(),
-            TaxAmount: VerifactuFormat.FormatAmount(totals.TaxCents),
-            TotalAmount: VerifactuFormat.FormatAmount(totals.RecordAmountCents),
-            PreviousHash: position.PreviousHash ?? string.Empty,
-            GeneratedAtTz: generatedAtTz));
+            IDEmisorFactura: terminal.IssuerNifForHash,
+            NumSerieFactura: number,
+            FechaExpedicionFactura: VerifactuFormat.AeatDateFromIso(PosTime.ToIso(issuedAt)),
+            TipoFactura: type.ToString(),
+            CuotaTotal: VerifactuFormat.FormatAmount(totals.TaxCents),
+            ImporteTotal: VerifactuFormat.FormatAmount(totals.RecordAmountCents),
+            Huella: position.PreviousHash ?? string.Empty,
+            FechaHoraHusoGenRegistro: generatedAtTz));
 
         var verifactu = new SaleVerifactu
         {
@@ -181,13 +176,13 @@ public static class SaleBuilder
         // tip, to match RecordAmountCents in Build. The tax is recomputed as the sum of the
         // breakdown; if the stored data differed, the hash would not match.
         return VerifactuHash.ComputeAltaHash(new AltaHashFields(
-            IssuerNif: VerifactuFormat.NormalizeNif(issuerCif) ?? string.Empty,
-            InvoiceNumber: sale.Invoice.Number,
-            IssuedAtAeat: VerifactuFormat.AeatDateFromIso(PosTime.ToIso(sale.Invoice.IssuedAt)),
-            InvoiceType: sale.Invoice.Type.ToString(),
-            TaxAmount: VerifactuFormat.FormatAmount(sale.TaxBreakdown.Sum(e => e.TaxCents)),
-            TotalAmount: VerifactuFormat.FormatAmount(sale.TotalCents - sale.TipCents),
-            PreviousHash: sale.Verifactu.PreviousHash ?? string.Empty,
-            GeneratedAtTz: sale.Verifactu.GeneratedAtTz));
+            IDEmisorFactura: VerifactuFormat.NormalizeNif(issuerCif) ?? string.Empty,
+            NumSerieFactura: sale.Invoice.Number,
+            FechaExpedicionFactura: VerifactuFormat.AeatDateFromIso(PosTime.ToIso(sale.Invoice.IssuedAt)),
+            TipoFactura: sale.Invoice.Type.ToString(),
+            CuotaTotal: VerifactuFormat.FormatAmount(sale.TaxBreakdown.Sum(e => e.TaxCents)),
+            ImporteTotal: VerifactuFormat.FormatAmount(sale.TotalCents - sale.TipCents),
+            Huella: sale.Verifactu.PreviousHash ?? string.Empty,
+            FechaHoraHusoGenRegistro: sale.Verifactu.GeneratedAtTz));
     }
 }

@@ -1,5 +1,6 @@
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Core.Numbering;
+using ElbeVio.Pos.Core.Tax;
 using ElbeVio.Pos.Core.Verifactu;
 
 namespace ElbeVio.Pos.Core.Sales;
@@ -235,6 +236,79 @@ public static partial class SaleValidator
         }
 
         return issues;
+    }
+
+    // -------------------------------------------------------- coherence issues
+
+    /// <summary>
+    /// The arithmetic of the sale as <see cref="SaleCalculator"/> computes it: amounts signed by
+    /// kind, line totals, the document total, the tax breakdown and the payments against the total.
+    /// </summary>
+    /// <param name="sale"><b>Venta a validar.</b></param>
+    /// <returns>Every coherence problem of <paramref name="sale"/>; empty when there is none.</returns>
+    public static IReadOnlyList<CoherenceIssue> CoherenceIssues(Sale sale)
+    {
+        ArgumentNullException.ThrowIfNull(sale);
+        var validation = new Validation { issues = [], isRefund = sale.Kind == SaleKind.Refund };
+
+        long linesTotal = 0;
+        for (var index = 0; index < sale.Lines.Count; index++)
+        {
+            var line = sale.Lines[index];
+            Signed($"lines.{index}.quantity", line.Quantity, ref validation);
+            Signed($"lines.{index}.discountCents", line.DiscountCents, ref validation);
+            Signed($"lines.{index}.totalCents", line.TotalCents, ref validation);
+            var unit = line.UnitPriceCents + line.Modifiers.Sum(m => m.PriceCents);
+            if (unit * line.Quantity - line.DiscountCents != line.TotalCents)
+            {
+                Add($"lines.{index}.totalCents", "No cuadra con precio, cantidad y descuento", ref validation);
+            }
+
+            linesTotal += line.TotalCents;
+        }
+
+        Signed("discountCents", sale.DiscountCents, ref validation);
+        Signed("tipCents", sale.TipCents, ref validation);
+        Signed("totalCents", sale.TotalCents, ref validation);
+        if (linesTotal - sale.DiscountCents + sale.TipCents != sale.TotalCents)
+        {
+            Add("totalCents", "No cuadra con las lineas, el descuento y la propina", ref validation);
+        }
+
+        // The breakdown must be the one the calculator gives for these lines and this discount.
+        var expected = TaxBreakdown.Compute(
+            sale.Lines.Select(l => new TaxLineInput(l.TotalCents, l.TaxRate)), Math.Abs(sale.DiscountCents)).Entries;
+        var actual = sale.TaxBreakdown.OrderBy(e => e.TaxRate).ToList();
+        if (actual.Count != expected.Count || actual.Where((e, i) =>
+                e.TaxRate != expected[i].TaxRate || e.BaseCents != expected[i].BaseCents || e.TaxCents != expected[i].TaxCents).Any())
+        {
+            Add("taxBreakdown", "El desglose de IVA no cuadra con las lineas", ref validation);
+        }
+
+        for (var index = 0; index < sale.Payments.Count; index++)
+        {
+            var payment = sale.Payments[index];
+            Signed($"payments.{index}.amountCents", payment.AmountCents, ref validation);
+            if (payment is { TenderedCents: { } tendered, ChangeCents: { } change } && tendered - change != payment.AmountCents)
+            {
+                Add($"payments.{index}.changeCents", "Entregado menos cambio no es el importe", ref validation);
+            }
+        }
+
+        if (sale.Payments.Sum(p => p.AmountCents) != sale.TotalCents)
+        {
+            Add("payments", "Los pagos no suman el total", ref validation);
+        }
+
+        return validation.issues;
+    }
+
+    private static void Signed(string path, long amount, ref Validation validation)
+    {
+        if (HasWrongSign(amount, ref validation))
+        {
+            Add(path, validation.isRefund ? "Un abono no lleva importes positivos" : "Una venta no lleva importes negativos", ref validation);
+        }
     }
 
     /// <summary>
