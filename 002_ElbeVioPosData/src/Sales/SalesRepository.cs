@@ -255,7 +255,7 @@ public sealed class SalesRepository : ISalesStore, ISalesOutbox
         var now = PosTime.LocalNow(clock);
         // Los resultados transitorios de ítem no desenganchan la venta: se reencola con
         // backoff para reenviarla en el siguiente lote. El resto es resuelto o rechazado.
-        var transientItem = result.Status == BatchItemStatus.Error && PosErrorCodes.IsRetryableItemError(result.Error?.Code);
+        var transientItem = result.Status == BatchItemStatus.Rejected && PosErrorCodes.IsRetryableItemError(result.Error?.Code);
         var status = result.Status switch
         {
             BatchItemStatus.Created => SyncStatus.Created,

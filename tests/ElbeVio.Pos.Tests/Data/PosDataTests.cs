@@ -1,5 +1,6 @@
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
+using ElbeVio.Pos.Core.Numbering;
 using ElbeVio.Pos.Core.Sales;
 using ElbeVio.Pos.Data;
 using ElbeVio.Pos.Data.Cash;
@@ -41,7 +42,7 @@ public sealed class PosDataTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Start_migrates_an_encrypted_database_that_only_its_key_opens()
+    public async Task Start_migrates_an_encrypted_database_that_only_its_own_key_opens()
     {
         Assert.IsType<DevFileSecretProtector>(Get<ISecretProtector>());
         Assert.Equal(61, new FileInfo(Path.Combine(_dir, "pos.key")).Length);
@@ -71,6 +72,12 @@ public sealed class PosDataTests : IAsyncLifetime
             await cmd.ExecuteScalarAsync();
         });
         Assert.StartsWith("La base local no se puede abrir con su contraseña", ex.Message);
+
+        var noKeyFile = new PosDatabase(new PosDatabaseOptions { DatabasePath = path },
+            new ProtectedFileDatabaseKeyProvider(Path.Combine(_dir, "other.key"), Get<ISecretProtector>()));
+        ex = await Assert.ThrowsAsync<InvalidOperationException>(() => noKeyFile.OpenAsync());
+        Assert.StartsWith("Falta la clave de la base local (other.key)", ex.Message);
+        Assert.False(File.Exists(Path.Combine(_dir, "other.key")));
     }
 
     [Fact]
@@ -210,13 +217,11 @@ public sealed class PosDataTests : IAsyncLifetime
         Terminal = new PosTerminal
         {
             Id = "term-1", Name = "Caja 1", Kind = "pos", SeriesCode = "A1", InstallationNumber = "INST-1",
-            Series = InvoiceNumberingSeries(),
+            Series = InvoiceNumbering.TerminalSeriesSet("A1"),
         },
         Restaurant = new PairRestaurant { Id = "r1", Slug = "casa", Name = "Casa Elbe", LegalName = "Casa Elbe SL", Cif = Cif },
         ServerTime = _clock.GetUtcNow(),
     });
-
-    private static TerminalSeries InvoiceNumberingSeries() => Core.Numbering.InvoiceNumbering.TerminalSeriesSet("A1");
 
     private static SaleDraft Draft(string saleId, long cents) => new()
     {
