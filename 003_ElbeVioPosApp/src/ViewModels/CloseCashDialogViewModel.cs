@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
-using ElbeVio.Pos.Core.Printing;
 
 namespace ElbeVio.Pos.App.ViewModels;
 
@@ -36,7 +35,7 @@ public sealed partial class CloseCashDialogViewModel : DialogViewModel<long?>, I
         // A preview without an expected cash figure is treated as zero expected, so the difference
         // then equals the whole counted amount.
         ExpectedCents = preview.ExpectedCashCents ?? 0L;
-        Counted = ElbeVio.Pos.Core.NumericEntry.ForMoney();
+        Counted = NumericEntry.ForMoney();
         Counted.Changed += (_, _) =>
         {
             // Any keypad edit, including the programmatic SetCents from CountedIsExpected or a
