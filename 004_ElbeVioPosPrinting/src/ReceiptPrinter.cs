@@ -270,7 +270,7 @@ public sealed class ReceiptPrinter : IReceiptPrinter, IZReportPrinter, IPreBillP
         var mode = EffectiveMode(settings, profile);
         var document = b.Document;
 
-        if (mode == PrintMode.EscPos)
+        if (mode == PrintMode.EscPosText)
         {
             // Comandos nativos: el pulso del cajón viaja dentro del mismo trabajo.
             var raw = b.ToArray();
@@ -284,7 +284,7 @@ public sealed class ReceiptPrinter : IReceiptPrinter, IZReportPrinter, IPreBillP
 
         // Por el controlador de Windows el pulso del cajón va en un trabajo RAW aparte, antes del ticket, y el ticket
         // se imprime por GDI. Si el documento solo abre el cajón, un fallo del pulso se informa como error.
-        if (mode == PrintMode.WindowsDriver && settings.Kind == PrinterTransportKind.WindowsDriver)
+        if (mode == PrintMode.WindowsDriver && settings.Kind == PrinterTransportKind.WindowsSpooler)
         {
             // A document with no printable content is a drawer-only job, so a failed pulse must
             // surface as an error instead of being ignored.

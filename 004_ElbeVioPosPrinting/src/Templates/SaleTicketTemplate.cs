@@ -55,14 +55,14 @@ public static class SaleTicketTemplate
 
         switch (sale.OrderType)
         {
-            case SaleOrderType.DineIn:
+            case SaleOrderType.Table:
                 // An unknown table id falls back to the raw id, and an empty or blank result
                 // prints no table line at all.
                 var tableName = catalog.Tables.FirstOrDefault(t => t.Id == sale.TableId)?.Name ?? sale.TableId;
                 if (!string.IsNullOrWhiteSpace(tableName))
                     b.LeftRight("Mesa: " + tableName, string.Empty);
                 break;
-            case SaleOrderType.TakeOut:
+            case SaleOrderType.Takeaway:
                 b.Line("Para llevar");
                 break;
             case SaleOrderType.Delivery:
@@ -73,7 +73,7 @@ public static class SaleTicketTemplate
             b.Line("Pedido nº " + orderNumber.ToString(CultureInfo.InvariantCulture));
 
         // Factura RECTIFICATIVA — la referencia a la factura que rectifica.
-        if (invoice.Type is InvoiceType.RectifyingCredit or InvoiceType.RectifyingIncrease)
+        if (invoice.Type is InvoiceType.R1 or InvoiceType.R5)
         {
             var rectifies = invoice.Rectifies;
             if (rectifies is not null)
@@ -90,7 +90,7 @@ public static class SaleTicketTemplate
 
         // Ticket de SUSTITUCIÓN — sustituye a uno simplificado anterior anulado con su
         // abono. Solo en la simplificada.
-        if (invoice.Type == InvoiceType.Simplified
+        if (invoice.Type == InvoiceType.F2
             && !string.IsNullOrWhiteSpace(input.SubstitutesTicket))
         {
             b.Separator('-');
@@ -102,8 +102,8 @@ public static class SaleTicketTemplate
         // el nombre libre del cliente si lo hay.
         var recipient = invoice.Recipient;
         // Because "is X or Y" binds tighter than "&&", this reads recipient not null AND type is
-        // Simplified or RectifyingCredit; other types fall through to the free customer name.
-        if (recipient is not null && invoice.Type is InvoiceType.Simplified or InvoiceType.RectifyingCredit)
+        // F2 (simplified) or R1; other types fall through to the free customer name.
+        if (recipient is not null && invoice.Type is InvoiceType.F2 or InvoiceType.R1)
         {
             b.Separator('-').Bold().Line("Cliente:").Bold(false);
             b.Wrapped(recipient.Name);
@@ -115,7 +115,7 @@ public static class SaleTicketTemplate
 
         // Entrega — a domicilio o para llevar.
         if (sale.Customer is { } delivery
-            && sale.OrderType is SaleOrderType.Delivery or SaleOrderType.TakeOut)
+            && sale.OrderType is SaleOrderType.Delivery or SaleOrderType.Takeaway)
         {
             if (!string.IsNullOrWhiteSpace(delivery.Phone)) b.Wrapped("Tel.: " + delivery.Phone);
             if (!string.IsNullOrWhiteSpace(delivery.Address)) b.Wrapped("Entrega: " + delivery.Address);

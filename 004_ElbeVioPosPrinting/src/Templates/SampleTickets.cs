@@ -1,4 +1,5 @@
 using ElbeVio.Pos.Core.Contract;
+using ElbeVio.Pos.Printing.EscPos;
 using Sales = ElbeVio.Pos.Core.Sales;
 
 namespace ElbeVio.Pos.Printing.Templates;
@@ -57,7 +58,7 @@ public static class SampleTickets
         var sale = Sales.SaleBuilder.Build(
             draft,
             terminal,
-            new Sales.SaleIssuePosition(now, 1, 1),
+            new Sales.SaleIssuePosition(now, 1, 1, null),
             "00000000-0000-4000-8000-0000000000e1");
         // Número de muestra: "EJEMPLO" no es legal.
         sale = sale with { Invoice = sale.Invoice with { Number = SampleNumber } };

@@ -16,7 +16,7 @@ public sealed record TicketLayoutOptions
     /// The QR defaults to the production environment; previews or tests that should point elsewhere
     /// must set this explicitly.
     /// </summary>
-    public VerifactuQrEnvironment QrEnvironment { get; init; } = VerifactuQrEnvironment.Produccion;
+    public VerifactuQrEnvironment QrEnvironment { get; init; } = VerifactuQrEnvironment.Production;
 
     /// <summary>Avance antes del corte: la hoja ha de salir de la guillotina.</summary>
     public int FeedLinesBeforeCut { get; init; } = 4;

@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
+using ElbeVio.Pos.Printing.Document;
 using ElbeVio.Pos.Printing.Rendering;
 using ElbeVio.Pos.Printing.Transports;
 
