@@ -1,5 +1,3 @@
-using ElbeVio.Pos.Sync.Peripherals;
-
 namespace ElbeVio.Pos.Sync;
 
 /// <summary>

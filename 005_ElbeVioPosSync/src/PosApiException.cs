@@ -79,6 +79,16 @@ public sealed class PosApiException : Exception
 
     public bool IsDeviceRevoked => Code == "DEVICE_REVOKED";
 
+    /// <summary>The server (or the local version lock) refuses this app version.</summary>
+    public bool IsVersionIncompatible => Code == ClientOutdated;
+
+    /// <summary>The minimum version the server asks for, from <c>details.requiredVersion</c> when sent.</summary>
+    public string? RequiredVersion =>
+        Details is { ValueKind: JsonValueKind.Object } d
+            && d.TryGetProperty("requiredVersion", out var v) && v.ValueKind == JsonValueKind.String
+        ? v.GetString()
+        : null;
+
     /// <summary>
     /// Covers all 5xx, 408 and 429. For example, 503 is retryable and 404 is not. 429 stays
     /// retryable but is excluded from IsUncertain, because the action was not applied.

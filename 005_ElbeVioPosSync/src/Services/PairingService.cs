@@ -131,7 +131,7 @@ public sealed partial class PairingService : IPairingService
         // Forced pairings leave an audit entry with the authoriser, or "sin identificar" when
         // AuthorizedBy is null.
         await WriteLogAsync(
-            EventLevel.Warning,
+            EventLevel.Warn,
             "PAIRING_FORCED",
             $"Emparejamiento forzado con {DescribePending(counts)} sin subir. "
                 + $"Autoriza: {pairing.AuthorizedBy ?? "sin identificar"}.").ConfigureAwait(false);

@@ -183,7 +183,7 @@ public sealed partial class ServerOrdersService : IServerOrdersService
                 }
             }
 
-            if (result is not null && result.Status is BatchItemStatus.Accepted or BatchItemStatus.Duplicate)
+            if (result is not null && result.Status is BatchItemStatus.Created or BatchItemStatus.Duplicate)
             {
                 // CancellationToken.None is passed so the local state is always finished, even
                 // after the caller has cancelled. Otherwise the sale would be left half-issued.
@@ -251,7 +251,7 @@ public sealed partial class ServerOrdersService : IServerOrdersService
 
         if (outcome == ChargeOutcome.Unconfirmed)
         {
-            await WriteLogAsync(EventLevel.Warning, "ONLINE_CHARGE_UNCONFIRMED",
+            await WriteLogAsync(EventLevel.Warn, "ONLINE_CHARGE_UNCONFIRMED",
                 $"Cobro de la cuenta {draft.ServerOrderId} sin confirmar " +
                 $"({(connectionSuspended ? "CANCELED" : failure?.Code)}); " +
                 $"venta {sale!.SaleId} {sale.Invoice.Number} guardada en PENDING para la outbox.")
@@ -271,7 +271,7 @@ public sealed partial class ServerOrdersService : IServerOrdersService
         if (result is not null)
         {
             var code = result.Error?.Code ?? "REJECTED";
-            await WriteLogAsync(EventLevel.Warning, "ONLINE_CHARGE_REJECTED",
+            await WriteLogAsync(EventLevel.Warn, "ONLINE_CHARGE_REJECTED",
                 $"Cobro de la cuenta {draft.ServerOrderId} rechazado: {code} {result.Error?.Message}. " +
                 "No se emite factura.").ConfigureAwait(false);
             throw new PosApiException(code,
@@ -287,7 +287,7 @@ public sealed partial class ServerOrdersService : IServerOrdersService
         failure ??= NoResponse();
         if (outcome == ChargeOutcome.NotSaved)
         {
-            await WriteLogAsync(EventLevel.Warning, "ONLINE_CHARGE_NOT_SAVED",
+            await WriteLogAsync(EventLevel.Warn, "ONLINE_CHARGE_NOT_SAVED",
                 $"Cobro de la cuenta {draft.ServerOrderId} sin respuesta ({failure.Code}); el servidor " +
                 $"confirma que no lo guardo. Venta {sale!.SaleId} {sale.Invoice.Number} deshecha.").ConfigureAwait(false);
         }
@@ -311,7 +311,7 @@ public sealed partial class ServerOrdersService : IServerOrdersService
         // is reported as unconfirmed, and the outbox keeps handling it.
         switch (local?.SyncStatus)
         {
-            case SyncStatus.Accepted or SyncStatus.Duplicate:
+            case SyncStatus.Created or SyncStatus.Duplicate:
                 return issued;
             case SyncStatus.Rejected:
                 throw new PosApiException(local.LastErrorCode ?? "REJECTED",
@@ -378,7 +378,7 @@ public sealed partial class ServerOrdersService : IServerOrdersService
             // the same, and the invoice number is the same when the server returns one. Any
             // mismatch is treated as Unknown, so the sale is never undone on an answer that might
             // belong to another sale.
-            if (found.Status is not (BatchItemStatus.Accepted or BatchItemStatus.Duplicate) ||
+            if (found.Status is not (BatchItemStatus.Created or BatchItemStatus.Duplicate) ||
                 !string.Equals(found.SaleId, sale.SaleId, StringComparison.Ordinal) ||
                 found.InvoiceNumber is not null and var number &&
                 !string.Equals(number, sale.Invoice.Number, StringComparison.Ordinal))

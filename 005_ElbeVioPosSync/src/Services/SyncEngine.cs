@@ -131,7 +131,7 @@ public sealed partial class SyncEngine : ISyncEngine, IDisposable
     {
         // An unpaired POS returns without taking the push lock and without publishing a result.
         // The summary reports failure but not network down.
-        if (_state.Status == ConnectionStatus.Unpaired)
+        if (_state.Current.Connection == ConnectionState.Unpaired)
             return new PushSummary(false, "POS no emparejado", 0, 0, 0, 0, 0, false);
 
         // The lock is taken after the unpaired check and is held until the summary is returned, so
@@ -148,7 +148,7 @@ public sealed partial class SyncEngine : ISyncEngine, IDisposable
         try
         {
             // Caja antes que ventas (las ventas al contado dependen del turno).
-            var cashItems = await _cash.GetPendingAsync(token: ct).ConfigureAwait(false);
+            var cashItems = await _cash.GetDueAsync(cancellationToken: ct).ConfigureAwait(false);
             total += cashItems.Count;
 
             // Cash is pushed before sales, so sales are read and sent only after every cash result
@@ -162,30 +162,30 @@ public sealed partial class SyncEngine : ISyncEngine, IDisposable
                 reject: (id, ex) => new CashResult
                 {
                     EventId = id,
-                    Status = BatchItemStatus.Error,
+                    Status = BatchItemStatus.Rejected,
                     Error = new ItemError { Code = ex.Code, Message = ex.Message, Details = ex.Details }
                 },
-                markFailed: (ids, msg, cd, t) => _cash.MarkFailedAsync(ids, msg, cd, t),
+                markFailed: (ids, msg, cd, t) => _cash.MarkAttemptFailedAsync(ids, cd, msg, t),
                 ct: ct).ConfigureAwait(false);
 
             // Sales are read only after the cash batch has been handled, so the sales query sees
             // the state the cash push left behind.
-            var saleItems = await _sales.GetPendingAsync(token: ct).ConfigureAwait(false);
+            var saleItems = await _sales.GetDueAsync(cancellationToken: ct).ConfigureAwait(false);
             total += saleItems.Count;
 
             salesSent = await PushBatchAsync(
                 saleItems.Select(s => (s.SaleId, s.PayloadJson)).ToList(),
                 (ids, t) => _sales.MarkSendingAsync(ids, t),
-                async (payloads, t) => (await _api.PostSalesAsync(payloads, token: t).ConfigureAwait(false)).Results,
+                async (payloads, t) => (await _api.PostSalesAsync(payloads, ct: t).ConfigureAwait(false)).Results,
                 (SaleResult r) => r.SaleId,
                 LogAndApplySaleAsync,
                 reject: (id, ex) => new SaleResult
                 {
                     SaleId = id,
-                    Status = BatchItemStatus.Error,
+                    Status = BatchItemStatus.Rejected,
                     Error = new ItemError { Code = ex.Code, Message = ex.Message, Details = ex.Details }
                 },
-                markFailed: (ids, msg, cd, t) => _sales.MarkFailedAsync(ids, msg, cd, t),
+                markFailed: (ids, msg, cd, t) => _sales.MarkAttemptFailedAsync(ids, cd, msg, t),
                 ct: ct).ConfigureAwait(false);
         }
         catch (PosApiException ex)
@@ -254,9 +254,10 @@ public sealed partial class SyncEngine : ISyncEngine, IDisposable
         }
         catch (PosApiException ex)
         {
-            // Codes starting with "HTTP_" count as transport failures. The whole batch is marked
-            // failed and the exception is rethrown, which skips the sales batch when it happens
-            // during the cash push. Any other code is treated as a rejection of the entire batch.
+            // Codes starting with "HTTP_" and retryable failures (timeout, network error, 5xx)
+            // count as transport failures. The whole batch is marked failed and the exception is
+            // rethrown, which skips the sales batch when it happens during the cash push. Any
+            // other code is treated as a rejection of the entire batch.
             if (!IsApiError(ex))
             {
                 await markFailed(ids, ex.Message, ex.Code, ct).ConfigureAwait(false);
@@ -308,9 +309,10 @@ public sealed partial class SyncEngine : ISyncEngine, IDisposable
     }
 
     /// <summary>
-    /// For example, "HTTP_503" gives false and "INVALID_PAYLOAD" gives true.
+    /// For example, "HTTP_503" and "TIMEOUT" give false and "INVALID_PAYLOAD" gives true.
     /// </summary>
-    private static bool IsApiError(PosApiException ex) => !ex.Code.StartsWith("HTTP_", StringComparison.Ordinal);
+    private static bool IsApiError(PosApiException ex) =>
+        !ex.Retryable && !ex.Code.StartsWith("HTTP_", StringComparison.Ordinal);
 
     /// <summary>
     /// Aplica el resultado de una venta y registra en el log los avisos de cadena y los rechazos.

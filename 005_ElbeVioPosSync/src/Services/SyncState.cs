@@ -26,6 +26,9 @@ public sealed partial class SyncState : ISyncStatus
     /// <summary>Indica si la revocación ya fue detectada.</summary>
     private int _revoking;
 
+    /// <summary>Última versión mínima exigida que ya se anotó en el registro.</summary>
+    private string? _incompatibleVersion;
+
     /// <summary>
     /// Constructor base para <see cref="SyncState"/>.
     /// </summary>
@@ -138,6 +141,36 @@ public sealed partial class SyncState : ISyncStatus
         });
     }
 
+    /// <summary>
+    /// Publishes the outcome of an outbox pass: a pass that went through records the last sync.
+    /// The engine has already published the counts. <paramref name="manual"/> tells a pass the
+    /// user asked for; it is published the same way.
+    /// </summary>
+    public void PublishPushResult(PushSummary summary, bool manual)
+    {
+        if (summary.Ok) ReportSynced();
+    }
+
+    /// <summary>
+    /// The server refuses this app version. The event log gets an entry once per required
+    /// version, so the viewer tells why nothing uploads.
+    /// </summary>
+    public void SetIncompatibleVersion(string message, string requiredVersion)
+    {
+        if (Interlocked.Exchange(ref _incompatibleVersion, requiredVersion) == requiredVersion) return;
+        _ = WriteIncompatibleVersionAsync(message, requiredVersion);
+    }
+
+    private async Task WriteIncompatibleVersionAsync(string message, string requiredVersion)
+    {
+        try
+        {
+            await _log.WriteAsync(EventLevel.Warn, PosApiException.ClientOutdated,
+                $"{message} (version minima {requiredVersion})").ConfigureAwait(false);
+        }
+        catch (Exception ex) { LogEventLogFailed(_logger, ex); }
+    }
+
     /// <inheritdoc/>
     public void SetLastSyncAt(DateTimeOffset? at)
     {
@@ -218,7 +251,7 @@ public sealed partial class SyncState : ISyncStatus
     {
         try
         {
-            await _log.WriteAsync(EventLevel.Warning, "CLOCK_SKEW",
+            await _log.WriteAsync(EventLevel.Warn, "CLOCK_SKEW",
                 $"El reloj del equipo difiere {offset.TotalSeconds:0} s del servidor.").ConfigureAwait(false);
         }
         catch (Exception ex) { LogEventLogFailed(_logger, ex); }

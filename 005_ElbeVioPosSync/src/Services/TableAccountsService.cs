@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
-using ElbeVio.Pos.Data.Menu;
 using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Sync.Http;
 using Microsoft.Data.Sqlite;
