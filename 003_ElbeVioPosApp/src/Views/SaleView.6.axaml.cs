@@ -9,11 +9,8 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using ElbeVio.Pos.Core.Ports;
-using ElbeVio.Pos.Core.Util;
 using ElbeVio.Pos.App.Controls;
 using ElbeVio.Pos.App.ViewModels;
-using AppBrushes = ElbeVio.Pos.App.Theme.AppBrushes;
 
 
 public partial class SaleView : UserControl

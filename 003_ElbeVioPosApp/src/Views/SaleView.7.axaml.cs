@@ -1,12 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using ElbeVio.Pos.App.Models;
 using ElbeVio.Pos.App.ViewModels;
-using ElbeVio.Pos.Translations;
 using CommunityToolkit.Mvvm.Messaging;
 using ElbeVio.Pos.App.Controls;
-using ElbeVio.Pos.Core.Models;
 using Avalonia.Controls.Primitives;
 using Avalonia.Threading;
 using Avalonia.Data;

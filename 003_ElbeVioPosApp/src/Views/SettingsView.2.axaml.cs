@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 
@@ -40,9 +41,9 @@ namespace ElbeVio.Pos.App.Views
                 value.TextAlignment = TextAlignment.Right;
                 value.TextWrapping = TextWrapping.Wrap;
                 value.FontWeight = FontWeight.SemiBold;
-                // Adds the "h3" class only while IsEmphasized is true and removes it when it turns
+                // Adds the "h3" class only while IsStrong is true and removes it when it turns
                 // false.
-                value.BindClass("h3", new Binding("IsEmphasized"), null);
+                value.BindClass("h3", new Binding("IsStrong"), null);
                 value.Bind(TextBlock.TextProperty, new Binding("Value"));
 
                 return row;

@@ -30,7 +30,7 @@ public partial class SettingsView : UserControl
         new FuncDataTemplate<object>((_, _) => CreateSettingRow());
 
     /// <summary>
-    /// Binds by path to Label, Value and IsEmphasized on whatever item is the DataContext. An item
+    /// Binds by path to Label, Value and IsStrong on whatever item is the DataContext. An item
     /// lacking them simply leaves that part unset.
     /// </summary>
     private static Control CreateSettingRow()
@@ -46,8 +46,8 @@ public partial class SettingsView : UserControl
             FontWeight = FontWeight.SemiBold
         };
         Grid.SetColumn(value, 1);
-        // The h3 class follows IsEmphasized, so the flagged value gets the larger style.
-        value.BindClass("h3", new Binding("IsEmphasized"), null);
+        // The h3 class follows IsStrong, so the flagged value gets the larger style.
+        value.BindClass("h3", new Binding("IsStrong"), null);
         value.Bind(TextBlock.TextProperty, new Binding("Value"));
         // The tooltip repeats Value because the ellipsis trimming can cut it short.
         value.Bind(ToolTip.TipProperty, new Binding("Value"));

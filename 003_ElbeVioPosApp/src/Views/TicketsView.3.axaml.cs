@@ -6,7 +6,6 @@ namespace ElbeVio.Pos.App.Views
     using global::Avalonia.Data;
     using global::Avalonia.Layout;
     using global::Avalonia.Media;
-    using global::ElbeVio.Pos.Sync.Models;
 
     public partial class TicketsView : UserControl
     {
@@ -14,7 +13,7 @@ namespace ElbeVio.Pos.App.Views
         {
             /// <summary>
             /// Builds one ticket row; every binding resolves against the row's data context,
-            /// expected to be a TicketSaleDetail.
+            /// expected to be a TicketRowViewModel.
             /// </summary>
             public static object Build_10(IServiceProvider serviceProvider)
             {
@@ -22,10 +21,8 @@ namespace ElbeVio.Pos.App.Views
                 row.Classes.Add("row");
                 // Toggles the "selected" style class with IsSelected, so the highlight follows the
                 // item state, not the click.
-                row.BindClass("selected", new Binding(nameof(TicketSaleDetail.IsSelected)), null);
-                // DetailsCommand is looked up by name on the data context, not on TicketSaleDetail
-                // through nameof.
-                row.Bind(Button.CommandProperty, new Binding("DetailsCommand"));
+                row.BindClass("selected", new Binding("IsSelected"), null);
+                row.Bind(Button.CommandProperty, new Binding("SelectCommand"));
 
                 var grid = new Grid
                 {
@@ -43,13 +40,13 @@ namespace ElbeVio.Pos.App.Views
 
                 var label = new TextBlock { FontWeight = FontWeight.SemiBold };
                 label.Bind(TextBlock.FontSizeProperty, label.GetResourceObservable("FontSizeBodyLarge"));
-                label.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.TicketLabel)));
+                label.Bind(TextBlock.TextProperty, new Binding("Number"));
                 info.Children.Add(label);
 
                 var saleNumber = new TextBlock();
                 saleNumber.Classes.Add("muted");
                 saleNumber.Classes.Add("small");
-                saleNumber.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.TicketSaleNumber)));
+                saleNumber.Bind(TextBlock.TextProperty, new Binding("TimeText"));
                 info.Children.Add(saleNumber);
 
                 var notice = new TextBlock
@@ -60,10 +57,10 @@ namespace ElbeVio.Pos.App.Views
                 };
                 notice.Classes.Add("error");
                 notice.Classes.Add("small");
-                notice.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.IssueNotice)));
-                // Hidden when HasNotice is false, so no empty error line takes space under the
+                notice.Bind(TextBlock.TextProperty, new Binding("RejectionReason"));
+                // Hidden when IsRejected is false, so no empty error line takes space under the
                 // sale number.
-                notice.Bind(Visual.IsVisibleProperty, new Binding(nameof(TicketSaleDetail.HasNotice)));
+                notice.Bind(Visual.IsVisibleProperty, new Binding("IsRejected"));
                 info.Children.Add(notice);
 
                 var badges = new StackPanel
@@ -77,14 +74,14 @@ namespace ElbeVio.Pos.App.Views
 
                 // Badges are laid out in this order and each shows only while its flag is true, so
                 // several can show side by side.
-                badges.Children.Add(CreateBadge("Abono", nameof(TicketSaleDetail.IsAdvancesPaymentDeleted), "danger"));
-                badges.Children.Add(CreateBadge("Abonada", nameof(TicketSaleDetail.IsAdvancesPayment)));
-                badges.Children.Add(CreateBadge("Abono parcial", nameof(TicketSaleDetail.IsPartialAdvancesPayment)));
-                badges.Children.Add(CreateBadge("Pendiente", nameof(TicketSaleDetail.IsAdvancesPaymentPending), "warn"));
-                // "Rechazada" is bound to the same HasNotice flag as the notice text, so the two
+                badges.Children.Add(CreateBadge("Abono", "IsRefund", "danger"));
+                badges.Children.Add(CreateBadge("Abonada", "IsRefunded"));
+                badges.Children.Add(CreateBadge("Abono parcial", "IsPartiallyRefunded"));
+                badges.Children.Add(CreateBadge("Pendiente", "IsPendingSync", "warn"));
+                // "Rechazada" is bound to the same IsRejected flag as the notice text, so the two
                 // always appear together.
-                badges.Children.Add(CreateBadge("Rechazada", nameof(TicketSaleDetail.HasNotice), "danger"));
-                badges.Children.Add(CreateBadge("Facturado", nameof(TicketSaleDetail.AnyInvoiced), "ink"));
+                badges.Children.Add(CreateBadge("Rechazada", "IsRejected", "danger"));
+                badges.Children.Add(CreateBadge("Facturado", "IsInvoiced", "ink"));
 
                 var amount = new TextBlock
                 {
@@ -93,7 +90,7 @@ namespace ElbeVio.Pos.App.Views
                 };
                 Grid.SetColumn(amount, 2);
                 amount.Classes.Add("amount");
-                amount.Bind(TextBlock.TextProperty, new Binding(nameof(TicketSaleDetail.TicketAmountText)));
+                amount.Bind(TextBlock.TextProperty, new Binding("TotalText"));
                 grid.Children.Add(amount);
 
                 return row;
