@@ -14,6 +14,26 @@ public partial class SettingsView : UserControl
     public SettingsView()
     {
         InitializeComponent();
+
+        // Option lists: one row of segment buttons each.
+        foreach (var list in new[] { KindsList, PapersList, ThemesList, ScalesList, TicketSidesList, TileSizesList,
+                     StaleHoursList, ColumnChoicesList, DrawerPulseList, PreviewKindsList })
+        {
+            list.ItemsPanel = SingleRowPanelTemplate;
+            list.ItemTemplate = new FuncDataTemplate<object>((_, _) => Templates.BuildSegmentButton());
+        }
+        WindowsPrintersList.ItemsPanel = new FuncTemplate<Panel?>(Templates.BuildStackListPanel);
+        WindowsPrintersList.ItemTemplate = new FuncDataTemplate<object>((_, _) => Templates.BuildSegmentButton());
+        PrintModesList.ItemsPanel = new FuncTemplate<Panel?>(Templates.BuildViewOptionPanel);
+        PrintModesList.ItemTemplate = new FuncDataTemplate<object>((_, _) => Templates.BuildViewOption());
+        WizardTipsList.ItemsPanel = new FuncTemplate<Panel?>(Templates.BuildBulletListPanel);
+        WizardTipsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => Templates.BuildBulletItem());
+        DriverRowsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => Templates.BuildInfoRow());
+        foreach (var rows in new[] { TerminalRowsList, SyncRowsList })
+        {
+            rows.ItemsPanel = TwoColumnPanelTemplate;
+            rows.ItemTemplate = SettingRowTemplate;
+        }
     }
 
     /// <summary>

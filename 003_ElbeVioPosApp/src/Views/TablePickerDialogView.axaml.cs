@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace ElbeVio.Pos.App.Views;
+
+public partial class TablePickerDialogView : UserControl
+{
+    public TablePickerDialogView()
+    {
+        InitializeComponent();
+    }
+}
