@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using ElbeVio.Pos.App.Controls;
 
@@ -20,8 +19,6 @@ public partial class CashView : UserControl
 
     public static IDataTemplate MovementTemplate { get; } =
         new FuncDataTemplate<object>((_, _) => BuildMovement());
-
-    private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 
     /// <summary>
     /// Row of label and amount; the label column takes the remaining width and trims with an
@@ -47,17 +44,17 @@ public partial class CashView : UserControl
 
         var label = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
         label.Classes.Add("muted");
-        // The "h3" class follows IsTotal through the binding, so total rows get the larger style
+        // The "h3" class follows IsStrong through the binding, so total rows get the larger style
         // on both label and amount while other rows keep "muted" and "amount" alone.
-        label.BindClass("h3", new Binding("IsTotal"), null!);
+        label.BindClass("h3", new Binding("IsStrong"), null!);
         label.Bind(TextBlock.TextProperty, new Binding("Label"));
         grid.Children.Add(label);
 
         var amount = new TextBlock();
         Grid.SetColumn(amount, 1);
         amount.Classes.Add("amount");
-        amount.BindClass("h3", new Binding("IsTotal"), null!);
-        amount.Bind(TextBlock.TextProperty, new Binding("AmountText"));
+        amount.BindClass("h3", new Binding("IsStrong"), null!);
+        amount.Bind(TextBlock.TextProperty, new Binding("Value"));
         grid.Children.Add(amount);
 
         return border;
@@ -94,9 +91,9 @@ public partial class CashView : UserControl
         };
         inIcon.Bind(StrokeIcon.DataProperty, inIcon.GetResourceObservable("IconArrowDown"));
         // Both arrows sit stacked in one panel and each shows only while its flag is true; if
-        // IsCashIn and IsCashOut are both false the tile stays empty, and if both are true the two
+        // IsIn and IsOut are both false the tile stays empty, and if both are true the two
         // arrows overlap.
-        inIcon.Bind(Visual.IsVisibleProperty, new Binding("IsCashIn"));
+        inIcon.Bind(Visual.IsVisibleProperty, new Binding("IsIn"));
         iconPanel.Children.Add(inIcon);
 
         var outIcon = new StrokeIcon
@@ -106,7 +103,7 @@ public partial class CashView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         outIcon.Bind(StrokeIcon.DataProperty, outIcon.GetResourceObservable("IconArrowUp"));
-        outIcon.Bind(Visual.IsVisibleProperty, new Binding("IsCashOut"));
+        outIcon.Bind(Visual.IsVisibleProperty, new Binding("IsOut"));
         iconPanel.Children.Add(outIcon);
 
         var texts = new StackPanel

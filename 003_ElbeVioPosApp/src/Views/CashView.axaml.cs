@@ -2,6 +2,7 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using ElbeVio.Pos.App.ViewModels;
@@ -13,6 +14,7 @@ public partial class CashView : UserControl
     public CashView()
     {
         InitializeComponent();
+        ShiftHoursList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDeviceItem());
     }
 
     // Pins the shift-summary scrollers vertically while letting them scroll

@@ -10,8 +10,8 @@ namespace ElbeVio.Pos.App.Views;
 public partial class CashView : UserControl
 {
     /// <summary>
-    /// Builds one gauge per device item; all three bindings resolve against the inherited
-    /// DataContext, so the item must expose Name, BatteryLevel and Status.
+    /// Builds one gauge per hour bar; all three bindings resolve against the inherited
+    /// DataContext, so the item must expose Label, Percent and ValueText.
     /// </summary>
     private static Control BuildDeviceItem()
     {
@@ -19,20 +19,20 @@ public partial class CashView : UserControl
         {
             Spacing = 4,
             MinWidth = 40,
-            [!ToolTip.TipProperty] = new Binding("Name"),
+            [!ToolTip.TipProperty] = new Binding("Label"),
             Children =
             {
                 new TextBlock
                 {
                     Classes = { "muted", "caption" },
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    [!TextBlock.TextProperty] = new Binding("Name"),
+                    [!TextBlock.TextProperty] = new Binding("Label"),
                 },
                 new ProgressBar
                 {
                     Orientation = Orientation.Vertical,
                     Minimum = 0, Maximum = 100,
-                    [!RangeBase.ValueProperty] = new Binding("BatteryLevel"),
+                    [!RangeBase.ValueProperty] = new Binding("Percent"),
                     Width = 22, MinWidth = 22,
                     Height = 96, MinHeight = 96,
                     CornerRadius = new CornerRadius(6),
@@ -43,7 +43,7 @@ public partial class CashView : UserControl
                     Classes = { "small" },
                     FontWeight = FontWeight.SemiBold,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    [!TextBlock.TextProperty] = new Binding("Status"),
+                    [!TextBlock.TextProperty] = new Binding("ValueText"),
                 },
             },
         };

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Platform;
 
@@ -13,5 +14,6 @@ public partial class TicketsView : UserControl
     {
         // Loads the XAML layout, so named controls are null until this runs.
         InitializeComponent();
+        TicketsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_29.Build_10(null!));
     }
 }
