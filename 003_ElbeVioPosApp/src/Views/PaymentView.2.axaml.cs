@@ -31,8 +31,8 @@ public partial class PaymentView : UserControl
 
     private void OnKeyDown(object? sender, KeyEventArgs e)
     {
-        // Keys do nothing unless the payment screen is open, and they are left to other handlers.
-        if (DataContext is not PaymentViewModel vm || !vm.IsOpen) return;
+        // Keys are left to other handlers unless this view shows a payment.
+        if (DataContext is not PaymentViewModel vm) return;
         // Only a bare key counts, so modified presses such as Ctrl+1 pass through untouched.
         if (e.KeyModifiers != KeyModifiers.None) return;
 
@@ -41,20 +41,20 @@ public partial class PaymentView : UserControl
             case Key.Escape:
                 // Escape first undoes a split; only when the bill is not split does it close the
                 // screen.
-                if (vm.SplitCount > 1) vm.UnsplitCommand.Execute(null);
-                else vm.CloseCommand.Execute(null);
+                if (vm.IsSplit) vm.SelectCashCommand.Execute(null);
+                else vm.CancelCommand.Execute(null);
                 e.Handled = true;
                 break;
 
-            case Key.D1:
-            case Key.NumPad1:
-                vm.Method = ChargeMethod.Cash;
+            // 1 and 2 pick cash or card while no amount is being typed; otherwise the digits go to
+            // the keypad.
+            case Key.D1 or Key.NumPad1 when vm.KeypadEntry is null:
+                vm.SelectCashCommand.Execute(null);
                 e.Handled = true;
                 break;
 
-            case Key.D2:
-            case Key.NumPad2:
-                vm.Method = ChargeMethod.Card;
+            case Key.D2 or Key.NumPad2 when vm.KeypadEntry is null:
+                vm.SelectCardCommand.Execute(null);
                 e.Handled = true;
                 break;
         }
@@ -83,7 +83,7 @@ public partial class PaymentView : UserControl
         SetStaticResource(button, TemplatedControl.CornerRadiusProperty, "RadiusField");
         SetStaticResource(button, TemplatedControl.FontSizeProperty, "FontSizeLead");
         button.Bind(ContentControl.ContentProperty, new Binding("Label"));
-        button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
+        button.Bind(Button.CommandProperty, new Binding("ApplyCommand"));
         ToolTip.SetTip(button, "Dividir en partes iguales");
         return button;
     }
@@ -108,7 +108,7 @@ public partial class PaymentView : UserControl
 
         var label = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         SetStaticResource(label, TextBlock.FontSizeProperty, "FontSizeBodyLarge");
-        label.Bind(TextBlock.TextProperty, new Binding("Label"));
+        label.Bind(TextBlock.TextProperty, new Binding("MethodText"));
         grid.Children.Add(label);
 
         var amount = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
@@ -148,8 +148,8 @@ public partial class PaymentView : UserControl
         button.BindClass("selected", new Binding("IsSelected"), null!);
         SetStaticResource(button, Layoutable.MinHeightProperty, "ControlHeight");
         SetStaticResource(button, TemplatedControl.CornerRadiusProperty, "RadiusField");
-        button.Bind(ContentControl.ContentProperty, new Binding("Label"));
-        button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
+        button.Bind(ContentControl.ContentProperty, new Binding("Text"));
+        button.Bind(Button.CommandProperty, new Binding("ApplyCommand"));
         // Options whose IsAvailable is false are hidden rather than disabled.
         button.Bind(Visual.IsVisibleProperty, new Binding("IsAvailable"));
         return button;

@@ -4,7 +4,6 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 
 namespace ElbeVio.Pos.App.Views;
@@ -34,7 +33,7 @@ public partial class PaymentView : UserControl
         var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("28,*,Auto") };
 
         var quantity = new TextBlock { Classes = { "amount" } };
-        quantity.Bind(TextBlock.TextProperty, new Binding("QuantityText"));
+        quantity.Bind(TextBlock.TextProperty, new Binding("Quantity"));
         grid.Children.Add(quantity);
 
         var details = new StackPanel();
@@ -45,10 +44,10 @@ public partial class PaymentView : UserControl
         details.Children.Add(name);
 
         var notes = new TextBlock { Classes = { "muted", "small" }, TextWrapping = TextWrapping.Wrap };
-        notes.Bind(TextBlock.TextProperty, new Binding("NotesText"));
-        // The notes line is hidden when HasNotes is false, so a line without notes takes no extra
+        notes.Bind(TextBlock.TextProperty, new Binding("Detail"));
+        // The notes line is hidden when HasDetail is false, so a line without notes takes no extra
         // height.
-        notes.Bind(Visual.IsVisibleProperty, new Binding("HasNotes"));
+        notes.Bind(Visual.IsVisibleProperty, new Binding("HasDetail"));
         details.Children.Add(notes);
 
         grid.Children.Add(details);
@@ -59,7 +58,7 @@ public partial class PaymentView : UserControl
             Margin = new Thickness(8, 0, 0, 0),
         };
         Grid.SetColumn(total, 2);
-        total.Bind(TextBlock.TextProperty, new Binding("LineTotalText"));
+        total.Bind(TextBlock.TextProperty, new Binding("Amount"));
         grid.Children.Add(total);
 
         border.Child = grid;
@@ -120,8 +119,16 @@ public partial class PaymentView : UserControl
     internal static readonly FuncTemplate<Panel?> HorizontalItemsPanel =
         new(() => new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 });
 
-    private void InitializeComponent()
+    public PaymentView()
     {
-        AvaloniaXamlLoader.Load(this);
+        InitializeComponent();
+        SummaryLinesList.ItemTemplate = OrderLineTemplate;
+        TaxRowsList.ItemTemplate = SummaryRowTemplate;
+        QuickCashList.ItemsPanel = HorizontalItemsPanel;
+        EqualSplitList.ItemsPanel = HorizontalItemsPanel;
+        EqualSplitList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildEqualSplitButton());
+        SplitPartsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildSplitPartRow());
+        TipOptionsList.ItemsPanel = new FuncTemplate<Panel?>(BuildSplitPartsPanel);
+        TipOptionsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildOptionButton());
     }
 }

@@ -75,7 +75,7 @@ public partial class SaleView : UserControl
         var detail = new TextBlock { TextWrapping = TextWrapping.Wrap };
         detail.Classes.Add("muted");
         detail.Classes.Add("small");
-        detail.Bind(TextBlock.TextProperty, new Binding("Detail"));
+        detail.Bind(TextBlock.TextProperty, new Binding("DetailText"));
         // Hidden when there is no detail so an empty text block does not add spacing under the
         // name.
         detail.Bind(Visual.IsVisibleProperty, new Binding("HasDetail"));
@@ -96,7 +96,7 @@ public partial class SaleView : UserControl
         courseBadge.Classes.Add("course");
         courseBadge.Bind(Visual.IsVisibleProperty, new Binding("HasCourse"));
         var courseText = new TextBlock();
-        courseText.Bind(TextBlock.TextProperty, new Binding("CourseLabel"));
+        courseText.Bind(TextBlock.TextProperty, new Binding("CourseText"));
         courseBadge.Child = courseText;
         trailing.Children.Add(courseBadge);
 
@@ -107,13 +107,13 @@ public partial class SaleView : UserControl
         };
         kitchenIcon.Classes.Add("muted");
         BindResource(kitchenIcon, StrokeIcon.DataProperty, "IconFlame");
-        kitchenIcon.Bind(Visual.IsVisibleProperty, new Binding("SendsToKitchen"));
+        kitchenIcon.Bind(Visual.IsVisibleProperty, new Binding("IsKitchen"));
         ToolTip.SetTip(kitchenIcon, "Va a cocina");
         trailing.Children.Add(kitchenIcon);
 
         var total = new TextBlock { FontWeight = FontWeight.SemiBold };
         BindResource(total, TextBlock.FontSizeProperty, "FontSizeBody");
-        total.Bind(TextBlock.TextProperty, new Binding("TotalText"));
+        total.Bind(TextBlock.TextProperty, new Binding("LineTotalText"));
         trailing.Children.Add(total);
 
         // Controles de la línea, solo con la línea seleccionada.
@@ -148,17 +148,17 @@ public partial class SaleView : UserControl
         var note = new Button { Content = "Nota" };
         Grid.SetColumn(note, 2);
         note.Classes.Add("lineCtl");
-        // Nota and Opciones share column 2 and are bound to opposite values of HasOptions, so only
+        // Nota and Opciones share column 2 and are bound to opposite values of HasOptionGroups, so only
         // one of them shows at a time. Changing either column or binding alone would stack both
         // buttons or leave the slot empty.
-        note.Bind(Visual.IsVisibleProperty, new Binding("!HasOptions"));
-        note.Bind(Button.CommandProperty, FromSale("EditLineNoteCommand"));
+        note.Bind(Visual.IsVisibleProperty, new Binding("!HasOptionGroups"));
+        note.Bind(Button.CommandProperty, FromSale("EditNoteCommand"));
         controls.Children.Add(note);
 
         var options = new Button { Content = "Opciones", Name = "LineOptionsButton" };
         Grid.SetColumn(options, 2);
         options.Classes.Add("lineCtl");
-        options.Bind(Visual.IsVisibleProperty, new Binding("HasOptions"));
+        options.Bind(Visual.IsVisibleProperty, new Binding("HasOptionGroups"));
         // Registered in the template's name scope so the button can be looked up by name per line,
         // since a plain Name is not visible from outside the generated template.
         scope.Register("LineOptionsButton", options);
@@ -169,14 +169,14 @@ public partial class SaleView : UserControl
         var course = new Button { Name = "CourseButton" };
         Grid.SetColumn(course, 3);
         course.Classes.Add("lineCtl");
-        course.Bind(ContentControl.ContentProperty, new Binding("CourseShortLabel"));
+        course.Bind(ContentControl.ContentProperty, new Binding("CourseButtonText"));
         // Registered like LineOptionsButton; the registered name and the Name property must stay
         // identical for the lookup to match.
         scope.Register("CourseButton", course);
-        // Visibility comes from the sale, not the line, so every line hides the course button
-        // together when courses are turned off.
-        course.Bind(Visual.IsVisibleProperty, FromSale("ShowCourses"));
-        course.Bind(Button.CommandProperty, FromSale("CycleCourseCommand"));
+        // Visibility comes from the sale, not the line: courses belong to table accounts, so every
+        // line hides the course button together outside a table.
+        course.Bind(Visual.IsVisibleProperty, FromSale("HasTable"));
+        course.Bind(Button.CommandProperty, FromSale("ChooseCourseCommand"));
         controls.Children.Add(course);
 
         var remove = new Button { Content = "Quitar" };

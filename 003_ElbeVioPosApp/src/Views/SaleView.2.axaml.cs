@@ -33,8 +33,8 @@ namespace ElbeVio.Pos.App.Views
                 button.Content = content;
 
                 // The thumbnails share this plain Panel and so overlap in one cell. Only one
-                // should be visible at a time, which depends on the flags IsAll, IsDiscounts,
-                // IsTopSellers, ShowInitials and HasImage being mutually exclusive.
+                // should be visible at a time, which depends on the flags IsAll, IsOffers,
+                // IsTopSellers, ShowInitial and HasThumbnail being mutually exclusive.
                 var thumbPanel = new Panel
                 {
                     VerticalAlignment = VerticalAlignment.Center
@@ -61,7 +61,7 @@ namespace ElbeVio.Pos.App.Views
                 var discountThumb = new Border();
                 discountThumb.Classes.Add("categoryThumb");
                 discountThumb.Classes.Add("all");
-                discountThumb.Bind(Visual.IsVisibleProperty, new Binding("IsDiscounts"));
+                discountThumb.Bind(Visual.IsVisibleProperty, new Binding("IsOffers"));
                 var discountIcon = new StrokeIcon
                 {
                     Size = 18.0,
@@ -93,27 +93,27 @@ namespace ElbeVio.Pos.App.Views
                 // The background is bound here because the tile colour comes from the item rather
                 // than from the shared categoryThumb style.
                 initialsThumb.Bind(Border.BackgroundProperty, new Binding("ColorBrush"));
-                initialsThumb.Bind(Visual.IsVisibleProperty, new Binding("ShowInitials"));
+                initialsThumb.Bind(Visual.IsVisibleProperty, new Binding("ShowInitial"));
                 var initialsText = new TextBlock
                 {
                     HorizontalAlignment = HorizontalAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                initialsText.Bind(TextBlock.TextProperty, new Binding("Initials"));
+                initialsText.Bind(TextBlock.TextProperty, new Binding("Initial"));
                 initialsThumb.Child = initialsText;
                 thumbPanel.Children.Add(initialsThumb);
 
                 var imageThumb = new Border();
                 imageThumb.Classes.Add("categoryThumb");
-                imageThumb.Bind(Border.BackgroundProperty, new Binding("ImageBackground"));
-                imageThumb.Bind(Visual.IsVisibleProperty, new Binding("HasImage"));
+                imageThumb.Bind(Border.BackgroundProperty, new Binding("SoftBrush"));
+                imageThumb.Bind(Visual.IsVisibleProperty, new Binding("HasThumbnail"));
                 // UniformToFill crops the picture to cover the whole thumbnail without distorting
                 // it.
                 var image = new Image
                 {
                     Stretch = Stretch.UniformToFill
                 };
-                image.Bind(Image.SourceProperty, new Binding("Image"));
+                image.Bind(Image.SourceProperty, new Binding("Thumbnail"));
                 imageThumb.Child = image;
                 thumbPanel.Children.Add(imageThumb);
 

@@ -15,9 +15,9 @@ public partial class SaleView : UserControl
     {
         var chip = new Button();
         chip.Classes.Add("sibling");
-        // Applies the "selected" class whenever SiblingCategory is truthy.
-        chip.BindClass("selected", new Binding("SiblingCategory"), null);
-        chip.Bind(Button.CommandProperty, new Binding("SelectSiblingCategory"));
+        // Applies the "selected" class whenever IsSelected is true.
+        chip.BindClass("selected", new Binding("IsSelected"), null);
+        chip.Bind(Button.CommandProperty, new Binding("SelectCommand"));
         chip.Name = "SiblingCategoryChip";
 
         var panel = new StackPanel
@@ -30,13 +30,13 @@ public partial class SaleView : UserControl
         var dot = new Ellipse();
         panel.Children.Add(dot);
         dot.Classes.Add("siblingDot");
-        dot.Bind(Shape.FillProperty, new Binding("SiblingDotBrush"));
-        // The "!" negates IsRetail, so the dot shows only outside retail mode.
-        dot.Bind(Visual.IsVisibleProperty, new Binding("!IsRetail"));
+        dot.Bind(Shape.FillProperty, new Binding("ColorBrush"));
+        // The "!" negates IsVirtual, so the fixed groups (Todo, Ofertas, Más vendidos) show no colour dot.
+        dot.Bind(Visual.IsVisibleProperty, new Binding("!IsVirtual"));
 
         var name = new TextBlock();
         panel.Children.Add(name);
-        name.Bind(TextBlock.TextProperty, new Binding("SiblingCategoryName"));
+        name.Bind(TextBlock.TextProperty, new Binding("Name"));
         name.VerticalAlignment = VerticalAlignment.Center;
         // Long names stop at 170 and end in an ellipsis instead of widening the chip.
         name.MaxWidth = 170d;

@@ -24,15 +24,15 @@ public partial class SaleView : UserControl
             var categoryTile = new Button { Name = "CategoryTile" };
             NameScope.SetNameScope(categoryTile, nameScope);
             categoryTile.Classes.Add("categoryTile");
-            categoryTile.Bind(Button.CommandProperty, new Binding("OpenCategoryCommand"));
-            categoryTile.Bind(ToolTip.TipProperty, new Binding("NameOrDash"));
+            categoryTile.Bind(Button.CommandProperty, new Binding("SelectCommand"));
+            categoryTile.Bind(ToolTip.TipProperty, new Binding("Name"));
             nameScope.Register("CategoryTile", categoryTile);
 
-            // The "deep" class on the face follows IsMediumTile, so face styles can match the deep
+            // The "deep" class on the face follows IsTopSellers, so face styles can match the deep
             // layer shown below.
             var face = new Border();
             face.Classes.Add("categoryTileFace");
-            face.BindClass("deep", new Binding("IsMediumTile"), null);
+            face.BindClass("deep", new Binding("IsTopSellers"), null);
             categoryTile.Content = face;
 
             // A Panel stacks its children in add order, so later layers paint over earlier ones:
@@ -44,7 +44,7 @@ public partial class SaleView : UserControl
             var photoLayer = new Panel();
             // Each layer binds its own visibility flag; nothing here keeps them exclusive, so if
             // two flags are true both layers show and the later one covers the earlier.
-            photoLayer.Bind(Visual.IsVisibleProperty, new Binding("HasPhoto"));
+            photoLayer.Bind(Visual.IsVisibleProperty, new Binding("ShowTileImage"));
             layers.Children.Add(photoLayer);
 
             var categoryTileImage = new Image
@@ -52,7 +52,7 @@ public partial class SaleView : UserControl
                 Name = "CategoryTileImage",
                 Stretch = Stretch.UniformToFill
             };
-            categoryTileImage.Bind(Image.SourceProperty, new Binding("PhotoBitmap"));
+            categoryTileImage.Bind(Image.SourceProperty, new Binding("Thumbnail"));
             nameScope.Register("CategoryTileImage", categoryTileImage);
             photoLayer.Children.Add(categoryTileImage);
 
@@ -65,21 +65,21 @@ public partial class SaleView : UserControl
 
             // Monogram layer shown when there is no photo.
             var monogramLayer = new Panel();
-            monogramLayer.Bind(Panel.BackgroundProperty, new Binding("TileBackgroundBrush"));
-            monogramLayer.Bind(Visual.IsVisibleProperty, new Binding("IsMissingPhoto"));
+            monogramLayer.Bind(Panel.BackgroundProperty, new Binding("TileBrush"));
+            monogramLayer.Bind(Visual.IsVisibleProperty, new Binding("ShowTileColor"));
             layers.Children.Add(monogramLayer);
 
             var monogram = new TextBlock();
             monogram.Classes.Add("categoryMonogram");
-            monogram.Bind(TextBlock.TextProperty, new Binding("MonogramText"));
+            monogram.Bind(TextBlock.TextProperty, new Binding("Initial"));
             monogramLayer.Children.Add(monogram);
 
             // Brand-coloured layer with the percent icon.
             var brandLayer = new Panel();
             brandLayer.Bind(Panel.BackgroundProperty, brandLayer.GetResourceObservable("BrandBrush"));
-            // A small tile shows the brand layer over any photo or monogram layer that is also
+            // The offers tile shows the brand layer over any photo or monogram layer that is also
             // visible.
-            brandLayer.Bind(Visual.IsVisibleProperty, new Binding("IsSmallTile"));
+            brandLayer.Bind(Visual.IsVisibleProperty, new Binding("IsOffers"));
             layers.Children.Add(brandLayer);
 
             var brandIconHost = new Border();
@@ -100,7 +100,7 @@ public partial class SaleView : UserControl
             // Deep-coloured layer with the trend icon.
             var deepLayer = new Panel();
             deepLayer.Bind(Panel.BackgroundProperty, deepLayer.GetResourceObservable("DeepBrush"));
-            deepLayer.Bind(Visual.IsVisibleProperty, new Binding("IsMediumTile"));
+            deepLayer.Bind(Visual.IsVisibleProperty, new Binding("IsTopSellers"));
             layers.Children.Add(deepLayer);
 
             var deepIconHost = new Border();
@@ -125,14 +125,14 @@ public partial class SaleView : UserControl
             text.Classes.Add("categoryTileText");
             // These classes let the name and count styles change colour to suit the brand or deep
             // layer beneath them.
-            text.BindClass("onBrand", new Binding("IsSmallTile"), null);
-            text.BindClass("onDeep", new Binding("IsMediumTile"), null);
+            text.BindClass("onBrand", new Binding("IsOffers"), null);
+            text.BindClass("onDeep", new Binding("IsTopSellers"), null);
             // The text is added after every coloured layer so it always draws above them.
             layers.Children.Add(text);
 
             var categoryTileName = new TextBlock { Name = "CategoryTileName" };
             categoryTileName.Classes.Add("categoryTileName");
-            categoryTileName.Bind(TextBlock.TextProperty, new Binding("NameOrDash"));
+            categoryTileName.Bind(TextBlock.TextProperty, new Binding("Name"));
             nameScope.Register("CategoryTileName", categoryTileName);
             text.Children.Add(categoryTileName);
 
@@ -149,7 +149,7 @@ public partial class SaleView : UserControl
                 Margin = new Thickness(0, 12, 12, 0)
             };
             categoryTicketCount.Classes.Add("tileCount");
-            categoryTicketCount.Bind(Visual.IsVisibleProperty, new Binding("HasTicketCount"));
+            categoryTicketCount.Bind(Visual.IsVisibleProperty, new Binding("IsInTicket"));
             nameScope.Register("CategoryTicketCount", categoryTicketCount);
             // The badge is added last so it draws above the text and every background layer.
             layers.Children.Add(categoryTicketCount);
@@ -159,7 +159,7 @@ public partial class SaleView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            ticketCountText.Bind(TextBlock.TextProperty, new Binding("TicketCountText"));
+            ticketCountText.Bind(TextBlock.TextProperty, new Binding("QuantityInTicketText"));
             categoryTicketCount.Child = ticketCountText;
 
             return categoryTile;

@@ -34,7 +34,7 @@ public partial class SaleView : UserControl
             tile.Classes.Add("product");
             // The "off" and "inTicket" classes let styles restyle the whole tile from two flags
             // without touching any child element.
-            tile.BindClass("off", new Binding("IsUnavailable"), null);
+            tile.BindClass("off", new Binding("IsOff"), null);
             tile.BindClass("inTicket", new Binding("IsInTicket"), null);
             // The whole tile is the tap target, so any tap on the picture, badges or text runs
             // AddCommand.
@@ -47,12 +47,12 @@ public partial class SaleView : UserControl
 
             // Picture layout
             var imageLayout = new Grid { RowDefinitions = new RowDefinitions("*,Auto") };
-            imageLayout.Bind(Visual.IsVisibleProperty, new Binding("IsImageLayout"));
+            imageLayout.Bind(Visual.IsVisibleProperty, new Binding("!IsTextOnly"));
             root.Children.Add(imageLayout);
 
             var imageFrame = new Border();
             imageFrame.Classes.Add("tileImage");
-            imageFrame.Bind(Border.BackgroundProperty, new Binding("ImageBackground"));
+            imageFrame.Bind(Border.BackgroundProperty, new Binding("SoftBrush"));
             imageLayout.Children.Add(imageFrame);
 
             var imagePanel = new Panel();
@@ -63,21 +63,21 @@ public partial class SaleView : UserControl
             // changes what sits on top.
             var mark = new Ellipse();
             mark.Classes.Add("tileMark");
-            mark.Bind(Shape.FillProperty, new Binding("MarkBrush"));
-            mark.Bind(Visual.IsVisibleProperty, new Binding("ShowInitials"));
+            mark.Bind(Shape.FillProperty, new Binding("ColorBrush"));
+            mark.Bind(Visual.IsVisibleProperty, new Binding("ShowPlaceholder"));
             imagePanel.Children.Add(mark);
 
             var initials = new TextBlock();
             initials.Classes.Add("tileInitials");
             initials.Bind(TextBlock.ForegroundProperty, new Binding("InitialsBrush"));
             initials.Bind(TextBlock.TextProperty, new Binding("Initials"));
-            initials.Bind(Visual.IsVisibleProperty, new Binding("ShowInitials"));
+            initials.Bind(Visual.IsVisibleProperty, new Binding("ShowPlaceholder"));
             imagePanel.Children.Add(initials);
 
             var productImage = new Image();
-            productImage.Bind(Image.SourceProperty, new Binding("Image"));
+            productImage.Bind(Image.SourceProperty, new Binding("Thumbnail"));
             productImage.Stretch = Stretch.UniformToFill;
-            productImage.Bind(Visual.IsVisibleProperty, new Binding("HasImage"));
+            productImage.Bind(Visual.IsVisibleProperty, new Binding("HasThumbnail"));
             productImage.Name = "ProductImage";
             scope.Register("ProductImage", productImage);
             imagePanel.Children.Add(productImage);
@@ -86,7 +86,7 @@ public partial class SaleView : UserControl
             // picture, not under it.
             var veil = new Border();
             veil.Classes.Add("tileVeil");
-            veil.Bind(Visual.IsVisibleProperty, new Binding("IsUnavailable"));
+            veil.Bind(Visual.IsVisibleProperty, new Binding("IsOff"));
             imagePanel.Children.Add(veil);
 
             // The badge row is added after the veil, so the state, offer and menu badges stay
@@ -101,15 +101,15 @@ public partial class SaleView : UserControl
             };
             imagePanel.Children.Add(badges);
 
-            // Both this badge and the footer state text show StateLabel under the same
-            // IsUnavailable flag, so an unavailable tile shows its state twice in the picture
+            // Both this badge and the footer state text show StateText under the same
+            // IsOff flag, so an unavailable tile shows its state twice in the picture
             // layout.
             var stateBadge = new Border();
             stateBadge.Classes.Add("badge");
             stateBadge.Classes.Add("ink");
-            stateBadge.Bind(Visual.IsVisibleProperty, new Binding("IsUnavailable"));
+            stateBadge.Bind(Visual.IsVisibleProperty, new Binding("IsOff"));
             var tileState = new TextBlock();
-            tileState.Bind(TextBlock.TextProperty, new Binding("StateLabel"));
+            tileState.Bind(TextBlock.TextProperty, new Binding("StateText"));
             tileState.Name = "TileState";
             scope.Register("TileState", tileState);
             stateBadge.Child = tileState;
@@ -118,14 +118,14 @@ public partial class SaleView : UserControl
             var offerBadge = new Border();
             offerBadge.Classes.Add("badge");
             offerBadge.Classes.Add("brand");
-            offerBadge.Bind(Visual.IsVisibleProperty, new Binding("IsOffer"));
+            offerBadge.Bind(Visual.IsVisibleProperty, new Binding("ShowOfferBadge"));
             offerBadge.Child = new TextBlock { Text = "Oferta" };
             badges.Children.Add(offerBadge);
 
             var menuBadge = new Border();
             menuBadge.Classes.Add("badge");
             menuBadge.Classes.Add("surface");
-            menuBadge.Bind(Visual.IsVisibleProperty, new Binding("IsMenu"));
+            menuBadge.Bind(Visual.IsVisibleProperty, new Binding("ShowComboBadge"));
             menuBadge.Child = new TextBlock { Text = "Menú" };
             badges.Children.Add(menuBadge);
 
@@ -140,9 +140,9 @@ public partial class SaleView : UserControl
             };
             stockBadge.Classes.Add("badge");
             stockBadge.Classes.Add("warn");
-            stockBadge.Bind(Visual.IsVisibleProperty, new Binding("ShowStock"));
+            stockBadge.Bind(Visual.IsVisibleProperty, new Binding("IsStockLow"));
             var tileStock = new TextBlock();
-            tileStock.Bind(TextBlock.TextProperty, new Binding("StockLabel"));
+            tileStock.Bind(TextBlock.TextProperty, new Binding("StockText"));
             tileStock.Name = "TileStock";
             scope.Register("TileStock", tileStock);
             stockBadge.Child = tileStock;
@@ -166,7 +166,7 @@ public partial class SaleView : UserControl
             var prices = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
             // The leading "!" negates the flag, so the prices hide exactly when the state text in
             // the same cell becomes visible. The two share column 0 and never show at once.
-            prices.Bind(Visual.IsVisibleProperty, new Binding("!IsUnavailable"));
+            prices.Bind(Visual.IsVisibleProperty, new Binding("!IsOff"));
             footer.Children.Add(prices);
 
             var price = new TextBlock();
@@ -177,14 +177,14 @@ public partial class SaleView : UserControl
 
             var wasPrice = new TextBlock();
             wasPrice.Classes.Add("tileWas");
-            wasPrice.Bind(TextBlock.TextProperty, new Binding("WasPriceText"));
-            wasPrice.Bind(Visual.IsVisibleProperty, new Binding("HasWasPrice"));
+            wasPrice.Bind(TextBlock.TextProperty, new Binding("OriginalPriceText"));
+            wasPrice.Bind(Visual.IsVisibleProperty, new Binding("HasOriginalPrice"));
             prices.Children.Add(wasPrice);
 
             var state = new TextBlock();
             state.Classes.Add("tileState");
-            state.Bind(TextBlock.TextProperty, new Binding("StateLabel"));
-            state.Bind(Visual.IsVisibleProperty, new Binding("IsUnavailable"));
+            state.Bind(TextBlock.TextProperty, new Binding("StateText"));
+            state.Bind(Visual.IsVisibleProperty, new Binding("IsOff"));
             footer.Children.Add(state);
 
             var optionsIcon = new StrokeIcon();
@@ -197,18 +197,18 @@ public partial class SaleView : UserControl
             optionsIcon.Bind(StrokeIcon.DataProperty, optionsIcon.GetResourceObservable("IconOptions"));
             optionsIcon.Size = 16;
             optionsIcon.VerticalAlignment = VerticalAlignment.Center;
-            optionsIcon.Bind(Visual.IsVisibleProperty, new Binding("HasOptions"));
+            optionsIcon.Bind(Visual.IsVisibleProperty, new Binding("ShowOptionsHint"));
             ToolTip.SetTip(optionsIcon, "Con opciones");
             footer.Children.Add(optionsIcon);
 
             // Compact layout
             var compactLayout = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*") };
-            compactLayout.Bind(Visual.IsVisibleProperty, new Binding("IsCompactLayout"));
+            compactLayout.Bind(Visual.IsVisibleProperty, new Binding("IsTextOnly"));
             root.Children.Add(compactLayout);
 
             var stripe = new Border();
             stripe.Classes.Add("tileStripe");
-            stripe.Bind(Border.BackgroundProperty, new Binding("StripeBrush"));
+            stripe.Bind(Border.BackgroundProperty, new Binding("ColorBrush"));
             compactLayout.Children.Add(stripe);
 
             var compactBody = new Grid
@@ -236,8 +236,8 @@ public partial class SaleView : UserControl
             // In the compact row, state and price share one footer. The state text is always
             // visible and only highlighted by the "brand" class, while the price hides on an
             // unavailable tile.
-            compactState.BindClass("brand", new Binding("IsStateHighlighted"), null);
-            compactState.Bind(TextBlock.TextProperty, new Binding("CompactStateLabel"));
+            compactState.BindClass("brand", new Binding("HintIsBrand"), null);
+            compactState.Bind(TextBlock.TextProperty, new Binding("HintText"));
             compactFooter.Children.Add(compactState);
 
             var compactPrice = new TextBlock();
@@ -245,7 +245,7 @@ public partial class SaleView : UserControl
             compactPrice.Classes.Add("tilePrice");
             compactPrice.Classes.Add("amount");
             compactPrice.Bind(TextBlock.TextProperty, new Binding("PriceText"));
-            compactPrice.Bind(Visual.IsVisibleProperty, new Binding("!IsUnavailable"));
+            compactPrice.Bind(Visual.IsVisibleProperty, new Binding("!IsOff"));
             compactFooter.Children.Add(compactPrice);
 
             // Quantity already on the ticket
@@ -259,7 +259,7 @@ public partial class SaleView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center,
             };
-            ticketQuantity.Bind(TextBlock.TextProperty, new Binding("TicketQuantity"));
+            ticketQuantity.Bind(TextBlock.TextProperty, new Binding("QuantityInTicketText"));
             ticketCount.Child = ticketQuantity;
             root.Children.Add(ticketCount);
 

@@ -18,9 +18,8 @@ public partial class SaleView : UserControl
         var grid = new FitGrid();
         grid.BeginInit();
 
-        // FallbackValue null leaves the grid without a pager when Catalog or its Pager can't be
-        // resolved.
-        grid.Bind(FitGrid.PagerProperty, new Binding("Catalog.Pager")
+        // FallbackValue null leaves the grid without a pager while no orders board is attached.
+        grid.Bind(FitGrid.PagerProperty, new Binding("OrdersBoard.PanelPager")
         {
             FallbackValue = null
         });

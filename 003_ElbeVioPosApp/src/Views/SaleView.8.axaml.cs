@@ -37,7 +37,7 @@ public partial class SaleView : UserControl
         rowButton.MinHeight = 52;
         // The row's DataContext is the order item, so the command is resolved from the nearest
         // UserControl's DataContext instead.
-        rowButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenOrderCommand")
+        rowButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenPanelOrderCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -63,9 +63,9 @@ public partial class SaleView : UserControl
         dot.Classes.Add("dot");
         // Each class follows its own flag, so the dot can carry several colour classes at once if
         // more than one flag is true.
-        dot.BindClass("brand", new Binding("IsActive"), null!);
-        dot.BindClass("ink", new Binding("IsReady"), null!);
-        dot.BindClass("muted", new Binding("IsIdle"), null!);
+        dot.BindClass("brand", new Binding("IsNewStage"), null!);
+        dot.BindClass("ink", new Binding("IsReadyStage"), null!);
+        dot.BindClass("muted", new Binding("IsPreparingStage"), null!);
         dot.VerticalAlignment = VerticalAlignment.Center;
 
         var title = new TextBlock();
@@ -105,7 +105,7 @@ public partial class SaleView : UserControl
         var orderAction = new Button();
         stack.Children.Add(orderAction);
         orderAction.Classes.Add("stretch");
-        orderAction.BindClass("primary", new Binding("IsActionPrimary"), null!);
+        orderAction.BindClass("primary", new Binding("ActionIsPrimary"), null!);
         // This is a one-time lookup, so the value does not follow later resource changes. If the
         // resource is missing or is not a double, the default height stays.
         if (this.TryFindResource("ControlHeight", out var controlHeight) && controlHeight is double minHeight)
@@ -113,9 +113,9 @@ public partial class SaleView : UserControl
         orderAction.Margin = new Thickness(8, 0, 8, 0);
         if (this.TryFindResource("FontSizeSmall", out var fontSizeSmall) && fontSizeSmall is double fontSize)
             orderAction.FontSize = fontSize;
-        orderAction.Bind(ContentControl.ContentProperty, new Binding("ActionLabel"));
-        orderAction.Bind(Button.CommandProperty, new Binding("ActionCommand"));
-        orderAction.Bind(Visual.IsVisibleProperty, new Binding("HasAction"));
+        orderAction.Bind(ContentControl.ContentProperty, new Binding("ActionText"));
+        orderAction.Bind(Button.CommandProperty, new Binding("PrimaryCommand"));
+        orderAction.Bind(Visual.IsVisibleProperty, new Binding("HasPrimaryAction"));
         orderAction.Name = "PanelOrderAction";
         // The name is the same for every row, so each row needs its own name scope for the lookup
         // to stay unambiguous.

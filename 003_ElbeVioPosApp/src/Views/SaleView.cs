@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 
@@ -65,14 +66,14 @@ public partial class SaleView : UserControl
         notes.Classes.Add("muted");
         notes.Classes.Add("small");
         notes.TextWrapping = TextWrapping.Wrap;
-        notes.Bind(TextBlock.TextProperty, new Binding("NotesText"));
-        notes.Bind(Visual.IsVisibleProperty, new Binding("HasNotes"));
+        notes.Bind(TextBlock.TextProperty, new Binding("DetailText"));
+        notes.Bind(Visual.IsVisibleProperty, new Binding("HasDetail"));
 
         var caption = new TextBlock();
         details.Children.Add(caption);
         caption.Classes.Add("subtle");
         caption.Classes.Add("caption");
-        caption.Bind(TextBlock.TextProperty, new Binding("Caption"));
+        caption.Bind(TextBlock.TextProperty, new Binding("StatusText"));
 
         var trailing = new StackPanel();
         summary.Children.Add(trailing);
@@ -87,18 +88,18 @@ public partial class SaleView : UserControl
         trailing.Children.Add(courseBadge);
         courseBadge.Classes.Add("badge");
         courseBadge.Classes.Add("course");
-        courseBadge.Bind(Visual.IsVisibleProperty, new Binding("HasCourse"));
+        courseBadge.Bind(Visual.IsVisibleProperty, new Binding("CourseText") { Converter = StringConverters.IsNotNullOrEmpty });
 
         var courseText = new TextBlock();
         courseBadge.Child = courseText;
-        courseText.Bind(TextBlock.TextProperty, new Binding("CourseLabel"));
+        courseText.Bind(TextBlock.TextProperty, new Binding("CourseText"));
 
         var total = new TextBlock();
         trailing.Children.Add(total);
         total.Classes.Add("muted");
         ApplyBodyFontSize(total);
         total.FontWeight = FontWeight.SemiBold;
-        total.Bind(TextBlock.TextProperty, new Binding("TotalText"));
+        total.Bind(TextBlock.TextProperty, new Binding("LineAmountText"));
 
         var lineControls = new Grid();
         layout.Children.Add(lineControls);
@@ -115,8 +116,8 @@ public partial class SaleView : UserControl
         lineControls.Children.Add(decrementButton);
         decrementButton.Classes.Add("lineCtl");
         decrementButton.Content = "Quitar 1";
-        decrementButton.Bind(Button.CommandProperty, new Binding("DecrementCommand"));
-        decrementButton.Bind(Visual.IsVisibleProperty, new Binding("CanDecrement"));
+        decrementButton.Bind(Button.CommandProperty, new Binding("RemoveOneCommand"));
+        decrementButton.Bind(Visual.IsVisibleProperty, new Binding("CanRemoveOne"));
 
         var removeButton = new Button();
         lineControls.Children.Add(removeButton);
@@ -125,7 +126,7 @@ public partial class SaleView : UserControl
         Grid.SetColumn(removeButton, 2);
         removeButton.Classes.Add("lineCtl");
         removeButton.Classes.Add("danger");
-        removeButton.Bind(ContentControl.ContentProperty, new Binding("RemoveLabel"));
+        removeButton.Bind(ContentControl.ContentProperty, new Binding("RemoveText"));
         removeButton.Bind(Button.CommandProperty, new Binding("RemoveCommand"));
         removeButton.Name = "RemoveAccountLineButton";
         // Setting Name alone does not add the button to nameScope; the explicit Register is what
