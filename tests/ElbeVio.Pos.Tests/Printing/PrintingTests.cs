@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
+using ElbeVio.Pos.Core.Numbering;
 using ElbeVio.Pos.Core.Sales;
 using ElbeVio.Pos.Data;
 using ElbeVio.Pos.Data.Cash;
@@ -75,11 +76,10 @@ public sealed class PrintingTests : IAsyncLifetime
         var original = await File.ReadAllTextAsync(jobs[0]);
         Assert.Contains("FACTURA SIMPLIFICADA", original);
         Assert.Contains("Nº " + sale.InvoiceNumber, original);
-        Assert.Contains("  2 Caña", original);
-        Assert.Contains("Tarta de queso", original);
-        Assert.Contains("IVA", original);
-        Assert.Contains("10%", original);
-        Assert.Contains("21%", original);
+        Assert.Matches(@"  2 Caña\s+5,00", original);
+        Assert.Matches(@"  1 Copa de vino\s+4,20", original);
+        Assert.Matches(@"10%\s+5,45\s+0,55\s+6,00", original);
+        Assert.Matches(@"21%\s+3,47\s+0,73\s+4,20", original);
         Assert.Contains("1 0 , 2 0", original);            // TOTAL 10,20 € at double width
         Assert.Matches(@"Efectivo\s+10,20", original);
         Assert.Matches(@"Cambio\s+9,80", original);
@@ -230,7 +230,7 @@ public sealed class PrintingTests : IAsyncLifetime
         return sample with
         {
             Restaurant = sample.Restaurant with { Name = "Casa Elbe", Cif = Cif },
-            Terminal = sample.Terminal with { Id = "term-1", SeriesCode = "A1", Series = Core.Numbering.InvoiceNumbering.TerminalSeriesSet("A1") },
+            Terminal = sample.Terminal with { Id = "term-1", SeriesCode = "A1", Series = InvoiceNumbering.TerminalSeriesSet("A1") },
             Users = [sample.Users[0] with { Id = "u1" }],
         };
     }
