@@ -41,7 +41,7 @@ public sealed partial class StartupViewModel : ViewModelBase, INavigationAware {
 			await _services.GetRequiredService<CartBackupService>().RecoverOnceAsync();
 			// A failed self-test stops startup before sync or navigation. Only Retry runs the
 			// sequence again.
-			if (!VerifactuHash.RunSelfTest().Ok) {
+			if (!VerifactuHash.RunSelfTest().Passed) {
 				Error = "La huella VeriFactu no supera la autocomprobación. Avisa a soporte antes de vender.";
 				return;
 			}
