@@ -222,8 +222,8 @@ public sealed partial class SaleViewModel
             return;
         }
 
-        // The title is read before sending because a successful send clears the table context.
-        // After that, DestinationTitle would no longer name this table.
+        // The title is read before sending because the reset after a successful send clears the
+        // table context. After that, DestinationTitle would no longer name this table.
         string destino = DestinationTitle;
         (OpenOrder cuenta, int? ronda)? result = await SendRoundAsync(sendToKitchen: true);
         if (result is null)
