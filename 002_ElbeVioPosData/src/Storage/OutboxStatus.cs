@@ -26,6 +26,10 @@ public interface IOutboxStatus
     /// <summary>The newest <c>synced_at</c> across sales and cash events, or null when nothing
     /// has ever synced — shown on the sync indicator as "last synced".</summary>
     Task<DateTimeOffset?> GetLastSyncedAtAsync(CancellationToken cancellationToken = default);
+
+    /// <summary>Clears the retry delay of pending rows whose last error is one of the given codes,
+    /// so the next pass takes them at once. Returns how many were cleared.</summary>
+    Task<int> ClearRetryDelayAsync(IReadOnlyCollection<string> lastErrorCodes, CancellationToken cancellationToken = default);
 }
 
 /// <inheritdoc cref="IOutboxStatus"/>

@@ -147,6 +147,10 @@ public sealed partial class SyncEngine : ISyncEngine, IDisposable
 
         try
         {
+            // Recuperada la conexion, lo que esperaba por un fallo de red sale ya, sin agotar su espera.
+            if (Interlocked.Exchange(ref _clearNetworkBackoff, 0) == 1)
+                await _counts.ClearRetryDelayAsync(NetworkErrorCodes, ct).ConfigureAwait(false);
+
             // Caja antes que ventas (las ventas al contado dependen del turno).
             var cashItems = await _cash.GetDueAsync(cancellationToken: ct).ConfigureAwait(false);
             total += cashItems.Count;

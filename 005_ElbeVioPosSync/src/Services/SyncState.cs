@@ -142,13 +142,14 @@ public sealed partial class SyncState : ISyncStatus
     }
 
     /// <summary>
-    /// Publishes the outcome of an outbox pass: a pass that went through records the last sync.
-    /// The engine has already published the counts. <paramref name="manual"/> tells a pass the
-    /// user asked for; it is published the same way.
+    /// Publishes the outcome of an outbox pass: a pass that got something to the server records
+    /// the last sync (a pass with nothing to send proves nothing). The engine has already
+    /// published the counts. <paramref name="manual"/> tells a pass the user asked for; it is
+    /// published the same way.
     /// </summary>
     public void PublishPushResult(PushSummary summary, bool manual)
     {
-        if (summary.Ok) ReportSynced();
+        if (summary.SalesSent + summary.CashSent > 0) ReportSynced();
     }
 
     /// <summary>

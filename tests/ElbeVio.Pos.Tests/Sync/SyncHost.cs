@@ -1,0 +1,95 @@
+using System.Net;
+using System.Net.Sockets;
+using ElbeVio.Pos.Data;
+using ElbeVio.Pos.Data.Storage;
+using ElbeVio.Pos.Stubs;
+using ElbeVio.Pos.Sync;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace ElbeVio.Pos.Tests.Sync;
+
+/// <summary>
+/// The stand-in server on a free loopback port, and a till built as the program builds it
+/// (AddPosData + AddPosSync, background workers on) over a temporary data folder.
+/// </summary>
+public sealed class SyncHost : IAsyncDisposable
+{
+    public const string Code = "246810";
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "elbevio-sync-" + Guid.NewGuid().ToString("N"));
+    private readonly HttpClient _http = new();
+
+    private SyncHost(PosServerHost server) => Server = server;
+
+    public PosServerHost Server { get; }
+    public IHost Host { get; private set; } = null!;
+
+    public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
+
+    public static async Task<SyncHost> StartAsync(Action<PosSyncOptions>? configure = null, bool pair = true)
+    {
+        var t = new SyncHost(await PosServerHost.StartAsync("http://127.0.0.1:0", pairingCode: Code));
+        var builder = Microsoft.Extensions.Hosting.Host.CreateApplicationBuilder();
+        builder.Logging.ClearProviders();
+        builder.Services.AddPosData(o =>
+        {
+            o.DataDirectory = t._dir;
+            o.DevMasterKeyPath = Path.Combine(t._dir, "dev", "master.key");
+        });
+        builder.Services.AddPosSync(o =>
+        {
+            o.ServerBaseUrl = new Uri(t.Server.BaseUrl);
+            o.OutboxPollInterval = TimeSpan.FromMilliseconds(200);
+            o.StockRefreshDebounce = TimeSpan.FromMilliseconds(100);
+            configure?.Invoke(o);
+        });
+        t.Host = builder.Build();
+        // The program's start order: the host, then the local database, then the sync engine.
+        await t.Host.StartAsync();
+        await t.Host.Services.InitializePosDataAsync();
+        await t.Get<ISyncEngine>().StartAsync(CancellationToken.None);
+        if (pair) await t.Get<IPairingService>().PairAsync(Code);
+        return t;
+    }
+
+    /// <summary>Points the till at another server address, as the settings screen does.</summary>
+    public void SetServer(Uri url) => ((OptionsServerEndpointProvider)Get<IServerEndpointProvider>()).Set(url);
+
+    /// <summary>An address where nothing listens.</summary>
+    public static Uri DeadAddress()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return new Uri("http://127.0.0.1:" + port);
+    }
+
+    /// <summary>A /stub/ route of the stand-in server: what the venue's back office does.</summary>
+    public async Task StubAsync(string path, string? json = null)
+    {
+        using var content = json is null ? null : new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+        (await _http.PostAsync(Server.BaseUrl + "/stub/" + path, content)).EnsureSuccessStatusCode();
+    }
+
+    public static async Task Until(Func<Task<bool>> done, int seconds = 15)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!await done())
+        {
+            if (DateTime.UtcNow > end) throw new TimeoutException("La condición no se cumplió a tiempo.");
+            await Task.Delay(50);
+        }
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await Host.StopAsync();
+        Get<PosDatabase>().ClearPool();
+        await ((IAsyncDisposable)Host).DisposeAsync();
+        await Server.DisposeAsync();
+        _http.Dispose();
+        Directory.Delete(_dir, recursive: true);
+    }
+}
