@@ -83,7 +83,8 @@ public sealed class VelopackUpdateBackend : IUpdateBackend
             // new manager each time.
             if (_cached is { } cached && cached.Feed == key) return cached.Manager;
             var options = new UpdateOptions { ExplicitChannel = feed.Channel };
-            var manager = new UpdateManager(feed.Url.ToString(), options, null);
+            // Velopack reads a folder feed from a plain path, not from a file:// address.
+            var manager = new UpdateManager(feed.Url.IsFile ? feed.Url.LocalPath : feed.Url.ToString(), options, null);
             _cached = (key, manager);
             return manager;
         }
