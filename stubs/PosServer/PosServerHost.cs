@@ -33,7 +33,7 @@ public sealed class PosServerHost : IAsyncDisposable
     public string PairingCode => State.PairingCode;
 
     /// <summary>
-    /// Builds and starts the server. Settings (section "PosServer": Port, Seed, PairingCode, PingSeconds) come from
+    /// Builds and starts the server. Settings (section "PosServer": Port, Seed, PairingCode, PingSeconds, MinAppVersion) come from
     /// <paramref name="args"/> and the environment; the other parameters override them.
     /// </summary>
     public static async Task<PosServerHost> StartAsync(string? url = null, string? seedPath = null, string? pairingCode = null,
@@ -44,6 +44,7 @@ public sealed class PosServerHost : IAsyncDisposable
         builder.WebHost.UseUrls(url ?? "http://127.0.0.1:" + (settings["Port"] ?? "3000"));
         builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
         var state = new PosState(seedPath ?? settings["Seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"), pairingCode ?? settings["PairingCode"]);
+        state.MinAppVersion = settings["MinAppVersion"] ?? state.MinAppVersion;
         var app = builder.Build();
         Map(app, state, pingInterval ?? TimeSpan.FromSeconds(settings.GetValue("PingSeconds", 15.0)));
         await app.StartAsync().ConfigureAwait(false);

@@ -139,6 +139,9 @@ public sealed partial class PosState
     /// <summary>The 6-digit code that pairs a till.</summary>
     public string PairingCode { get; }
 
+    /// <summary>The oldest till version the server still serves in full (heartbeat minAppVersion).</summary>
+    public string MinAppVersion { get; set; } = "0.0.0";
+
     /// <summary>Raised for each stream event: (event name, JSON data, device id or null for every device).</summary>
     public event Action<string, string, string?>? Published;
 
@@ -222,7 +225,7 @@ public sealed partial class PosState
         var commands = device.CatalogEtag is { } seen && seen != CatalogEtag ? new[] { HeartbeatCommands.ResyncCatalog } : [];
         return new HeartbeatResponse
         {
-            ServerTime = Now, CatalogEtag = CatalogEtag, MinAppVersion = "0.0.0", Commands = commands, Resume = Resume()!,
+            ServerTime = Now, CatalogEtag = CatalogEtag, MinAppVersion = MinAppVersion, Commands = commands, Resume = Resume()!,
         };
     }
 
