@@ -31,8 +31,8 @@ public partial class PaymentView : UserControl
 
     private void OnKeyDown(object? sender, KeyEventArgs e)
     {
-        // Keys are left to other handlers unless this view shows a payment.
-        if (DataContext is not PaymentViewModel vm) return;
+        // Keys are left to other handlers unless this view shows a payment with no dialog on top.
+        if (DataContext is not PaymentViewModel vm || (TopLevel.GetTopLevel(this)?.DataContext as MainWindowViewModel)?.Overlay.Current != vm) return;
         // Only a bare key counts, so modified presses such as Ctrl+1 pass through untouched.
         if (e.KeyModifiers != KeyModifiers.None) return;
 

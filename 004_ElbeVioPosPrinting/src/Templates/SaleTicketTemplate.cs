@@ -101,9 +101,9 @@ public static class SaleTicketTemplate
         // Con destinatario fiscal se imprime el bloque de cliente completo; si no, solo
         // el nombre libre del cliente si lo hay.
         var recipient = invoice.Recipient;
-        // Because "is X or Y" binds tighter than "&&", this reads recipient not null AND type is
-        // F2 (simplified) or R1; other types fall through to the free customer name.
-        if (recipient is not null && invoice.Type is InvoiceType.F2 or InvoiceType.R1)
+        // Only a full invoice (F1) or its rectifying one (R1) carries a recipient block; other
+        // types fall through to the free customer name.
+        if (recipient is not null && invoice.Type is InvoiceType.F1 or InvoiceType.R1)
         {
             b.Separator('-').Bold().Line("Cliente:").Bold(false);
             b.Wrapped(recipient.Name);
