@@ -240,7 +240,7 @@ public sealed class SellingTests
         Assert.Contains("[cajon: pulso pin 2]", receipt);
         Assert.Matches(@"Entregado +10,00", receipt);
 
-        // A second sale with a tip, split in two equal parts by card and other: no drawer, chained to the first.
+        // A second one with a tip, split in two equal parts by card and other, without receipt: chained to the first.
         await sale.AddProductAsync(Tile(sale, "Agua mineral"));
         charging = sale.ChargeCommand.ExecuteAsync(null);
         pay = await app.DialogAsync<PaymentViewModel>();
@@ -249,18 +249,21 @@ public sealed class SellingTests
         pay.AddSplitCardCommand.Execute(null);
         pay.AddSplitOtherCommand.Execute(null);
         Assert.Equal(["1,40 €", "1,40 €"], pay.SplitParts.Select(p => p.AmountText));
+        pay.NoReceiptCommand.Execute(null);
         pay.ConfirmCommand.Execute(null);
         await charging;
-        var second = Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), $"*TA1-{year}-000002.txt").Single();
-        Assert.DoesNotContain("cajon", File.ReadAllText(second));
+        Assert.EndsWith("sin imprimir", sale.BannerText);
 
         var ids = new List<string>();
         foreach (var n in new[] { 1, 2 }) ids.Add((await app.Get<ISalesStore>().GetByInvoiceNumberAsync($"TA1-{year}-00000{n}"))!.SaleId);
         await AppHarness.Until(() => ids.All(id => OnServer(app, id) is not null), 30);
         Assert.All(ids, id => Assert.DoesNotContain(SaleWarningCodes.PreviousHashMismatch, OnServer(app, id)!.Warnings ?? []));
 
+        // Reprint last: a copy, and no drawer for a sale without cash.
         await sale.ReprintLastCommand.ExecuteAsync(null);
-        Assert.Equal(2, Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), $"*TA1-{year}-000002.txt").Length);
+        var copy = File.ReadAllText(Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), $"*TA1-{year}-000002.txt").Single());
+        Assert.Contains("*** COPIA ***", copy);
+        Assert.DoesNotContain("cajon", copy);
 
         // Top sellers come from this till's sales.
         sale.Categories.Single(c => c.IsTopSellers).SelectCommand.Execute(null);
