@@ -102,8 +102,8 @@ public static class SaleTicketTemplate
         // el nombre libre del cliente si lo hay.
         var recipient = invoice.Recipient;
         // Because "is X or Y" binds tighter than "&&", this reads recipient not null AND type is
-        // F2 (simplified) or R1; other types fall through to the free customer name.
-        if (recipient is not null && invoice.Type is InvoiceType.F2 or InvoiceType.R1)
+        // F1 (full invoice) or R1; other types fall through to the free customer name.
+        if (recipient is not null && invoice.Type is InvoiceType.F1 or InvoiceType.R1)
         {
             b.Separator('-').Bold().Line("Cliente:").Bold(false);
             b.Wrapped(recipient.Name);
