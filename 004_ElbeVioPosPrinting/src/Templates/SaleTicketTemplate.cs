@@ -101,8 +101,8 @@ public static class SaleTicketTemplate
         // Con destinatario fiscal se imprime el bloque de cliente completo; si no, solo
         // el nombre libre del cliente si lo hay.
         var recipient = invoice.Recipient;
-        // Only a full invoice (F1) or its rectifying one (R1) carries a recipient block; other
-        // types fall through to the free customer name.
+        // Because "is X or Y" binds tighter than "&&", this reads recipient not null AND type is
+        // F1 (full invoice) or R1; other types fall through to the free customer name.
         if (recipient is not null && invoice.Type is InvoiceType.F1 or InvoiceType.R1)
         {
             b.Separator('-').Bold().Line("Cliente:").Bold(false);
