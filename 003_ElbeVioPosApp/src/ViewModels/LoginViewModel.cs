@@ -55,11 +55,14 @@ public sealed partial class LoginViewModel : ViewModelBase, INavigationAware, ID
     public NumericEntry Pin { get; }
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasSelection), nameof(PinTitle))]
+    [NotifyPropertyChangedFor(nameof(HasSelection), nameof(PinTitle), nameof(IsKeypadEnabled))]
     [NotifyCanExecuteChangedFor(nameof(SubmitCommand))]
     public partial UserTileViewModel? Selected { get; set; }
 
     public bool HasSelection => Selected is not null;
+
+    /// <summary>El teclado del PIN responde con un usuario elegido y sin bloqueo por intentos.</summary>
+    public bool IsKeypadEnabled => HasSelection && !IsLocked;
 
     public string PinTitle => Selected is not null ? $"PIN de {Selected.Name}" : "Elige tu usuario";
 
@@ -71,6 +74,7 @@ public sealed partial class LoginViewModel : ViewModelBase, INavigationAware, ID
     public partial bool IsBusy { get; set; }
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsKeypadEnabled))]
     [NotifyCanExecuteChangedFor(nameof(SubmitCommand))]
     public partial bool IsLocked { get; set; }
 

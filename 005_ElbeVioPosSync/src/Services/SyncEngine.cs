@@ -259,10 +259,11 @@ public sealed partial class SyncEngine : ISyncEngine, IDisposable
         catch (PosApiException ex)
         {
             // Codes starting with "HTTP_" and retryable failures (timeout, network error, 5xx)
-            // count as transport failures. The whole batch is marked failed and the exception is
-            // rethrown, which skips the sales batch when it happens during the cash push. Any
-            // other code is treated as a rejection of the entire batch.
-            if (!IsApiError(ex))
+            // count as transport failures, and so does a revoked device (the server read none of
+            // it; it waits for the till to be paired again). The whole batch is marked failed and
+            // the exception is rethrown, which skips the sales batch when it happens during the
+            // cash push. Any other code is treated as a rejection of the entire batch.
+            if (!IsApiError(ex) || ex.IsDeviceRevoked)
             {
                 await markFailed(ids, ex.Message, ex.Code, ct).ConfigureAwait(false);
                 throw;
