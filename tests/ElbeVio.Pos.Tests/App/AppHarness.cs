@@ -43,6 +43,8 @@ public sealed class AppHarness : IAsyncDisposable
         new(() => HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram)));
 
     private readonly HttpClient _http = new();
+    private readonly string[] _args;
+    private readonly Action<IServiceCollection> _configure;
     private SingleInstanceLock? _lock;
     private MainWindow? _window;
 
@@ -50,22 +52,27 @@ public sealed class AppHarness : IAsyncDisposable
     {
         Server = server;
         DataDirectory = dir;
-        Host = Program.CreateHost(
+        _args =
         [
             "--Pos:DataDirectory=" + dir,
             "--Pos:ServerBaseUrl=" + server.BaseUrl,
             "--Pos:DevMasterKeyPath=" + Path.Combine(dir, "dev", "master.key"),
             .. args,
-        ], services =>
+        ];
+        _configure = services =>
         {
             services.RemoveAll<ILoggerProvider>();
             configure?.Invoke(services);
-        });
+        };
+        Host = Program.CreateHost(_args, _configure);
     }
 
     public PosServerHost Server { get; }
     public string DataDirectory { get; }
-    public IHost Host { get; }
+    public IHost Host { get; private set; }
+
+    /// <summary>The arguments the program was started with (data directory, server, key), e.g. for Program.Main.</summary>
+    public IReadOnlyList<string> Args => _args;
 
     public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
     public INavigationService Navigation => Get<INavigationService>();
@@ -96,6 +103,14 @@ public sealed class AppHarness : IAsyncDisposable
         Navigation.NavigateTo<StartupViewModel>();
         _ = Shell;
         await Until(() => Page is not StartupViewModel || ((StartupViewModel)Page).Error is not null);
+    }
+
+    /// <summary>The program ends without closing anything (as in a crash) and starts again on the same data.</summary>
+    public async Task RestartAsync()
+    {
+        await StopAsync();
+        Host = Program.CreateHost(_args, _configure);
+        await StartAsync();
     }
 
     /// <summary>Started, and paired on the Pairing screen with the server's code: the Login screen with its tiles.</summary>
@@ -145,6 +160,17 @@ public sealed class AppHarness : IAsyncDisposable
         }
     }
 
+    /// <summary>The same, for a condition that has to be read asynchronously (a store, the server).</summary>
+    public static async Task Until(Func<Task<bool>> done, int seconds = 15)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!await done())
+        {
+            if (DateTime.UtcNow > end) throw new TimeoutException("La condición no se cumplió a tiempo.");
+            await Task.Delay(100);
+        }
+    }
+
     /// <summary>A /stub/ route of the stand-in server (what the venue's other channels do).</summary>
     public async Task StubAsync(string path, string? json = null)
     {
@@ -170,14 +196,20 @@ public sealed class AppHarness : IAsyncDisposable
         .Select(t => t.Text!)
         .ToList();
 
-    public async ValueTask DisposeAsync()
+    private async Task StopAsync()
     {
         _window?.Close();
+        _window = null;
         PosApp.Services = null;
         using (var stop = new CancellationTokenSource(TimeSpan.FromSeconds(5))) await Host.StopAsync(stop.Token);
-        PosDatabase.ClearPools();
+        Get<PosDatabase>().ClearPool();
         await ((IAsyncDisposable)Host).DisposeAsync();
         _lock?.Dispose();
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await StopAsync();
         await Server.DisposeAsync();
         _http.Dispose();
         try { Directory.Delete(DataDirectory, recursive: true); } catch (IOException) { }
