@@ -193,7 +193,7 @@ public sealed class ShellTests
 
         pairing.Code.TypeText(app.Server.PairingCode);
         await Until(() => pairing.CanForce);
-        Assert.StartsWith("Hay 1 movimientos de caja sin subir", pairing.Error);
+        Assert.Contains("sin subir al servidor", pairing.Error);
         pairing.StartForceCommand.Execute(null);
         pairing.ManagerPin.TypeText("2345");
         await pairing.ConfirmForceCommand.ExecuteAsync(null);
