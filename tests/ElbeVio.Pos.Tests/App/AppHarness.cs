@@ -212,7 +212,12 @@ public sealed class AppHarness : IAsyncDisposable
         await StopAsync();
         await Server.DisposeAsync();
         _http.Dispose();
-        try { Directory.Delete(DataDirectory, recursive: true); } catch (IOException) { }
+        // Work already under way when the host stopped (a download, a last write) may still add a file.
+        for (var attempt = 0; Directory.Exists(DataDirectory) && attempt < 50; attempt++)
+        {
+            try { Directory.Delete(DataDirectory, recursive: true); }
+            catch (IOException) { await Task.Delay(100); }
+        }
     }
 
     /// <summary>The program's own Avalonia builder (App, fonts) on the headless platform.</summary>
