@@ -90,6 +90,11 @@ public sealed class SyncHost : IAsyncDisposable
         await ((IAsyncDisposable)Host).DisposeAsync();
         await Server.DisposeAsync();
         _http.Dispose();
-        Directory.Delete(_dir, recursive: true);
+        // A last write already under way when the host stopped may still add a file.
+        for (var attempt = 0; Directory.Exists(_dir) && attempt < 50; attempt++)
+        {
+            try { Directory.Delete(_dir, recursive: true); }
+            catch (IOException) { await Task.Delay(100); }
+        }
     }
 }
