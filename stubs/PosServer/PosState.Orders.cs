@@ -438,7 +438,7 @@ public sealed partial class PosState
         RefundSummary? refund = null;
         if (order.Paid)
         {
-            refund = RefundOnline(order, order.Lines.Select(l => (l, l.Quantity - order.RefundedQuantity(l.Id))).ToList(), request.Reason, withDeliveryFee: true);
+            refund = Refund(order, order.Lines.Select(l => (l, l.Quantity - order.RefundedQuantity(l.Id))).ToList(), request.Reason, withDeliveryFee: true);
             order.Status = "REFUNDED";
         }
         else
@@ -452,7 +452,7 @@ public sealed partial class PosState
         return new CancelOrderResponse
         {
             Order = order.ToOpen(), Result = refund is null ? CancelOrderResults.Cancelled : CancelOrderResults.Refunded, Refund = refund,
-            OnlinePaymentToRefund = refund is not null, ServerTime = Now,
+            OnlinePaymentToRefund = refund is not null && order.PaidOnline, ServerTime = Now,
         };
     }, r => r with { Order = Find(orderId).ToOpen(), Duplicate = true, ServerTime = Now });
 
@@ -484,7 +484,7 @@ public sealed partial class PosState
         {
             throw Unprocessable(OrderActionRejectionReasons.PartialQuantity, $"Solo quedan {left} unidades por abonar.");
         }
-        var refund = RefundOnline(order, [(line, quantity)], request.Reason, withDeliveryFee: false);
+        var refund = Refund(order, [(line, quantity)], request.Reason, withDeliveryFee: false);
         if (order.Lines.All(l => order.RefundedQuantity(l.Id) >= l.Quantity))
         {
             order.Status = "REFUNDED";
@@ -494,13 +494,13 @@ public sealed partial class PosState
         Touch(order);
         return new CancelOrderLineResponse
         {
-            Order = order.ToOpen(), ItemId = itemId, Refund = refund, OnlinePaymentToRefund = true, ServerTime = Now,
+            Order = order.ToOpen(), ItemId = itemId, Refund = refund, OnlinePaymentToRefund = order.PaidOnline, ServerTime = Now,
             LineQuantity = line.Quantity, RefundedQuantity = order.RefundedQuantity(line.Id),
         };
     }, r => r with { Order = Find(orderId).ToOpen(), Duplicate = true, ServerTime = Now });
 
-    /// <summary>A server credit note for what was paid online; the payment itself is refunded in the panel.</summary>
-    private RefundSummary RefundOnline(Order order, List<(OpenOrderLine Line, int Quantity)> lines, string reason, bool withDeliveryFee)
+    /// <summary>A server credit note, paid back the way the order was paid: online in the panel, cash from the till.</summary>
+    private RefundSummary Refund(Order order, List<(OpenOrderLine Line, int Quantity)> lines, string reason, bool withDeliveryFee)
     {
         var credit = NewOrder(order.Type, order.Channel, order.TpvUserId);
         credit.Notes = "Abono del pedido #" + order.Number.ToString(CultureInfo.InvariantCulture) + ": " + reason;
@@ -521,17 +521,22 @@ public sealed partial class PosState
             });
         }
         var total = credit.Lines.Sum(l => l.TotalCents);
+        var method = order.Payments.Select(p => p.Method).FirstOrDefault() ?? "ONLINE";
         credit.Paid = true;
-        credit.PaidOnline = true;
+        credit.PaidOnline = order.PaidOnline;
         credit.IsOpen = false;
         credit.BoardStage = BoardStages.Closed;
         credit.Status = "REFUNDED";
         credit.PaidCents = total;
-        credit.Payments.Add(new OrderTicketPayment { Method = "ONLINE", AmountCents = total });
+        credit.Payments.Add(new OrderTicketPayment { Method = method, AmountCents = total });
         credit.Invoice = IssueServerInvoice(ServerRefundSeries, "R5", credit, null, null);
         order.RefundedCents += -total;
         OrdersChanged(credit.Id);
-        return new RefundSummary { OrderId = credit.Id, OrderNumber = credit.Number, TotalCents = -total, OnlineCents = -total };
+        return new RefundSummary
+        {
+            OrderId = credit.Id, OrderNumber = credit.Number, TotalCents = -total, CashCents = method == "CASH" ? -total : 0,
+            CardCents = method == "CARD" ? -total : 0, OnlineCents = method == "ONLINE" ? -total : 0, OtherCents = method == "OTHER" ? -total : 0,
+        };
     }
 
     private OrderTicketInvoice IssueServerInvoice(string series, string aeatType, Order order, OrderTicketRecipient? recipient, string? substitutes)
@@ -716,11 +721,13 @@ public sealed partial class PosState
         order.Lines.AddRange(lines.Select(l => l with { Round = 1 }));
         if (request.Paid ?? !whatsapp)
         {
-            // Paid on the web: it is sold, so stock goes down now.
-            order.Paid = order.PaidOnline = true;
+            // Paid on the web (or in cash to the rider or at the counter of another channel): it is sold, so stock goes down now.
+            var method = (request.PaymentMethod ?? "ONLINE").ToUpperInvariant();
+            order.Paid = true;
+            order.PaidOnline = method == "ONLINE";
             order.PaidCents = order.Total;
             order.IsOpen = false;
-            order.Payments.Add(new OrderTicketPayment { Method = "ONLINE", AmountCents = order.Total });
+            order.Payments.Add(new OrderTicketPayment { Method = method, AmountCents = order.Total });
             foreach (var line in order.Lines)
             {
                 MoveStock(line.ProductId!, -line.Quantity);
@@ -733,7 +740,8 @@ public sealed partial class PosState
 
     public sealed record StubOrderRequest(
         string? Channel, string? Type, string? CustomerName, string? CustomerPhone, string? CustomerEmail, string? Address,
-        string? PostalCode, string? City, string? Notes, bool? Paid, long? DeliveryFeeCents, List<AccountLineInput>? Lines);
+        string? PostalCode, string? City, string? Notes, bool? Paid, long? DeliveryFeeCents, List<AccountLineInput>? Lines,
+        string? PaymentMethod = null);
 
     // ------------------------------------------------------------------ the order record
 

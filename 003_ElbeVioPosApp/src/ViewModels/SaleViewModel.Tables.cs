@@ -96,6 +96,11 @@ public sealed partial class SaleViewModel
         // "switch", or no loaded account: the account stays on its table. Any unsent lines follow
         // the new table.
         await LoadTableCoreAsync(table, account: null, guests);
+        // As on the same table: diners picked for a table whose account counts others go to it.
+        if (guests is int n && Account is { } opened && opened.Guests != n && IsOnline)
+        {
+            await UpdateGuestsAsync(opened, n);
+        }
     }
 
     /// <summary>
@@ -466,11 +471,21 @@ public sealed partial class SaleViewModel
             return;
         }
 
+        // «Quitar · PIN»: a dish already in the kitchen is removed only by a manager, who
+        // authorises with a PIN when the session may not; the authoriser is recorded.
+        string? actor = lineVm.IsSentToKitchen && !CanRemoveSentLines
+            ? await _actions.AuthorizeAsync([Core.Permissions.TpvAction.CancelOrder], "Quitar de la cuenta", lineVm.Name + " ya está en cocina.")
+            : _session.RequireUser().Id;
+        if (actor is null)
+        {
+            return;
+        }
+
         try
         {
             RemoveLineResponse removed = await _tables.RemoveLineAsync(account.Id, lineVm.Line.Id, new RemoveLineRequest
             {
-                TpvUserId = _session.RequireUser().Id,
+                TpvUserId = actor,
                 ExpectedVersion = account.Version,
                 ClientRequestId = PosIds.New(),
                 Quantity = quantity,

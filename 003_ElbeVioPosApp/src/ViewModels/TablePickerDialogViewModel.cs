@@ -93,7 +93,7 @@ public sealed partial class TablePickerDialogViewModel : DialogViewModel<TablePi
     public bool AskGuests { get; }
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(GuestsText))]
+    [NotifyPropertyChangedFor(nameof(GuestsText), nameof(ConfirmText))]
     [NotifyCanExecuteChangedFor(nameof(LessGuestsCommand))]
     public partial int Guests { get; set; }
 
