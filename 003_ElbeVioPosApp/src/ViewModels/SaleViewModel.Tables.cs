@@ -687,6 +687,7 @@ public sealed partial class SaleViewModel
             return null;
         }
 
+        _movingAccountId = account.Id;
         try
         {
             MoveAccountResponse moved = await _tables.MoveAsync(account.Id, new MoveAccountRequest
@@ -713,6 +714,10 @@ public sealed partial class SaleViewModel
         catch (PosApiException ex)
         {
             await _overlay.AlertAsync("No se ha movido", AccountText.Error(ex));
+        }
+        finally
+        {
+            _movingAccountId = null;
         }
 
         return null;

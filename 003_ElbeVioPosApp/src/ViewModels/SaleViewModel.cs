@@ -143,10 +143,13 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         SelectedAccountLine = line;
     }
 
+    private string? _movingAccountId;
+
     private void OnAccountsChanged()
     {
         // Auto-refresh while waiting (sale.md §"Actualización de la cuenta").
-        if (Account is not { } loaded || _tables.Current is not { IsLive: true } snapshot) return;
+        // The account being moved is skipped: the floor its own move publishes lacks it after a merge.
+        if (Account is not { } loaded || loaded.Id == _movingAccountId || _tables.Current is not { IsLive: true } snapshot) return;
         var current = snapshot.Orders.FirstOrDefault(o => o.Id == loaded.Id);
         if (current is null)
         {
