@@ -255,7 +255,8 @@ public partial class ServerOrdersView : UserControl
         {
             Classes = { "muted" },
             FontSize = 14,
-            VerticalAlignment = VerticalAlignment.Bottom
+            VerticalAlignment = VerticalAlignment.Bottom,
+            TextTrimming = TextTrimming.CharacterEllipsis
         };
         itemsText.Bind(TextBlock.TextProperty, new Binding("Selected.ItemsText") { FallbackValue = "" });
         totalGrid.Children.Add(itemsText);
