@@ -280,35 +280,7 @@ public sealed partial class SaleViewModel
 
         try
         {
-            OpenOrder sent;
-            int? round;
-            if (before is null)
-            {
-                OpenAccountResponse opened = await _tables.OpenAsync(new OpenAccountRequest
-                {
-                    TpvUserId = _session.RequireUser().Id,
-                    ClientRequestId = _roundRequestId,
-                    OrderType = SaleOrderType.Table,
-                    TableId = Table?.Id,
-                    Guests = Guests,
-                    Lines = lines,
-                    SendToKitchen = sendToKitchen,
-                });
-                (sent, round) = (opened.Account, opened.Round);
-            }
-            else
-            {
-                AddRoundResponse added = await _tables.AddRoundAsync(before.Id, new AddRoundRequest
-                {
-                    TpvUserId = _session.RequireUser().Id,
-                    ExpectedVersion = before.Version,
-                    ClientRequestId = _roundRequestId,
-                    Lines = lines,
-                    SendToKitchen = sendToKitchen,
-                });
-                (sent, round) = (added.Account, added.Round);
-            }
-
+            (OpenOrder sent, int? round) = await SendLinesAsync(before, Table?.Id, Guests, _roundRequestId, lines, sendToKitchen);
             Account = sent.IsOpen ? sent : null;
             // The next round starts with a fresh idempotency id rather than replaying this one.
             _roundRequestId = null;
@@ -329,6 +301,40 @@ public sealed partial class SaleViewModel
         {
             IsSending = false;
         }
+    }
+
+    /// <summary>
+    /// Manda líneas a la mesa: una ronda en <paramref name="account"/> o, sin cuenta, una cuenta
+    /// nueva en la mesa. <paramref name="clientRequestId"/> es la clave de idempotencia. Devuelve
+    /// la cuenta y el número de ronda.
+    /// </summary>
+    internal async Task<(OpenOrder Account, int? Round)> SendLinesAsync(
+        OpenOrder? account, string? tableId, int? guests, string clientRequestId, List<AccountLineInput> lines, bool sendToKitchen)
+    {
+        if (account is null)
+        {
+            OpenAccountResponse opened = await _tables.OpenAsync(new OpenAccountRequest
+            {
+                TpvUserId = _session.RequireUser().Id,
+                ClientRequestId = clientRequestId,
+                OrderType = SaleOrderType.Table,
+                TableId = tableId,
+                Guests = guests,
+                Lines = lines,
+                SendToKitchen = sendToKitchen,
+            });
+            return (opened.Account, opened.Round);
+        }
+
+        AddRoundResponse added = await _tables.AddRoundAsync(account.Id, new AddRoundRequest
+        {
+            TpvUserId = _session.RequireUser().Id,
+            ExpectedVersion = account.Version,
+            ClientRequestId = clientRequestId,
+            Lines = lines,
+            SendToKitchen = sendToKitchen,
+        });
+        return (added.Account, added.Round);
     }
 
     /// <summary>Clave de la composición de la ronda para la idempotencia.</summary>

@@ -425,30 +425,7 @@ public sealed partial class TablesViewModel : ViewModelBase, INavigationAware, I
                 await _parkedTickets.TakeAsync(ticket.ParkedId, user);
                 try
                 {
-                    if (_tables.Current?.ForTable(table.Id) is { } account)
-                    {
-                        await _tables.AddRoundAsync(account.Id, new AddRoundRequest
-                        {
-                            TpvUserId = user,
-                            ExpectedVersion = account.Version,
-                            ClientRequestId = ticket.ParkedId,
-                            Lines = lines,
-                            SendToKitchen = true,
-                        });
-                    }
-                    else
-                    {
-                        await _tables.OpenAsync(new OpenAccountRequest
-                        {
-                            TpvUserId = user,
-                            ClientRequestId = ticket.ParkedId,
-                            OrderType = SaleOrderType.Table,
-                            TableId = table.Id,
-                            Guests = payload.Guests,
-                            Lines = lines,
-                            SendToKitchen = true,
-                        });
-                    }
+                    await _sale.SendLinesAsync(_tables.Current?.ForTable(table.Id), table.Id, payload.Guests, ticket.ParkedId, lines, sendToKitchen: true);
                 }
                 catch (PosApiException ex)
                 {
