@@ -1,10 +1,12 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
 using ElbeVio.Pos.App.Controls;
+using ElbeVio.Pos.App.ViewModels;
 
 namespace ElbeVio.Pos.App.Views;
 
@@ -77,6 +79,9 @@ public partial class TablesView : UserControl
         stack.Children.Add(status);
         return ring;
     }
+
+    /// <summary>The table tile as an item template; the table picker shows its tables with it too.</summary>
+    public static IDataTemplate TableTileTemplate { get; } = new FuncDataTemplate<TableTileViewModel>((_, _) => CreateTableTile());
 
     private static Panel? CreateRoomTabsPanel() => new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
 
