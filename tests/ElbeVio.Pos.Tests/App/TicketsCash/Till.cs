@@ -71,15 +71,8 @@ internal static class Till
     public static Task OutboxEmptyAsync(AppHarness app) => UntilAsync(async () =>
         await app.Get<IOutboxStatus>().GetCountsAsync() is { Pending: 0, RejectedSales: 0, RejectedCash: 0 });
 
-    public static async Task UntilAsync(Func<Task<bool>> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(30);
-        while (!await done())
-        {
-            if (DateTime.UtcNow > end) throw new TimeoutException("La condición no se cumplió a tiempo.");
-            await Task.Delay(50);
-        }
-    }
+    /// <summary>Waits as AppHarness.Until does, for up to 30 seconds.</summary>
+    public static Task UntilAsync(Func<Task<bool>> done) => AppHarness.Until(done, 30);
 
     public static string Eur(long cents) => Money.FromCents(cents).ToDisplayString();
 }
