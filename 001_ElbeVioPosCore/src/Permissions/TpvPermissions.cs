@@ -80,7 +80,7 @@ public static class TpvPermissions
     /// </summary>
     public static TpvRole RequiredRoleFor(TpvAction action) => action switch
     {
-        TpvAction.CancelOrder or TpvAction.RefundOrder => TpvRole.Manager,
+        TpvAction.CancelOrder or TpvAction.RefundOrder or TpvAction.ViewReports or TpvAction.ManageTpvUsers => TpvRole.Manager,
         TpvAction.ApplyDiscount or TpvAction.OpenSession or TpvAction.CloseSession => TpvRole.Cashier,
         _ => TpvRole.Waiter,
     };

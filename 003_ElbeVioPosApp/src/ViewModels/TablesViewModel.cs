@@ -65,7 +65,7 @@ public sealed partial class TablesViewModel : ViewModelBase, INavigationAware, I
     public bool ShowRoomTabs => Rooms.Count > 1;
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsReadOnly), nameof(ReadOnlyMessage), nameof(HasPendingSend), nameof(CanEditAccount), nameof(CanFire), nameof(CanSendParked))]
+    [NotifyPropertyChangedFor(nameof(IsReadOnly), nameof(ReadOnlyMessage), nameof(HasPendingSend), nameof(PendingSendMessage), nameof(CanEditAccount), nameof(CanFire), nameof(CanSendParked))]
     public partial bool IsOnline { get; private set; }
 
     /// <summary>Sin conexión las cuentas son la última copia: se ven, pero no se cambian.</summary>

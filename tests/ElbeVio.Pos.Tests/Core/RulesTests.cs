@@ -45,5 +45,8 @@ public class RulesTests
         Assert.True(TpvPermissions.Can(TpvRole.Cashier, TpvAction.OpenSession));
         Assert.True(TpvPermissions.Can(["refund_order"], TpvAction.RefundOrder));
         Assert.False(TpvPermissions.Can(["REFUND_ORDER"], TpvAction.RefundOrder));
+        Assert.Equal(TpvRole.Manager, TpvPermissions.RequiredRoleFor(TpvAction.ManageTpvUsers));
+        Assert.Equal(TpvRole.Manager, TpvPermissions.RequiredRoleFor(TpvAction.ViewReports));
+        Assert.Equal(TpvRole.Cashier, TpvPermissions.RequiredRoleFor(TpvAction.OpenSession));
     }
 }

@@ -1,6 +1,9 @@
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.App.ViewModels;
 using ElbeVio.Pos.Core.Contract;
@@ -194,6 +197,14 @@ public sealed class SellingTests
         await parking;
         Assert.True(sale.IsEmpty);
         Assert.Equal(1, sale.ParkedCount);
+
+        // The empty ticket's link opens the parked tickets when clicked.
+        var window = app.ShowWindow();
+        var link = window.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "RecoverParkedLink");
+        var point = link.TranslatePoint(new Point(link.Bounds.Width / 2, link.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        (await app.DialogAsync<ParkedTicketsDialogViewModel>()).CancelCommand.Execute(null);
 
         // Recalled onto a ticket in progress: merged, the repeated product in one line.
         await sale.AddProductAsync(Tile(sale, "Caña"));

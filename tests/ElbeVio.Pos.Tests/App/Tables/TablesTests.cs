@@ -176,6 +176,7 @@ public sealed class TablesTests
     public Task A_change_from_another_till_makes_the_next_write_a_conflict_shown_with_the_refreshed_account() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
+        var window = app.ShowWindow();
         using var other = await OtherTillAsync(app);
         var id = (await SendAsync(other, "accounts", """{"tpvUserId":"usr_marta","clientRequestId":"o-1","orderType":"TABLE","tableId":"tbl_1","lines":[{"productId":"prd_cana","quantity":1,"modifiers":[]}],"sendToKitchen":true}"""))["id"]!.GetValue<string>();
         var accounts = app.Get<ITableAccountsService>();
@@ -200,6 +201,7 @@ public sealed class TablesTests
     public Task Offline_new_lines_are_parked_on_the_table_and_sent_to_its_account_when_back_online() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
+        var window = app.ShowWindow();
         using var other = await OtherTillAsync(app);
         var id = (await SendAsync(other, "accounts", """{"tpvUserId":"usr_marta","clientRequestId":"o-1","orderType":"TABLE","tableId":"tbl_1","lines":[{"productId":"prd_cana","quantity":1,"modifiers":[]}],"sendToKitchen":true}"""))["id"]!.GetValue<string>();
         app.Shell.GoTablesCommand.Execute(null);
@@ -231,6 +233,8 @@ public sealed class TablesTests
 
         address.Change(live);
         await AppHarness.Until(() => tables.HasPendingSend, 30);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains("2 mesas tienen lo aparcado sin enviar: elige la mesa y envíalo a su cuenta.", AppHarness.Texts(window));
         foreach (var table in new[] { "tbl_1", "tbl_4" })
         {
             tables.FloorTables.Single(t => t.Id == table).SelectCommand.Execute(null);
