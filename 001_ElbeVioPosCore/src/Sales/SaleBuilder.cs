@@ -115,7 +115,7 @@ public static class SaleBuilder
         string hash = VerifactuHash.ComputeAltaHash(new AltaHashFields(
             IDEmisorFactura: terminal.IssuerNifForHash,
             NumSerieFactura: number,
-            FechaExpedicionFactura: VerifactuFormat.AeatDateFromIso(PosTime.ToIso(issuedAt)),
+            FechaExpedicionFactura: VerifactuFormat.FormatFechaAeat(issuedAt),
             TipoFactura: type.ToString(),
             CuotaTotal: VerifactuFormat.FormatAmount(totals.TaxCents),
             ImporteTotal: VerifactuFormat.FormatAmount(totals.RecordAmountCents),
@@ -178,7 +178,7 @@ public static class SaleBuilder
         return VerifactuHash.ComputeAltaHash(new AltaHashFields(
             IDEmisorFactura: VerifactuFormat.NormalizeNif(issuerCif) ?? string.Empty,
             NumSerieFactura: sale.Invoice.Number,
-            FechaExpedicionFactura: VerifactuFormat.AeatDateFromIso(PosTime.ToIso(sale.Invoice.IssuedAt)),
+            FechaExpedicionFactura: VerifactuFormat.FormatFechaAeat(sale.Invoice.IssuedAt),
             TipoFactura: sale.Invoice.Type.ToString(),
             CuotaTotal: VerifactuFormat.FormatAmount(sale.TaxBreakdown.Sum(e => e.TaxCents)),
             ImporteTotal: VerifactuFormat.FormatAmount(sale.TotalCents - sale.TipCents),

@@ -43,10 +43,6 @@ public static class VerifactuFormat
         return clean.Length == 0 ? null : clean;
     }
 
-    /// <summary>"2026-05-01T…" → "01-05-2026" (la fecha local del texto ISO).</summary>
-    public static string AeatDateFromIso(string iso) =>
-        DateTime.ParseExact(iso[..10], "yyyy-MM-dd", CultureInfo.InvariantCulture).ToString("dd-MM-yyyy", CultureInfo.InvariantCulture);
-
     /// <summary>Fecha de expedición: "dd-MM-yyyy".</summary>
     public static string FormatFechaAeat(DateTimeOffset value) => value.ToString("dd-MM-yyyy", CultureInfo.InvariantCulture);
 
