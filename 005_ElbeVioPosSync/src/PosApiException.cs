@@ -64,11 +64,7 @@ public sealed class PosApiException : Exception
 
     /// <summary>The reason inside whichever typed detail is present, for differentiated local messages.</summary>
     public string? RejectionReason =>
-        Conflict?.Reason ?? StatusRejection?.Reason
-        ?? (Details is { ValueKind: JsonValueKind.Object } d
-            && d.TryGetProperty("reason", out var reason) && reason.ValueKind == JsonValueKind.String
-        ? reason.GetString()
-        : null);
+        Conflict?.Reason ?? StatusRejection?.Reason ?? DetailString("reason");
 
     // A mutating request may have reached the server when the connection failed or timed out;
     // the action must not be repeated blind. Rate-limit rejections are different: the action
@@ -83,10 +79,12 @@ public sealed class PosApiException : Exception
     public bool IsVersionIncompatible => Code == ClientOutdated;
 
     /// <summary>The minimum version the server asks for, from <c>details.requiredVersion</c> when sent.</summary>
-    public string? RequiredVersion =>
+    public string? RequiredVersion => DetailString("requiredVersion");
+
+    private string? DetailString(string name) =>
         Details is { ValueKind: JsonValueKind.Object } d
-            && d.TryGetProperty("requiredVersion", out var v) && v.ValueKind == JsonValueKind.String
-        ? v.GetString()
+            && d.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String
+        ? value.GetString()
         : null;
 
     /// <summary>

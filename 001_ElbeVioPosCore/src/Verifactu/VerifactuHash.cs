@@ -27,9 +27,6 @@ public sealed record AnulacionHashFields(
     string Huella,
     string FechaHoraHusoGenRegistro);
 
-/// <summary>Resultado del autotest de huellas: <see cref="Passed"/> y los vectores que fallan.</summary>
-public sealed record VerifactuSelfTestResult(bool Passed, IReadOnlyList<string> Failures);
-
 public static class VerifactuHash
 {
     /// <summary>
@@ -97,8 +94,8 @@ public static class VerifactuHash
     /// Ejemplo Alta 2 -> F7B94CFD8924EDFF273501B01EE5153E4CE8F259766F88CF6ACB8935802A2B97
     /// Ejemplo Anulación 3 -> 177547C0D57AC74748561D054A9CEC14B4C4EA23D1BEFD6F2E69E3A388F90C68
     /// </summary>
-    /// <returns>Resultado (superado, casos que fallan).</returns>
-    public static VerifactuSelfTestResult RunSelfTest()
+    /// <returns>Par (ok, mensajes de fallo).</returns>
+    public static (bool Passed, IReadOnlyList<string> Failures) RunSelfTest()
     {
         // All three vectors are checked even after a failure, so the list names every failing
         // case, not just the first one.
@@ -119,7 +116,7 @@ public static class VerifactuHash
         }
 
         // Passed is true only when the list is empty, and callers get the list either way.
-        return new VerifactuSelfTestResult(failures.Count == 0, failures);
+        return (failures.Count == 0, failures);
     }
 
     /// <summary>
