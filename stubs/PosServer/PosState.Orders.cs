@@ -594,16 +594,17 @@ public sealed partial class PosState
             new OrderTicketRecipient { Name = request.Recipient.Name, Nif = nif, Address = address }, order.Invoice?.Number);
         Touch(order);
         var invoice = order.Invoice;
+        var taxes = Taxes(order.Lines, order.Discount);
         return new InvoiceOrderResponse
         {
             Invoice = new IssuedInvoice
             {
                 Id = invoice.Number, Number = invoice.Number, AeatType = invoice.AeatType, IssuedAt = invoice.IssueDate,
                 Recipient = new IssuedInvoiceRecipient { Name = request.Recipient.Name, Nif = nif, Address = address },
-                TotalCents = order.Total, TaxBreakdown = Taxes(order.Lines, order.Discount), Substitutes = invoice.Substitutes,
-                BaseCents = Taxes(order.Lines, order.Discount).Sum(t => t.BaseCents), TaxCents = Taxes(order.Lines, order.Discount).Sum(t => t.TaxCents),
+                TotalCents = order.Total, TaxBreakdown = taxes, Substitutes = invoice.Substitutes,
+                BaseCents = taxes.Sum(t => t.BaseCents), TaxCents = taxes.Sum(t => t.TaxCents),
             },
-            Ticket = Ticket(order), ServerTime = Now, CustomerId = customerId,
+            Ticket = Ticket(order, taxes), ServerTime = Now, CustomerId = customerId,
         };
     }, r => r with { Duplicate = true, ServerTime = Now });
 
@@ -617,7 +618,8 @@ public sealed partial class PosState
         return new OrderTicketResponse { Ticket = Ticket(order), IsTerminalSale = order.Sale is not null, ServerTime = Now };
     }
 
-    private OrderTicket Ticket(Order order)
+    /// <summary>The order's ticket; <paramref name="taxes"/> is its tax breakdown when the caller already has it.</summary>
+    private OrderTicket Ticket(Order order, IReadOnlyList<SaleTaxBreakdownEntry>? taxes = null)
     {
         var sale = order.Sale;
         return new OrderTicket
@@ -634,7 +636,7 @@ public sealed partial class PosState
             }).ToList(),
             DiscountCents = order.Discount,
             TotalCents = order.Total,
-            TaxBreakdown = sale?.TaxBreakdown ?? Taxes(order.Lines, order.Discount),
+            TaxBreakdown = sale?.TaxBreakdown ?? taxes ?? Taxes(order.Lines, order.Discount),
             Payments = order.Payments.ToList(),
             Invoice = order.Invoice ?? (sale is null ? null : new OrderTicketInvoice
             {
