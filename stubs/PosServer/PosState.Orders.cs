@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Core.Numbering;
 using ElbeVio.Pos.Core.Permissions;
+using ElbeVio.Pos.Core.Verifactu;
 
 namespace ElbeVio.Pos.Stubs;
 
@@ -547,8 +548,7 @@ public sealed partial class PosState
         var number = InvoiceNumbering.Format(series, now.Year, sequence);
         var cif = _restaurant.Cif ?? "";
         var qr = "https://prewww2.aeat.es/wlpl/TIKE-CONT/ValidarQR?nif=" + Uri.EscapeDataString(cif) + "&numserie=" + Uri.EscapeDataString(number)
-            + "&fecha=" + now.ToString("dd-MM-yyyy", CultureInfo.InvariantCulture)
-            + "&importe=" + (order.Total / 100m).ToString("0.00", CultureInfo.InvariantCulture);
+            + "&fecha=" + VerifactuFormat.FormatFechaAeat(now) + "&importe=" + VerifactuFormat.FormatAmount(order.Total);
         return new OrderTicketInvoice
         {
             Number = number, AeatType = aeatType, IssueDate = now, QrUrl = qr, ShowVerifactuLegend = _restaurant.Verifactu.SubmissionEnabled,
