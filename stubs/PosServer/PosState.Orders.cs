@@ -317,8 +317,8 @@ public sealed partial class PosState
             throw Validation($"Cantidad no válida para {product.Name}.");
         }
         // Lists left out of a request read as null (the generator sets every init member).
-        var modifiers = (input.Modifiers ?? []).Select(m => _modifiers.TryGetValue(m.ModifierId, out var mod) && mod.ProductId == product.Id && mod.Available
-            ? new OpenOrderLineModifier { ModifierId = m.ModifierId, Name = mod.Name, PriceCents = mod.PriceCents }
+        var modifiers = (input.Modifiers ?? []).Select(m => _modifiers.TryGetValue(m.ModifierId, out var mod) && mod.ProductId == product.Id && mod.Modifier.IsAvailable
+            ? new OpenOrderLineModifier { ModifierId = m.ModifierId, Name = mod.Modifier.Name, PriceCents = mod.Modifier.PriceCents }
             : throw Validation($"Modificador no válido para {product.Name}: {m.ModifierId}")).ToList();
         return WithQuantity(new OpenOrderLine
         {

@@ -49,8 +49,8 @@ public sealed partial class PosState
     private readonly List<CatalogRoom> _rooms;
     private readonly List<CatalogTable> _tables;
     private readonly List<CatalogUser> _users;
-    private readonly Dictionary<string, (string ProductId, string Name, long PriceCents, bool Available)> _modifiers = new(StringComparer.Ordinal);
-    private readonly Dictionary<string, (string Name, bool Active, HashSet<string> Permissions)> _staff = new(StringComparer.Ordinal);
+    private readonly Dictionary<string, (string ProductId, CatalogModifier Modifier)> _modifiers = new(StringComparer.Ordinal);
+    private readonly Dictionary<string, CatalogUser> _staff = new(StringComparer.Ordinal);
     private readonly TimeZoneInfo _tz;
     private int _catalogVersion = 1;
     private DateTimeOffset _catalogChangedAt;
@@ -91,12 +91,11 @@ public sealed partial class PosState
         _modifierGroups = Read<List<CatalogModifierGroup>>("modifierGroups");
         _rooms = Read<List<CatalogRoom>>("rooms");
         _tables = Read<List<CatalogTable>>("tables");
-        foreach (var group in seed["modifierGroups"]!.AsArray())
+        foreach (var group in _modifierGroups)
         {
-            foreach (var modifier in group!["modifiers"]!.AsArray())
+            foreach (var modifier in group.Modifiers)
             {
-                _modifiers[(string)modifier!["id"]!] = ((string)group["productId"]!, (string)modifier["name"]!,
-                    (long)modifier["priceCents"]!, (bool?)modifier["isAvailable"] ?? true);
+                _modifiers[modifier.Id] = (group.ProductId, modifier);
             }
         }
 
@@ -114,9 +113,9 @@ public sealed partial class PosState
                 var role = Enum.Parse<TpvRole>((string)user["role"]!, ignoreCase: true);
                 user["permissions"] = new JsonArray(TpvPermissions.For(role).Select(a => (JsonNode)TpvPermissions.ToWire(a)).ToArray());
             }
-            users.Add(user.Deserialize<CatalogUser>(SeedJson)!);
-            _staff[(string)user["id"]!] = ((string)user["name"]!, (bool?)user["isActive"] ?? true,
-                user["permissions"]!.AsArray().Select(p => (string)p!).ToHashSet(StringComparer.Ordinal));
+            var catalogUser = user.Deserialize<CatalogUser>(SeedJson)!;
+            users.Add(catalogUser);
+            _staff[catalogUser.Id] = catalogUser;
         }
         _users = users;
 
@@ -310,11 +309,11 @@ public sealed partial class PosState
     /// <summary>The acting TPV user; FORBIDDEN (reason ROLE) when the role lacks <paramref name="action"/>.</summary>
     private string Staff(string tpvUserId, TpvAction? action = null)
     {
-        if (!_staff.TryGetValue(tpvUserId, out var user) || !user.Active)
+        if (!_staff.TryGetValue(tpvUserId, out var user) || !user.IsActive)
         {
             throw Validation("Usuario del TPV desconocido o inactivo: " + tpvUserId);
         }
-        if (action is { } needed && !user.Permissions.Contains(TpvPermissions.ToWire(needed)))
+        if (action is { } needed && !TpvPermissions.Can(user.Permissions, needed))
         {
             throw new ApiError(403, PosErrorCodes.Forbidden, $"{user.Name} no tiene permiso ({TpvPermissions.ToWire(needed)}).",
                 new JsonObject { ["reason"] = "ROLE" });
