@@ -42,6 +42,10 @@ public sealed partial class PosState
     private static ApiError Conflict(string reason, Order order, string message) => new(409, PosErrorCodes.OrderConflict, message,
         new JsonObject { ["reason"] = reason, ["account"] = JsonNode.Parse(PosJson.Serialize(order.ToOpen())) });
 
+    /// <summary>VERSION_MISMATCH: the order has changed since the till read it.</summary>
+    private static ApiError Stale(Order order) =>
+        Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
+
     /// <summary>An order that can still be written: NOT_OPEN when closed, VERSION_MISMATCH when stale.</summary>
     private Order Writable(string orderId, string? expectedVersion)
     {
@@ -52,7 +56,7 @@ public sealed partial class PosState
         }
         if (expectedVersion is not null && expectedVersion != order.VersionText)
         {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
+            throw Stale(order);
         }
         return order;
     }
@@ -371,7 +375,7 @@ public sealed partial class PosState
         var order = Find(orderId);
         if (request.ExpectedVersion != order.VersionText)
         {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
+            throw Stale(order);
         }
         ApiError Refuse(string reason, string message) => new(422, PosErrorCodes.Unprocessable, message,
             new JsonObject { ["reason"] = reason, ["boardStage"] = order.BoardStage });
@@ -424,14 +428,7 @@ public sealed partial class PosState
     {
         var order = Find(orderId);
         Staff(request.TpvUserId, order.Paid ? TpvAction.RefundOrder : TpvAction.CancelOrder);
-        if (order.Status is "CANCELLED" or "REFUNDED")
-        {
-            throw Conflict(AccountConflictReasons.NotOpen, order, $"El pedido #{order.Number} ya está anulado o devuelto.");
-        }
-        if (request.ExpectedVersion is { } expected && expected != order.VersionText)
-        {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
-        }
+        NotFinal(order, request.ExpectedVersion);
         if (order.Sale is not null)
         {
             throw Unprocessable(OrderActionRejectionReasons.TerminalSale, "Este pedido se cobró en un TPV: se abona desde ese terminal.");
@@ -462,14 +459,7 @@ public sealed partial class PosState
     {
         var order = Find(orderId);
         Staff(request.TpvUserId, TpvAction.RefundOrder);
-        if (order.Status is "CANCELLED" or "REFUNDED")
-        {
-            throw Conflict(AccountConflictReasons.NotOpen, order, $"El pedido #{order.Number} ya está anulado o devuelto.");
-        }
-        if (request.ExpectedVersion is { } expected && expected != order.VersionText)
-        {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
-        }
+        NotFinal(order, request.ExpectedVersion);
         if (!order.Paid)
         {
             throw Unprocessable(OrderActionRejectionReasons.NotPaid, "El pedido no está cobrado: las líneas se quitan de la cuenta.");
@@ -499,6 +489,19 @@ public sealed partial class PosState
             LineQuantity = line.Quantity, RefundedQuantity = order.RefundedQuantity(line.Id),
         };
     }, r => r with { Order = Find(orderId).ToOpen(), Duplicate = true, ServerTime = Now });
+
+    /// <summary>A paid-order action's order: NOT_OPEN when already cancelled or refunded, VERSION_MISMATCH when stale.</summary>
+    private static void NotFinal(Order order, string? expectedVersion)
+    {
+        if (order.Status is "CANCELLED" or "REFUNDED")
+        {
+            throw Conflict(AccountConflictReasons.NotOpen, order, $"El pedido #{order.Number} ya está anulado o devuelto.");
+        }
+        if (expectedVersion is not null && expectedVersion != order.VersionText)
+        {
+            throw Stale(order);
+        }
+    }
 
     /// <summary>A server credit note, paid back the way the order was paid: online in the panel, cash from the till.</summary>
     private RefundSummary Refund(Order order, List<(OpenOrderLine Line, int Quantity)> lines, string reason, bool withDeliveryFee)
