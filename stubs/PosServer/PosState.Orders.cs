@@ -176,7 +176,7 @@ public sealed partial class PosState
             var line = order.Lines[i];
             if (line.Course == request.Course && !line.SentToKitchen && order.SentRounds.Contains(line.Round))
             {
-                order.Lines[i] = line with { SentToKitchen = true, SentToKitchenAt = now, FiredAt = now };
+                order.Lines[i] = Fired(line, now);
                 fired++;
             }
         }
@@ -334,6 +334,8 @@ public sealed partial class PosState
     private static OpenOrderLine WithQuantity(OpenOrderLine line, int quantity) =>
         line with { Quantity = quantity, TotalCents = (line.UnitPriceCents + line.Modifiers.Sum(m => m.PriceCents)) * quantity };
 
+    private static OpenOrderLine Fired(OpenOrderLine line, DateTimeOffset at) => line with { SentToKitchen = true, SentToKitchenAt = at, FiredAt = at };
+
     /// <summary>
     /// Adds a round. Sending to the kitchen sends everything not yet sent: lines with no course or
     /// the first course go now, later courses wait until their course is fired.
@@ -359,7 +361,7 @@ public sealed partial class PosState
             {
                 if (order.Lines[i] is { SentToKitchen: false, Course: null or <= Courses.First } line)
                 {
-                    order.Lines[i] = line with { SentToKitchen = true, SentToKitchenAt = now, FiredAt = now };
+                    order.Lines[i] = Fired(line, now);
                 }
             }
         }
@@ -391,7 +393,7 @@ public sealed partial class PosState
                 order.KitchenAt = now;
                 for (var i = 0; i < order.Lines.Count; i++)
                 {
-                    order.Lines[i] = order.Lines[i] with { SentToKitchen = true, SentToKitchenAt = now, FiredAt = now };
+                    order.Lines[i] = Fired(order.Lines[i], now);
                 }
                 order.SentRounds.UnionWith(order.RoundsAt.Keys);
                 break;
