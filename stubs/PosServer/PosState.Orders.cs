@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Core.Numbering;
 using ElbeVio.Pos.Core.Permissions;
+using ElbeVio.Pos.Core.Verifactu;
 
 namespace ElbeVio.Pos.Stubs;
 
@@ -41,6 +42,10 @@ public sealed partial class PosState
     private static ApiError Conflict(string reason, Order order, string message) => new(409, PosErrorCodes.OrderConflict, message,
         new JsonObject { ["reason"] = reason, ["account"] = JsonNode.Parse(PosJson.Serialize(order.ToOpen())) });
 
+    /// <summary>VERSION_MISMATCH: the order has changed since the till read it.</summary>
+    private static ApiError Stale(Order order) =>
+        Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
+
     /// <summary>An order that can still be written: NOT_OPEN when closed, VERSION_MISMATCH when stale.</summary>
     private Order Writable(string orderId, string? expectedVersion)
     {
@@ -51,7 +56,7 @@ public sealed partial class PosState
         }
         if (expectedVersion is not null && expectedVersion != order.VersionText)
         {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
+            throw Stale(order);
         }
         return order;
     }
@@ -171,7 +176,7 @@ public sealed partial class PosState
             var line = order.Lines[i];
             if (line.Course == request.Course && !line.SentToKitchen && order.SentRounds.Contains(line.Round))
             {
-                order.Lines[i] = line with { SentToKitchen = true, SentToKitchenAt = now, FiredAt = now };
+                order.Lines[i] = Fired(line, now);
                 fired++;
             }
         }
@@ -316,8 +321,8 @@ public sealed partial class PosState
             throw Validation($"Cantidad no válida para {product.Name}.");
         }
         // Lists left out of a request read as null (the generator sets every init member).
-        var modifiers = (input.Modifiers ?? []).Select(m => _modifiers.TryGetValue(m.ModifierId, out var mod) && mod.ProductId == product.Id && mod.Available
-            ? new OpenOrderLineModifier { ModifierId = m.ModifierId, Name = mod.Name, PriceCents = mod.PriceCents }
+        var modifiers = (input.Modifiers ?? []).Select(m => _modifiers.TryGetValue(m.ModifierId, out var mod) && mod.ProductId == product.Id && mod.Modifier.IsAvailable
+            ? new OpenOrderLineModifier { ModifierId = m.ModifierId, Name = mod.Modifier.Name, PriceCents = mod.Modifier.PriceCents }
             : throw Validation($"Modificador no válido para {product.Name}: {m.ModifierId}")).ToList();
         return WithQuantity(new OpenOrderLine
         {
@@ -328,6 +333,8 @@ public sealed partial class PosState
 
     private static OpenOrderLine WithQuantity(OpenOrderLine line, int quantity) =>
         line with { Quantity = quantity, TotalCents = (line.UnitPriceCents + line.Modifiers.Sum(m => m.PriceCents)) * quantity };
+
+    private static OpenOrderLine Fired(OpenOrderLine line, DateTimeOffset at) => line with { SentToKitchen = true, SentToKitchenAt = at, FiredAt = at };
 
     /// <summary>
     /// Adds a round. Sending to the kitchen sends everything not yet sent: lines with no course or
@@ -354,7 +361,7 @@ public sealed partial class PosState
             {
                 if (order.Lines[i] is { SentToKitchen: false, Course: null or <= Courses.First } line)
                 {
-                    order.Lines[i] = line with { SentToKitchen = true, SentToKitchenAt = now, FiredAt = now };
+                    order.Lines[i] = Fired(line, now);
                 }
             }
         }
@@ -370,7 +377,7 @@ public sealed partial class PosState
         var order = Find(orderId);
         if (request.ExpectedVersion != order.VersionText)
         {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
+            throw Stale(order);
         }
         ApiError Refuse(string reason, string message) => new(422, PosErrorCodes.Unprocessable, message,
             new JsonObject { ["reason"] = reason, ["boardStage"] = order.BoardStage });
@@ -386,7 +393,7 @@ public sealed partial class PosState
                 order.KitchenAt = now;
                 for (var i = 0; i < order.Lines.Count; i++)
                 {
-                    order.Lines[i] = order.Lines[i] with { SentToKitchen = true, SentToKitchenAt = now, FiredAt = now };
+                    order.Lines[i] = Fired(order.Lines[i], now);
                 }
                 order.SentRounds.UnionWith(order.RoundsAt.Keys);
                 break;
@@ -423,14 +430,7 @@ public sealed partial class PosState
     {
         var order = Find(orderId);
         Staff(request.TpvUserId, order.Paid ? TpvAction.RefundOrder : TpvAction.CancelOrder);
-        if (order.Status is "CANCELLED" or "REFUNDED")
-        {
-            throw Conflict(AccountConflictReasons.NotOpen, order, $"El pedido #{order.Number} ya está anulado o devuelto.");
-        }
-        if (request.ExpectedVersion is { } expected && expected != order.VersionText)
-        {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
-        }
+        NotFinal(order, request.ExpectedVersion);
         if (order.Sale is not null)
         {
             throw Unprocessable(OrderActionRejectionReasons.TerminalSale, "Este pedido se cobró en un TPV: se abona desde ese terminal.");
@@ -461,14 +461,7 @@ public sealed partial class PosState
     {
         var order = Find(orderId);
         Staff(request.TpvUserId, TpvAction.RefundOrder);
-        if (order.Status is "CANCELLED" or "REFUNDED")
-        {
-            throw Conflict(AccountConflictReasons.NotOpen, order, $"El pedido #{order.Number} ya está anulado o devuelto.");
-        }
-        if (request.ExpectedVersion is { } expected && expected != order.VersionText)
-        {
-            throw Conflict(AccountConflictReasons.VersionMismatch, order, $"El pedido #{order.Number} ha cambiado en otro puesto.");
-        }
+        NotFinal(order, request.ExpectedVersion);
         if (!order.Paid)
         {
             throw Unprocessable(OrderActionRejectionReasons.NotPaid, "El pedido no está cobrado: las líneas se quitan de la cuenta.");
@@ -498,6 +491,19 @@ public sealed partial class PosState
             LineQuantity = line.Quantity, RefundedQuantity = order.RefundedQuantity(line.Id),
         };
     }, r => r with { Order = Find(orderId).ToOpen(), Duplicate = true, ServerTime = Now });
+
+    /// <summary>A paid-order action's order: NOT_OPEN when already cancelled or refunded, VERSION_MISMATCH when stale.</summary>
+    private static void NotFinal(Order order, string? expectedVersion)
+    {
+        if (order.Status is "CANCELLED" or "REFUNDED")
+        {
+            throw Conflict(AccountConflictReasons.NotOpen, order, $"El pedido #{order.Number} ya está anulado o devuelto.");
+        }
+        if (expectedVersion is not null && expectedVersion != order.VersionText)
+        {
+            throw Stale(order);
+        }
+    }
 
     /// <summary>A server credit note, paid back the way the order was paid: online in the panel, cash from the till.</summary>
     private RefundSummary Refund(Order order, List<(OpenOrderLine Line, int Quantity)> lines, string reason, bool withDeliveryFee)
@@ -547,8 +553,7 @@ public sealed partial class PosState
         var number = InvoiceNumbering.Format(series, now.Year, sequence);
         var cif = _restaurant.Cif ?? "";
         var qr = "https://prewww2.aeat.es/wlpl/TIKE-CONT/ValidarQR?nif=" + Uri.EscapeDataString(cif) + "&numserie=" + Uri.EscapeDataString(number)
-            + "&fecha=" + now.ToString("dd-MM-yyyy", CultureInfo.InvariantCulture)
-            + "&importe=" + (order.Total / 100m).ToString("0.00", CultureInfo.InvariantCulture);
+            + "&fecha=" + VerifactuFormat.FormatFechaAeat(now) + "&importe=" + VerifactuFormat.FormatAmount(order.Total);
         return new OrderTicketInvoice
         {
             Number = number, AeatType = aeatType, IssueDate = now, QrUrl = qr, ShowVerifactuLegend = _restaurant.Verifactu.SubmissionEnabled,
@@ -594,16 +599,17 @@ public sealed partial class PosState
             new OrderTicketRecipient { Name = request.Recipient.Name, Nif = nif, Address = address }, order.Invoice?.Number);
         Touch(order);
         var invoice = order.Invoice;
+        var taxes = Taxes(order.Lines, order.Discount);
         return new InvoiceOrderResponse
         {
             Invoice = new IssuedInvoice
             {
                 Id = invoice.Number, Number = invoice.Number, AeatType = invoice.AeatType, IssuedAt = invoice.IssueDate,
                 Recipient = new IssuedInvoiceRecipient { Name = request.Recipient.Name, Nif = nif, Address = address },
-                TotalCents = order.Total, TaxBreakdown = Taxes(order.Lines, order.Discount), Substitutes = invoice.Substitutes,
-                BaseCents = Taxes(order.Lines, order.Discount).Sum(t => t.BaseCents), TaxCents = Taxes(order.Lines, order.Discount).Sum(t => t.TaxCents),
+                TotalCents = order.Total, TaxBreakdown = taxes, Substitutes = invoice.Substitutes,
+                BaseCents = taxes.Sum(t => t.BaseCents), TaxCents = taxes.Sum(t => t.TaxCents),
             },
-            Ticket = Ticket(order), ServerTime = Now, CustomerId = customerId,
+            Ticket = Ticket(order, taxes), ServerTime = Now, CustomerId = customerId,
         };
     }, r => r with { Duplicate = true, ServerTime = Now });
 
@@ -617,7 +623,8 @@ public sealed partial class PosState
         return new OrderTicketResponse { Ticket = Ticket(order), IsTerminalSale = order.Sale is not null, ServerTime = Now };
     }
 
-    private OrderTicket Ticket(Order order)
+    /// <summary>The order's ticket; <paramref name="taxes"/> is its tax breakdown when the caller already has it.</summary>
+    private OrderTicket Ticket(Order order, IReadOnlyList<SaleTaxBreakdownEntry>? taxes = null)
     {
         var sale = order.Sale;
         return new OrderTicket
@@ -634,7 +641,7 @@ public sealed partial class PosState
             }).ToList(),
             DiscountCents = order.Discount,
             TotalCents = order.Total,
-            TaxBreakdown = sale?.TaxBreakdown ?? Taxes(order.Lines, order.Discount),
+            TaxBreakdown = sale?.TaxBreakdown ?? taxes ?? Taxes(order.Lines, order.Discount),
             Payments = order.Payments.ToList(),
             Invoice = order.Invoice ?? (sale is null ? null : new OrderTicketInvoice
             {
