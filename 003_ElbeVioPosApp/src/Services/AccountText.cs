@@ -102,6 +102,23 @@ public static class AccountText
     };
 
     /// <summary>
+    /// El estado en cocina de una ronda y su hora (« · 13:05»), para la venta y para Mesas.
+    /// </summary>
+    public static (string Kitchen, string When) Round(OpenOrderRound? round, IEnumerable<OpenOrderLine> lines, TimeProvider clock)
+    {
+        ArgumentNullException.ThrowIfNull(lines);
+        // Round metadata wins. Without it, the status comes from the lines: 3 of 3 sent gives
+        // "SENT", 1 of 3 gives "PARTIAL", 0 of 3 gives "NOT_SENT".
+        var kitchen = round?.KitchenStatus
+                      ?? (lines.All(l => l.SentToKitchen) ? "SENT"
+                       : lines.Any(l => l.SentToKitchen) ? "PARTIAL" : "NOT_SENT");
+        // The time suffix appears only when the round has metadata. For example: "Ronda 2 · 13:05
+        // · …".
+        var when = round is null ? "" : " · " + DisplayText.LocalTime(round.CreatedAt, clock);
+        return (kitchen, when);
+    }
+
+    /// <summary>
     /// El estado concreto de una línea: la de cocina, una de fase a la espera del envío por
     /// tiempos o una que aún no se ha mandado.
     /// </summary>

@@ -116,15 +116,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
             var kitchenRounds = Account.Rounds.ToDictionary(r => r.Round);
             foreach (var group in _accountLines.GroupBy(l => l.Line.Round).OrderBy(g => g.Key))
             {
-                // Round metadata wins. Without it, the status comes from the lines: 3 of 3 sent
-                // gives "SENT", 1 of 3 gives "PARTIAL", 0 of 3 gives "NOT_SENT".
-                var kitchen = kitchenRounds.GetValueOrDefault(group.Key)?.KitchenStatus
-                              ?? (group.All(l => l.Line.SentToKitchen) ? "SENT"
-                               : group.Any(l => l.Line.SentToKitchen) ? "PARTIAL" : "NOT_SENT");
-                // The time suffix appears only when the round has metadata. For example: "Ronda 2
-                // · 13:05 · …".
-                var when = kitchenRounds.GetValueOrDefault(group.Key) is { } meta
-                    ? " · " + DisplayText.LocalTime(meta.CreatedAt, _clock) : "";
+                var (kitchen, when) = AccountText.Round(kitchenRounds.GetValueOrDefault(group.Key), group.Select(l => l.Line), _clock);
                 rounds.Add(new TicketRoundViewModel($"Ronda {group.Key}{when} · {AccountText.Kitchen(kitchen)}", false, [.. group]));
             }
         }

@@ -157,9 +157,7 @@ public sealed partial class TablesViewModel : ViewModelBase, INavigationAware, I
             var meta = account.Rounds.GroupBy(r => r.Round).ToDictionary(g => g.Key, g => g.First());
             foreach (var round in account.Lines.GroupBy(l => l.Round).OrderBy(g => g.Key))
             {
-                var kitchen = meta.GetValueOrDefault(round.Key)?.KitchenStatus
-                              ?? (round.All(l => l.SentToKitchen) ? "SENT" : round.Any(l => l.SentToKitchen) ? "PARTIAL" : "NOT_SENT");
-                var when = meta.GetValueOrDefault(round.Key) is { } m ? " · " + DisplayText.LocalTime(m.CreatedAt, _clock) : string.Empty;
+                var (kitchen, when) = AccountText.Round(meta.GetValueOrDefault(round.Key), round, _clock);
                 var items = DisplayText.Count(round.Sum(l => l.Quantity), "artículo", "artículos");
                 rows.Add(new TableRoundRow($"Ronda {round.Key}{when} · {items}", AccountText.Kitchen(kitchen), kitchen is "NOT_SENT" or "PARTIAL"));
             }
