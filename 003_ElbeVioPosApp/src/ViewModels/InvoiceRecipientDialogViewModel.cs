@@ -64,12 +64,7 @@ public sealed partial class InvoiceRecipientDialogViewModel : DialogViewModel<In
         ConfirmText = confirmText;
         if (preset is not null)
         {
-            Nif = preset.Nif ?? string.Empty;
-            Name = preset.Name ?? string.Empty;
-            Address = preset.Address ?? string.Empty;
-            PostalCode = preset.PostalCode ?? string.Empty;
-            City = preset.City ?? string.Empty;
-            Country = preset.Country;
+            Fill(preset);
         }
     }
 
@@ -422,14 +417,7 @@ public sealed partial class InvoiceRecipientDialogViewModel : DialogViewModel<In
         var recipient = picked.ToRecipientInput();
         if (recipient is not null)
         {
-            // Null fields from the ficha become empty strings, because the form properties and
-            // KeyAsync assume the values are never null.
-            Nif = recipient.Nif ?? string.Empty;
-            Name = recipient.Name ?? string.Empty;
-            Address = recipient.Address ?? string.Empty;
-            PostalCode = recipient.PostalCode ?? string.Empty;
-            City = recipient.City ?? string.Empty;
-            Country = recipient.Country ?? "España";
+            Fill(recipient);
         }
         else if (string.IsNullOrWhiteSpace(Name))
         {
@@ -450,6 +438,19 @@ public sealed partial class InvoiceRecipientDialogViewModel : DialogViewModel<In
         // Focus goes to the first field the ficha leaves invalid, so the cashier can finish that
         // field straight away; a complete ficha returns focus to the NIF.
         ActiveField = issues.Count > 0 ? issues[0].Field : RecipientField.Nif;
+    }
+
+    /// <summary>Fills the fiscal fields with <paramref name="recipient"/>.</summary>
+    private void Fill(RecipientInput recipient)
+    {
+        // Null fields become empty strings, because the form properties and KeyAsync assume the
+        // values are never null. Country is never null: RecipientInput defaults it to España.
+        Nif = recipient.Nif ?? string.Empty;
+        Name = recipient.Name ?? string.Empty;
+        Address = recipient.Address ?? string.Empty;
+        PostalCode = recipient.PostalCode ?? string.Empty;
+        City = recipient.City ?? string.Empty;
+        Country = recipient.Country;
     }
 
     /// <summary>The × next to the ficha: back to manual entry.</summary>
