@@ -48,7 +48,7 @@ public sealed class CatalogImageCache
         StoredCount(), Volatile.Read(ref _referenced), _failed.Count, !_running.IsEmpty, _lastRun);
 
     /// <summary>Las URL de imagen de las categorías y los productos, sin repetir.</summary>
-    public static IEnumerable<string> UrlsOf(CatalogResponse catalog)
+    public static IReadOnlyList<string> UrlsOf(CatalogResponse catalog)
     {
         ArgumentNullException.ThrowIfNull(catalog);
         return catalog.Categories.Select(c => c.ImageUrl)
@@ -62,7 +62,7 @@ public sealed class CatalogImageCache
     /// <summary>Descarga en segundo plano lo que falte de la carta; lo que falló hace poco espera su turno.</summary>
     public void Schedule(CatalogResponse catalog)
     {
-        var urls = UrlsOf(catalog).ToList();
+        var urls = UrlsOf(catalog);
         Volatile.Write(ref _referenced, urls.Count);
         var now = DateTimeOffset.UtcNow;
         foreach (var url in urls)
@@ -77,10 +77,9 @@ public sealed class CatalogImageCache
     /// Descarga todas las que falten (también las que fallaron hace poco) y borra del disco las que
     /// la carta ya no usa.
     /// </summary>
-    public async Task<CatalogImageSyncResult> SyncAsync(IEnumerable<string> urls)
+    public async Task<CatalogImageSyncResult> SyncAsync(CatalogResponse catalog)
     {
-        ArgumentNullException.ThrowIfNull(urls);
-        var wanted = urls.Where(u => !string.IsNullOrWhiteSpace(u)).Select(u => u.Trim()).Distinct(StringComparer.Ordinal).ToList();
+        var wanted = UrlsOf(catalog);
         Volatile.Write(ref _referenced, wanted.Count);
         int downloaded = 0, already = 0, failed = 0, skipped = 0;
         var pending = new List<Task<bool>>();

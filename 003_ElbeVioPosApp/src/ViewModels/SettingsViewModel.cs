@@ -387,7 +387,7 @@ public sealed partial class SettingsViewModel : ViewModelBase, INavigationAware,
             _overlay.Toast("No hay carta descargada todavía.", ToastKind.Warning);
             return;
         }
-        var result = await _images.SyncAsync(CatalogImageCache.UrlsOf(response));
+        var result = await _images.SyncAsync(response);
         OnPropertyChanged(nameof(ImagesStatusText));
         // Images that were skipped are counted as missing together with failures; success needs
         // both to be zero.
