@@ -42,7 +42,8 @@ public sealed class AppHarness : IAsyncDisposable
     private static readonly Lazy<HeadlessUnitTestSession> Session =
         new(() => HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram)));
 
-    private readonly HttpClient _http = new();
+    private static readonly HttpClient Http = new();
+
     private readonly string[] _args;
     private readonly Action<IServiceCollection> _configure;
     private SingleInstanceLock? _lock;
@@ -172,10 +173,13 @@ public sealed class AppHarness : IAsyncDisposable
     }
 
     /// <summary>A /stub/ route of the stand-in server (what the venue's other channels do).</summary>
-    public async Task StubAsync(string path, string? json = null)
+    public Task StubAsync(string path, string? json = null) => StubAsync(Server, path, json);
+
+    /// <summary>The same on any stand-in server (SyncHost's too).</summary>
+    internal static async Task StubAsync(PosServerHost server, string path, string? json = null)
     {
         using var content = json is null ? null : new StringContent(json, System.Text.Encoding.UTF8, "application/json");
-        (await _http.PostAsync(Server.BaseUrl + "/stub/" + path, content)).EnsureSuccessStatusCode();
+        (await Http.PostAsync(server.BaseUrl + "/stub/" + path, content)).EnsureSuccessStatusCode();
     }
 
     /// <summary>The program's main window, shown and laid out at the given size (headless).</summary>
@@ -211,11 +215,16 @@ public sealed class AppHarness : IAsyncDisposable
     {
         await StopAsync();
         await Server.DisposeAsync();
-        _http.Dispose();
+        await DeleteFolderAsync(DataDirectory);
+    }
+
+    /// <summary>Deletes a test's data folder (SyncHost's too), retrying a while.</summary>
+    internal static async Task DeleteFolderAsync(string dir)
+    {
         // Work already under way when the host stopped (a download, a last write) may still add a file.
-        for (var attempt = 0; Directory.Exists(DataDirectory) && attempt < 50; attempt++)
+        for (var attempt = 0; Directory.Exists(dir) && attempt < 50; attempt++)
         {
-            try { Directory.Delete(DataDirectory, recursive: true); }
+            try { Directory.Delete(dir, recursive: true); }
             catch (IOException) { await Task.Delay(100); }
         }
     }

@@ -4,6 +4,7 @@ using ElbeVio.Pos.Data;
 using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Stubs;
 using ElbeVio.Pos.Sync;
+using ElbeVio.Pos.Tests.App;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -18,7 +19,6 @@ public sealed class SyncHost : IAsyncDisposable
 {
     public const string Code = "246810";
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "elbevio-sync-" + Guid.NewGuid().ToString("N"));
-    private readonly HttpClient _http = new();
 
     private SyncHost(PosServerHost server) => Server = server;
 
@@ -67,21 +67,7 @@ public sealed class SyncHost : IAsyncDisposable
     }
 
     /// <summary>A /stub/ route of the stand-in server: what the venue's back office does.</summary>
-    public async Task StubAsync(string path, string? json = null)
-    {
-        using var content = json is null ? null : new StringContent(json, System.Text.Encoding.UTF8, "application/json");
-        (await _http.PostAsync(Server.BaseUrl + "/stub/" + path, content)).EnsureSuccessStatusCode();
-    }
-
-    public static async Task Until(Func<Task<bool>> done, int seconds = 15)
-    {
-        var end = DateTime.UtcNow.AddSeconds(seconds);
-        while (!await done())
-        {
-            if (DateTime.UtcNow > end) throw new TimeoutException("La condición no se cumplió a tiempo.");
-            await Task.Delay(50);
-        }
-    }
+    public Task StubAsync(string path, string? json = null) => AppHarness.StubAsync(Server, path, json);
 
     public async ValueTask DisposeAsync()
     {
@@ -89,12 +75,6 @@ public sealed class SyncHost : IAsyncDisposable
         Get<PosDatabase>().ClearPool();
         await ((IAsyncDisposable)Host).DisposeAsync();
         await Server.DisposeAsync();
-        _http.Dispose();
-        // A last write already under way when the host stopped may still add a file.
-        for (var attempt = 0; Directory.Exists(_dir) && attempt < 50; attempt++)
-        {
-            try { Directory.Delete(_dir, recursive: true); }
-            catch (IOException) { await Task.Delay(100); }
-        }
+        await AppHarness.DeleteFolderAsync(_dir);
     }
 }

@@ -6,6 +6,7 @@ using ElbeVio.Pos.Data.Sales;
 using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Sync;
 using ElbeVio.Pos.Sync.Http;
+using ElbeVio.Pos.Tests.App;
 
 namespace ElbeVio.Pos.Tests.Sync;
 
@@ -30,7 +31,7 @@ public sealed class SyncTests
 
         // The new catalog asks for the stock: low-stock ingredients and the tracked dishes.
         var stock = t.Get<IStockService>();
-        await SyncHost.Until(() => Task.FromResult(stock.IsProductStockFresh && stock.Current.LowStockFetchedAt is not null));
+        await AppHarness.Until(() => Task.FromResult(stock.IsProductStockFresh && stock.Current.LowStockFetchedAt is not null));
         Assert.Equal(0, stock.Current.For("prd_refresco")!.StockQuantity);
         Assert.Contains(stock.Current.LowStock, i => i.Id == "ing_leche");
     }
@@ -58,7 +59,7 @@ public sealed class SyncTests
 
         // Back online, both go up in one pass, without waiting out their retry delay.
         t.SetServer(new Uri(t.Server.BaseUrl));
-        await SyncHost.Until(async () => (await outbox.GetCountsAsync()) == new OutboxCounts(0, 0, 0, 0), seconds: 4);
+        await AppHarness.Until(async () => (await outbox.GetCountsAsync()) == new OutboxCounts(0, 0, 0, 0), seconds: 4);
         var stored = (await sales.GetAsync(issued.Sale.SaleId))!;
         Assert.Equal(SyncStatus.Created, stored.SyncStatus);
         // The server knew the cash session when the sale arrived: cash went first.
@@ -83,7 +84,7 @@ public sealed class SyncTests
         await t.StubAsync("products/prd_cana/price", """{"priceCents":300}""");
 
         var catalog = t.Get<ICatalogService>();
-        await SyncHost.Until(async () => (await catalog.GetLocalAsync()).Products.Single(p => p.Id == "prd_cana").PriceCents == 300);
+        await AppHarness.Until(async () => (await catalog.GetLocalAsync()).Products.Single(p => p.Id == "prd_cana").PriceCents == 300);
     }
 
     [Fact]
@@ -101,7 +102,7 @@ public sealed class SyncTests
 
         var state = t.Get<ISyncStatus>();
         var price = 300;
-        await SyncHost.Until(async () =>
+        await AppHarness.Until(async () =>
         {
             // Repeated until the stream is up: a change made before it connects is not sent.
             await t.StubAsync("products/prd_cana/price", $$"""{"priceCents":{{price++}}}""");
@@ -110,7 +111,7 @@ public sealed class SyncTests
         });
 
         await t.StubAsync("devices/revoke");
-        await SyncHost.Until(async () => state.Current.Connection == ConnectionState.Revoked
+        await AppHarness.Until(async () => state.Current.Connection == ConnectionState.Revoked
             && !await t.Get<IPairingService>().IsPairedAsync(), seconds: 5);
     }
 
