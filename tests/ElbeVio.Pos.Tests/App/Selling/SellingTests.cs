@@ -11,6 +11,7 @@ using ElbeVio.Pos.Data.Sales;
 using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Sync;
 using ElbeVio.Pos.Stubs;
+using ElbeVio.Pos.Tests.App.TicketsCash;
 
 namespace ElbeVio.Pos.Tests.App.Selling;
 
@@ -120,9 +121,7 @@ public sealed class SellingTests
         bravas.IncrementCommand.Execute(null);
         bravas.DecrementCommand.Execute(null);
         var noting = sale.EditNoteCommand.ExecuteAsync(null);
-        var note = await app.DialogAsync<TextDialogViewModel>();
-        note.Text = "Sin picante";
-        note.ConfirmCommand.Execute(null);
+        await Till.ReasonAsync(app, "Sin picante");
         await noting;
         Assert.Equal((2, "Sin picante"), (bravas.Quantity, bravas.Notes));
         Assert.Equal("22,00 €", sale.TotalText);
@@ -154,7 +153,7 @@ public sealed class SellingTests
         Assert.Equal((ICartBackupStore.RecoveredLabel, 2, 1300L), (recovered!.Label, recovered.ItemCount, recovered.TotalCents));
 
         var clearing = sale.ClearCartCommand.ExecuteAsync(null);
-        (await app.DialogAsync<ConfirmDialogViewModel>()).ConfirmCommand.Execute(null);
+        await Till.OkAsync(app);
         await clearing;
         Assert.True(sale.IsEmpty);
         Assert.Null(sale.Customer);
@@ -191,9 +190,7 @@ public sealed class SellingTests
         var sale = await app.SignInAsync();
         await sale.AddProductAsync(Tile(sale, "Caña"));
         var parking = sale.ParkCommand.ExecuteAsync(null);
-        var label = await app.DialogAsync<TextDialogViewModel>();
-        label.Text = "Barra";
-        label.ConfirmCommand.Execute(null);
+        await Till.ReasonAsync(app, "Barra");
         await parking;
         Assert.True(sale.IsEmpty);
         Assert.Equal(1, sale.ParkedCount);
@@ -219,7 +216,7 @@ public sealed class SellingTests
         var list = await app.DialogAsync<ParkedTicketsDialogViewModel>();
         await AppHarness.Until(() => list.Rows.Count == 1);
         var discarding = list.Rows[0].DiscardCommand.ExecuteAsync(null);
-        (await app.DialogAsync<ConfirmDialogViewModel>()).ConfirmCommand.Execute(null);
+        await Till.OkAsync(app);
         await discarding;
         await AppHarness.Until(() => list.IsEmpty);
         list.CancelCommand.Execute(null);
@@ -247,7 +244,7 @@ public sealed class SellingTests
         var year = DateTime.Now.Year;
         Assert.Equal($"TA1-{year}-000001", sale.LastInvoiceNumber);
         Assert.Equal($"Ticket TA1-{year}-000001 emitido · Cambio 6,00 €", sale.BannerText);
-        var receipt = File.ReadAllText(Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), "*TA1-*.txt").Single());
+        var receipt = Assert.Single(Till.Prints(app, "TA1-"));
         Assert.Contains("[cajon: pulso pin 2]", receipt);
         Assert.Matches(@"Entregado +10,00", receipt);
 
@@ -272,7 +269,7 @@ public sealed class SellingTests
 
         // Reprint last: a copy, and no drawer for a sale without cash.
         await sale.ReprintLastCommand.ExecuteAsync(null);
-        var copy = File.ReadAllText(Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), $"*TA1-{year}-000002.txt").Single());
+        var copy = Assert.Single(Till.Prints(app, $"TA1-{year}-000002"));
         Assert.Contains("*** COPIA ***", copy);
         Assert.DoesNotContain("cajon", copy);
 
@@ -308,14 +305,14 @@ public sealed class SellingTests
         Assert.Equal("Factura a Talleres Ortega S.L. · B87654323", pay.InvoiceText);
 
         pay.ConfirmCommand.Execute(null);
-        (await app.DialogAsync<ConfirmDialogViewModel>()).ConfirmCommand.Execute(null);
+        await Till.OkAsync(app);
         var fund = await app.DialogAsync<AmountDialogViewModel>();
         fund.Entry.SetCents(5_000);
         fund.ConfirmCommand.Execute(null);
         await charging;
 
         Assert.StartsWith("FA1-", sale.LastInvoiceNumber);
-        var receipt = File.ReadAllText(Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), "*FA1-*.txt").Single());
+        var receipt = Assert.Single(Till.Prints(app, "FA1-"));
         Assert.Contains("Cliente:\nTalleres Ortega S.L.\nNIF: B87654323", receipt.ReplaceLineEndings("\n"));
     });
 
