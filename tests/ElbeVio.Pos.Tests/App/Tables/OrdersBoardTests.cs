@@ -15,7 +15,7 @@ public sealed class OrdersBoardTests
     public Task Online_orders_arrive_with_the_sound_are_filtered_and_grouped_and_move_through_their_stages() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await app.Get<ICashRegister>().OpenAsync("usr_ana", 10_000);
+        await Till.OpenSessionAsync(app);
         app.Get<PosPreferences>().ShowOrdersPanel = true;
         var window = app.ShowWindow(1920, 1080);
         var board = app.Get<ServerOrdersViewModel>();

@@ -5,7 +5,6 @@ using Avalonia.Threading;
 using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.App.ViewModels;
 using ElbeVio.Pos.Core.Contract;
-using ElbeVio.Pos.Data.Cash;
 using ElbeVio.Pos.Data.Sales;
 using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Sync;
@@ -65,7 +64,7 @@ public sealed class TablesTests
     public Task A_table_opens_with_guests_takes_two_rounds_fires_a_course_and_is_charged() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await app.Get<ICashRegister>().OpenAsync("usr_ana", 10_000);
+        await Till.OpenSessionAsync(app);
 
         // From the Sale screen's table picker, with 3 guests.
         var choosing = sale.ChooseTableCommand.ExecuteAsync(null);
