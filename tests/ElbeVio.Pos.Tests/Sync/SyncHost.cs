@@ -69,6 +69,21 @@ public sealed class SyncHost : IAsyncDisposable
     /// <summary>A /stub/ route of the stand-in server: what the venue's back office does.</summary>
     public Task StubAsync(string path, string? json = null) => AppHarness.StubAsync(Server, path, json);
 
+    /// <summary>
+    /// Changes a price on <paramref name="server"/> through <paramref name="stub"/> until the till's catalog follows:
+    /// a change made before the event stream connects is not sent, so this waits for the stream to be up.
+    /// </summary>
+    public static Task StreamUpAsync(PosServerHost server, ISyncStatus status, Func<string, string?, Task> stub, int seconds = 15)
+    {
+        var price = 300;
+        return AppHarness.Until(async () =>
+        {
+            await stub("products/prd_cana/price", $$"""{"priceCents":{{price++}}}""");
+            await Task.Delay(300);
+            return status.Current.CatalogETag == server.State.CatalogEtag;
+        }, seconds);
+    }
+
     public async ValueTask DisposeAsync()
     {
         await Host.StopAsync();

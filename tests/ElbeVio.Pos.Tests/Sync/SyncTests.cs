@@ -101,14 +101,7 @@ public sealed class SyncTests
         t.SetServer(new Uri(t.Server.BaseUrl));
 
         var state = t.Get<ISyncStatus>();
-        var price = 300;
-        await AppHarness.Until(async () =>
-        {
-            // Repeated until the stream is up: a change made before it connects is not sent.
-            await t.StubAsync("products/prd_cana/price", $$"""{"priceCents":{{price++}}}""");
-            await Task.Delay(300);
-            return state.Current.CatalogETag == t.Server.State.CatalogEtag;
-        });
+        await SyncHost.StreamUpAsync(t.Server, state, t.StubAsync);
 
         await t.StubAsync("devices/revoke");
         await AppHarness.Until(async () => state.Current.Connection == ConnectionState.Revoked

@@ -5,6 +5,7 @@ using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Data.Cash;
 using ElbeVio.Pos.Sync;
 using ElbeVio.Pos.Tests.App.TicketsCash;
+using ElbeVio.Pos.Tests.Sync;
 
 namespace ElbeVio.Pos.Tests.App.Tables;
 
@@ -20,7 +21,9 @@ public sealed class OrdersBoardTests
         var window = app.ShowWindow(1920, 1080);
         var board = app.Get<ServerOrdersViewModel>();
         await AppHarness.Until(() => board.IsEmpty);
-        await StreamUpAsync(app);
+        // A new server address makes the event stream connect now; a change made before it connects is not sent.
+        app.Get<ServerAddress>().Change(new Uri(app.Server.BaseUrl));
+        await SyncHost.StreamUpAsync(app.Server, app.Get<ISyncStatus>(), app.StubAsync, 30);
         await app.StubAsync("orders", """{"channel":"online","type":"DELIVERY","customerName":"Pablo","customerPhone":"600222333","address":"Calle Sol 3","postalCode":"28013","city":"Madrid","paid":true,"lines":[{"productId":"prd_croquetas","quantity":1,"modifiers":[]}]}""");
         await app.StubAsync("orders", """{"channel":"whatsapp","type":"TAKEAWAY","customerName":"Eva","lines":[{"productId":"prd_bravas","quantity":1,"modifiers":[]}]}""");
         await app.StubAsync("orders", """{"channel":"whatsapp","type":"TAKEAWAY","customerName":"Rosa","lines":[{"productId":"prd_flan","quantity":1,"modifiers":[]}]}""");
@@ -113,19 +116,6 @@ public sealed class OrdersBoardTests
         Assert.Equal(2, (await app.Get<ICashRegister>().ListMovementsAsync(session.CashSessionId)).Count);
         Assert.Empty(board.Orders);
     });
-
-    /// <summary>Connects the till's event stream now and waits for it: a change made before it connects is not sent.</summary>
-    private static Task StreamUpAsync(AppHarness app)
-    {
-        app.Get<ServerAddress>().Change(new Uri(app.Server.BaseUrl));
-        var price = 400;
-        return Till.UntilAsync(async () =>
-        {
-            await app.StubAsync("products/prd_flan/price", $$"""{"priceCents":{{price++}}}""");
-            await Task.Delay(300);
-            return app.Get<ISyncStatus>().Current.CatalogETag == app.Server.State.CatalogEtag;
-        });
-    }
 
     private static ServerOrderRowViewModel Row(ServerOrdersViewModel board, string title) => board.Orders.Single(o => o.Title == title);
 }
