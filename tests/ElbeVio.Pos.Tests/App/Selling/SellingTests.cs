@@ -69,11 +69,10 @@ public sealed class SellingTests
     public Task A_tap_adds_a_repeat_merges_modifiers_are_required_sold_out_is_refused_and_low_stock_asks() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Caña"));
-        await sale.AddProductAsync(Tile(sale, "Caña"));
+        await Till.AddAsync(sale, "Caña", "Caña");
         Assert.Equal(2, Assert.Single(sale.Lines).Quantity);
 
-        var adding = sale.AddProductAsync(Tile(sale, "Hamburguesa"));
+        var adding = sale.AddProductAsync(Till.Tile(sale, "Hamburguesa"));
         var modifiers = await app.DialogAsync<ModifierDialogViewModel>();
         Assert.False(modifiers.ConfirmCommand.CanExecute(null));
         Assert.Equal("Elige una opción en «Punto»", modifiers.Problem);
@@ -85,7 +84,7 @@ public sealed class SellingTests
         Assert.Equal(["Al punto", "Queso"], sale.Lines[1].Modifiers.Select(m => m.Name));
         Assert.Equal("19,50 €", sale.TotalText);
 
-        await sale.AddProductAsync(Tile(sale, "Refresco"));
+        await Till.AddAsync(sale, "Refresco");
         Assert.Equal(2, sale.Lines.Count);
 
         // Tarta: 6 in stock; the seventh asks (the tile stays on screen and counts what the ticket holds).
@@ -113,8 +112,7 @@ public sealed class SellingTests
     public Task The_ticket_is_edited_discounted_given_a_customer_cleared_and_survives_a_crash() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Patatas bravas"));
-        await sale.AddProductAsync(Tile(sale, "Ensalada mixta"));
+        await Till.AddAsync(sale, "Patatas bravas", "Ensalada mixta");
         var bravas = sale.Lines[0];
         bravas.SelectCommand.Execute(null);
         bravas.IncrementCommand.Execute(null);
@@ -163,7 +161,7 @@ public sealed class SellingTests
     public Task Delivery_asks_for_name_phone_and_a_full_address_before_it_is_kept() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Flan"));
+        await Till.AddAsync(sale, "Flan");
         var setting = sale.SetDeliveryCommand.ExecuteAsync(null);
         var dialog = await app.DialogAsync<CustomerDialogViewModel>();
         Assert.True(dialog.IsDelivery);
@@ -188,7 +186,7 @@ public sealed class SellingTests
     public Task Park_with_a_label_recall_by_merging_or_parking_the_current_one_and_discard() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Caña"));
+        await Till.AddAsync(sale, "Caña");
         var parking = sale.ParkCommand.ExecuteAsync(null);
         await Till.ReasonAsync(app, "Barra");
         await parking;
@@ -204,8 +202,7 @@ public sealed class SellingTests
         (await app.DialogAsync<ParkedTicketsDialogViewModel>()).CancelCommand.Execute(null);
 
         // Recalled onto a ticket in progress: merged, the repeated product in one line.
-        await sale.AddProductAsync(Tile(sale, "Caña"));
-        await sale.AddProductAsync(Tile(sale, "Flan"));
+        await Till.AddAsync(sale, "Caña", "Flan");
         await Recall(app, sale, "Barra", "merge");
         Assert.Equal([("Caña", 2), ("Flan", 1)], sale.Lines.Select(l => (l.Name, l.Quantity)));
         Assert.Equal(0, sale.ParkedCount);
@@ -228,7 +225,7 @@ public sealed class SellingTests
     public Task Charging_with_no_open_till_opens_it_issues_prints_opens_the_drawer_and_uploads_the_sale() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Flan"));
+        await Till.AddAsync(sale, "Flan");
         var charging = sale.ChargeCommand.ExecuteAsync(null);
         var pay = await app.DialogAsync<PaymentViewModel>();
         pay.Tendered.SetCents(1000);
@@ -249,7 +246,7 @@ public sealed class SellingTests
         Assert.Matches(@"Entregado +10,00", receipt);
 
         // A second one with a tip, split in two equal parts by card and other, without receipt: chained to the first.
-        await sale.AddProductAsync(Tile(sale, "Agua mineral"));
+        await Till.AddAsync(sale, "Agua mineral");
         charging = sale.ChargeCommand.ExecuteAsync(null);
         pay = await app.DialogAsync<PaymentViewModel>();
         await pay.TipOptions.Single(t => t.Key == "eur100").ApplyCommand.ExecuteAsync(null);
@@ -283,7 +280,7 @@ public sealed class SellingTests
     {
         var sale = await app.SignInAsync();
         var window = app.ShowWindow();
-        await sale.AddProductAsync(Tile(sale, "Entrecot"));
+        await Till.AddAsync(sale, "Entrecot");
         var charging = sale.ChargeCommand.ExecuteAsync(null);
         var pay = await app.DialogAsync<PaymentViewModel>();
         pay.SelectCardCommand.Execute(null);
@@ -315,15 +312,6 @@ public sealed class SellingTests
         var receipt = Assert.Single(Till.Prints(app, "FA1-"));
         Assert.Contains("Cliente:\nTalleres Ortega S.L.\nNIF: B87654323", receipt.ReplaceLineEndings("\n"));
     });
-
-    private static ProductTileViewModel Tile(SaleViewModel sale, string name)
-    {
-        sale.EscapeSearch();
-        sale.TypeSearch(name);
-        var tile = sale.Products.First(p => p.Name == name);
-        sale.EscapeSearch();
-        return tile;
-    }
 
     private static async Task Discount(AppHarness app, SaleViewModel sale, Action<DiscountDialogViewModel> choose)
     {

@@ -130,8 +130,7 @@ public sealed class UpdatesTests
         Assert.Equal((true, "La caja sigue abierta: se actualizará al cerrarla."), (closed.CashOpen, Assert.Single(closed.Reasons)));
 
         var asking = app.Overlay.ConfirmAsync("Pregunta", "¿Seguro?");
-        sale.TypeSearch("Caña");
-        await sale.AddProductAsync(sale.Products.First());
+        await AddAsync(sale, "Caña");
         await app.Server.App.StopAsync();
         await app.Get<ICashRegister>().AddMovementAsync("usr_ana", CashMovementDirection.In, 500, "Cambio");
         var blockers = await updates.GetBlockersAsync();

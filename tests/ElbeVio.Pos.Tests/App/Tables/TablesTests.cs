@@ -74,7 +74,7 @@ public sealed class TablesTests
         Assert.Equal("Mesa 1 · 3 comensales", picker.ConfirmText);
         picker.ConfirmCommand.Execute(null);
         await choosing;
-        await AddAsync(sale, "Caña", "Caña", "Entrecot");
+        await Till.AddAsync(sale, "Caña", "Caña", "Entrecot");
         sale.Lines.Last().Course = 2;
         await sale.SendToKitchenCommand.ExecuteAsync(null);
         Assert.Equal("Mesa 1 · ronda 1 marchada", sale.BannerText);
@@ -89,7 +89,7 @@ public sealed class TablesTests
         await tables.OpenTableCommand.ExecuteAsync(null);
         Assert.Same(sale, app.Page);
         Assert.Equal(3, sale.Account!.Guests);
-        await AddAsync(sale, "Flan");
+        await Till.AddAsync(sale, "Flan");
         await sale.SendToKitchenCommand.ExecuteAsync(null);
         Assert.Equal("Mesa 1 · ronda 2 marchada", sale.BannerText);
 
@@ -219,7 +219,7 @@ public sealed class TablesTests
             tables.FloorTables.Single(t => t.Id == table).SelectCommand.Execute(null);
             Assert.False(tables.CanEditAccount);
             await tables.OpenTableCommand.ExecuteAsync(null);
-            await AddAsync(sale, product);
+            await Till.AddAsync(sale, product);
             var sending = sale.SendToKitchenCommand.ExecuteAsync(null);
             Assert.Equal("Aparcar en la mesa", (await app.DialogAsync<ConfirmDialogViewModel>()).ConfirmText);
             await Till.OkAsync(app);
@@ -266,16 +266,6 @@ public sealed class TablesTests
     internal static OpenOrder Account(AppHarness app, string id)
     {
         lock (app.Server.State) return app.Server.State.GetAccount(id).Account;
-    }
-
-    internal static async Task AddAsync(SaleViewModel sale, params string[] names)
-    {
-        foreach (var name in names)
-        {
-            sale.TypeSearch(name);
-            await sale.AddProductAsync(sale.Products.First(p => p.Name == name));
-            sale.EscapeSearch();
-        }
     }
 
     /// <summary>Answers the dialog that <paramref name="running"/> shows and waits for the flow to end.</summary>

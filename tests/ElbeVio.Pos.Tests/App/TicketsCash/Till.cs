@@ -20,6 +20,22 @@ internal static class Till
     public static SaleLineDraft Agua(int quantity) => Line("prd_agua", "Agua mineral", 180, quantity);
     public static SaleLineDraft Bravas(int quantity) => Line("prd_bravas", "Patatas bravas", 650, quantity);
 
+    /// <summary>Adds each product, found by its name with the Sale screen's search, as a tap on its tile does.</summary>
+    public static async Task AddAsync(SaleViewModel sale, params string[] names)
+    {
+        foreach (var name in names) await sale.AddProductAsync(Tile(sale, name));
+    }
+
+    /// <summary>The tile of the product named <paramref name="name"/>, from a search of its own (typing appends), cleared again.</summary>
+    public static ProductTileViewModel Tile(SaleViewModel sale, string name)
+    {
+        sale.EscapeSearch();
+        sale.TypeSearch(name);
+        var tile = sale.Products.First(p => p.Name == name);
+        sale.EscapeSearch();
+        return tile;
+    }
+
     /// <summary>A counter sale paid in full, issued and printed as the payment screen does.</summary>
     public static async Task<Sale> SellAsync(AppHarness app, PaymentMethod method, params SaleLineDraft[] lines)
     {
