@@ -8,7 +8,6 @@ using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.App.ViewModels;
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Data.Sales;
-using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Sync;
 using ElbeVio.Pos.Stubs;
 using ElbeVio.Pos.Tests.App.TicketsCash;
@@ -109,7 +108,7 @@ public sealed class SellingTests
     });
 
     [Fact]
-    public Task The_ticket_is_edited_discounted_given_a_customer_cleared_and_survives_a_crash() => AppHarness.Run(async app =>
+    public Task The_ticket_is_edited_discounted_given_a_customer_and_cleared() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
         await Till.AddAsync(sale, "Patatas bravas", "Ensalada mixta");
@@ -143,12 +142,6 @@ public sealed class SellingTests
         customer.ConfirmCommand.Execute(null);
         await editing;
         Assert.Equal(("Javier Ortega", "cus_2"), (sale.CustomerName, sale.Customer!.CustomerId));
-
-        // Every change is backed up: after a crash the ticket comes back parked as «Recuperado».
-        sale.Lines[1].RemoveCommand.Execute(null);
-        await app.Get<CartBackupService>().FlushAsync();
-        var recovered = await app.Get<ICartBackupStore>().RecoverToParkedAsync();
-        Assert.Equal((ICartBackupStore.RecoveredLabel, 2, 1300L), (recovered!.Label, recovered.ItemCount, recovered.TotalCents));
 
         var clearing = sale.ClearCartCommand.ExecuteAsync(null);
         await Till.OkAsync(app);

@@ -45,12 +45,16 @@ public sealed class ShellTests
         await Until(() => sale.SingleSearchResult is not null);
         await sale.SubmitSearchAsync();
         Assert.Single(sale.Lines);
+        // Every change is backed up: a second caña, and a line added and removed again.
+        sale.Lines[0].IncrementCommand.Execute(null);
+        await Till.AddAsync(sale, "Flan");
+        sale.Lines[1].RemoveCommand.Execute(null);
         await app.Get<CartBackupService>().FlushAsync();
 
         await app.RestartAsync();
         Assert.IsType<LoginViewModel>(app.Page);
         var parked = Assert.Single(await app.Get<ParkedTickets>().ListAsync());
-        Assert.Equal((ICartBackupStore.RecoveredLabel, 1, 250L), (parked.Label, parked.ItemCount, parked.TotalCents));
+        Assert.Equal((ICartBackupStore.RecoveredLabel, 2, 500L), (parked.Label, parked.ItemCount, parked.TotalCents));
     });
 
     [Fact]
