@@ -8,9 +8,9 @@ using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.App.ViewModels;
 using ElbeVio.Pos.Core.Contract;
 using ElbeVio.Pos.Data.Sales;
-using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Sync;
 using ElbeVio.Pos.Stubs;
+using ElbeVio.Pos.Tests.App.TicketsCash;
 
 namespace ElbeVio.Pos.Tests.App.Selling;
 
@@ -68,11 +68,10 @@ public sealed class SellingTests
     public Task A_tap_adds_a_repeat_merges_modifiers_are_required_sold_out_is_refused_and_low_stock_asks() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Caña"));
-        await sale.AddProductAsync(Tile(sale, "Caña"));
+        await Till.AddAsync(sale, "Caña", "Caña");
         Assert.Equal(2, Assert.Single(sale.Lines).Quantity);
 
-        var adding = sale.AddProductAsync(Tile(sale, "Hamburguesa"));
+        var adding = sale.AddProductAsync(Till.Tile(sale, "Hamburguesa"));
         var modifiers = await app.DialogAsync<ModifierDialogViewModel>();
         Assert.False(modifiers.ConfirmCommand.CanExecute(null));
         Assert.Equal("Elige una opción en «Punto»", modifiers.Problem);
@@ -84,7 +83,7 @@ public sealed class SellingTests
         Assert.Equal(["Al punto", "Queso"], sale.Lines[1].Modifiers.Select(m => m.Name));
         Assert.Equal("19,50 €", sale.TotalText);
 
-        await sale.AddProductAsync(Tile(sale, "Refresco"));
+        await Till.AddAsync(sale, "Refresco");
         Assert.Equal(2, sale.Lines.Count);
 
         // Tarta: 6 in stock; the seventh asks (the tile stays on screen and counts what the ticket holds).
@@ -109,20 +108,17 @@ public sealed class SellingTests
     });
 
     [Fact]
-    public Task The_ticket_is_edited_discounted_given_a_customer_cleared_and_survives_a_crash() => AppHarness.Run(async app =>
+    public Task The_ticket_is_edited_discounted_given_a_customer_and_cleared() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Patatas bravas"));
-        await sale.AddProductAsync(Tile(sale, "Ensalada mixta"));
+        await Till.AddAsync(sale, "Patatas bravas", "Ensalada mixta");
         var bravas = sale.Lines[0];
         bravas.SelectCommand.Execute(null);
         bravas.IncrementCommand.Execute(null);
         bravas.IncrementCommand.Execute(null);
         bravas.DecrementCommand.Execute(null);
         var noting = sale.EditNoteCommand.ExecuteAsync(null);
-        var note = await app.DialogAsync<TextDialogViewModel>();
-        note.Text = "Sin picante";
-        note.ConfirmCommand.Execute(null);
+        await Till.ReasonAsync(app, "Sin picante");
         await noting;
         Assert.Equal((2, "Sin picante"), (bravas.Quantity, bravas.Notes));
         Assert.Equal("22,00 €", sale.TotalText);
@@ -147,14 +143,8 @@ public sealed class SellingTests
         await editing;
         Assert.Equal(("Javier Ortega", "cus_2"), (sale.CustomerName, sale.Customer!.CustomerId));
 
-        // Every change is backed up: after a crash the ticket comes back parked as «Recuperado».
-        sale.Lines[1].RemoveCommand.Execute(null);
-        await app.Get<CartBackupService>().FlushAsync();
-        var recovered = await app.Get<ICartBackupStore>().RecoverToParkedAsync();
-        Assert.Equal((ICartBackupStore.RecoveredLabel, 2, 1300L), (recovered!.Label, recovered.ItemCount, recovered.TotalCents));
-
         var clearing = sale.ClearCartCommand.ExecuteAsync(null);
-        (await app.DialogAsync<ConfirmDialogViewModel>()).ConfirmCommand.Execute(null);
+        await Till.OkAsync(app);
         await clearing;
         Assert.True(sale.IsEmpty);
         Assert.Null(sale.Customer);
@@ -164,7 +154,7 @@ public sealed class SellingTests
     public Task Delivery_asks_for_name_phone_and_a_full_address_before_it_is_kept() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Flan"));
+        await Till.AddAsync(sale, "Flan");
         var setting = sale.SetDeliveryCommand.ExecuteAsync(null);
         var dialog = await app.DialogAsync<CustomerDialogViewModel>();
         Assert.True(dialog.IsDelivery);
@@ -189,11 +179,9 @@ public sealed class SellingTests
     public Task Park_with_a_label_recall_by_merging_or_parking_the_current_one_and_discard() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Caña"));
+        await Till.AddAsync(sale, "Caña");
         var parking = sale.ParkCommand.ExecuteAsync(null);
-        var label = await app.DialogAsync<TextDialogViewModel>();
-        label.Text = "Barra";
-        label.ConfirmCommand.Execute(null);
+        await Till.ReasonAsync(app, "Barra");
         await parking;
         Assert.True(sale.IsEmpty);
         Assert.Equal(1, sale.ParkedCount);
@@ -207,8 +195,7 @@ public sealed class SellingTests
         (await app.DialogAsync<ParkedTicketsDialogViewModel>()).CancelCommand.Execute(null);
 
         // Recalled onto a ticket in progress: merged, the repeated product in one line.
-        await sale.AddProductAsync(Tile(sale, "Caña"));
-        await sale.AddProductAsync(Tile(sale, "Flan"));
+        await Till.AddAsync(sale, "Caña", "Flan");
         await Recall(app, sale, "Barra", "merge");
         Assert.Equal([("Caña", 2), ("Flan", 1)], sale.Lines.Select(l => (l.Name, l.Quantity)));
         Assert.Equal(0, sale.ParkedCount);
@@ -219,7 +206,7 @@ public sealed class SellingTests
         var list = await app.DialogAsync<ParkedTicketsDialogViewModel>();
         await AppHarness.Until(() => list.Rows.Count == 1);
         var discarding = list.Rows[0].DiscardCommand.ExecuteAsync(null);
-        (await app.DialogAsync<ConfirmDialogViewModel>()).ConfirmCommand.Execute(null);
+        await Till.OkAsync(app);
         await discarding;
         await AppHarness.Until(() => list.IsEmpty);
         list.CancelCommand.Execute(null);
@@ -231,7 +218,7 @@ public sealed class SellingTests
     public Task Charging_with_no_open_till_opens_it_issues_prints_opens_the_drawer_and_uploads_the_sale() => AppHarness.Run(async app =>
     {
         var sale = await app.SignInAsync();
-        await sale.AddProductAsync(Tile(sale, "Flan"));
+        await Till.AddAsync(sale, "Flan");
         var charging = sale.ChargeCommand.ExecuteAsync(null);
         var pay = await app.DialogAsync<PaymentViewModel>();
         pay.Tendered.SetCents(1000);
@@ -247,12 +234,12 @@ public sealed class SellingTests
         var year = DateTime.Now.Year;
         Assert.Equal($"TA1-{year}-000001", sale.LastInvoiceNumber);
         Assert.Equal($"Ticket TA1-{year}-000001 emitido · Cambio 6,00 €", sale.BannerText);
-        var receipt = File.ReadAllText(Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), "*TA1-*.txt").Single());
+        var receipt = Assert.Single(Till.Prints(app, "TA1-"));
         Assert.Contains("[cajon: pulso pin 2]", receipt);
         Assert.Matches(@"Entregado +10,00", receipt);
 
         // A second one with a tip, split in two equal parts by card and other, without receipt: chained to the first.
-        await sale.AddProductAsync(Tile(sale, "Agua mineral"));
+        await Till.AddAsync(sale, "Agua mineral");
         charging = sale.ChargeCommand.ExecuteAsync(null);
         pay = await app.DialogAsync<PaymentViewModel>();
         await pay.TipOptions.Single(t => t.Key == "eur100").ApplyCommand.ExecuteAsync(null);
@@ -272,7 +259,7 @@ public sealed class SellingTests
 
         // Reprint last: a copy, and no drawer for a sale without cash.
         await sale.ReprintLastCommand.ExecuteAsync(null);
-        var copy = File.ReadAllText(Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), $"*TA1-{year}-000002.txt").Single());
+        var copy = Assert.Single(Till.Prints(app, $"TA1-{year}-000002"));
         Assert.Contains("*** COPIA ***", copy);
         Assert.DoesNotContain("cajon", copy);
 
@@ -286,7 +273,7 @@ public sealed class SellingTests
     {
         var sale = await app.SignInAsync();
         var window = app.ShowWindow();
-        await sale.AddProductAsync(Tile(sale, "Entrecot"));
+        await Till.AddAsync(sale, "Entrecot");
         var charging = sale.ChargeCommand.ExecuteAsync(null);
         var pay = await app.DialogAsync<PaymentViewModel>();
         pay.SelectCardCommand.Execute(null);
@@ -308,25 +295,16 @@ public sealed class SellingTests
         Assert.Equal("Factura a Talleres Ortega S.L. · B87654323", pay.InvoiceText);
 
         pay.ConfirmCommand.Execute(null);
-        (await app.DialogAsync<ConfirmDialogViewModel>()).ConfirmCommand.Execute(null);
+        await Till.OkAsync(app);
         var fund = await app.DialogAsync<AmountDialogViewModel>();
         fund.Entry.SetCents(5_000);
         fund.ConfirmCommand.Execute(null);
         await charging;
 
         Assert.StartsWith("FA1-", sale.LastInvoiceNumber);
-        var receipt = File.ReadAllText(Directory.GetFiles(Path.Combine(app.DataDirectory, "prints"), "*FA1-*.txt").Single());
+        var receipt = Assert.Single(Till.Prints(app, "FA1-"));
         Assert.Contains("Cliente:\nTalleres Ortega S.L.\nNIF: B87654323", receipt.ReplaceLineEndings("\n"));
     });
-
-    private static ProductTileViewModel Tile(SaleViewModel sale, string name)
-    {
-        sale.EscapeSearch();
-        sale.TypeSearch(name);
-        var tile = sale.Products.First(p => p.Name == name);
-        sale.EscapeSearch();
-        return tile;
-    }
 
     private static async Task Discount(AppHarness app, SaleViewModel sale, Action<DiscountDialogViewModel> choose)
     {

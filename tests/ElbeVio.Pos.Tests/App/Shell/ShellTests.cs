@@ -4,10 +4,10 @@ using Avalonia.VisualTree;
 using ElbeVio.Pos.App.Controls;
 using ElbeVio.Pos.App.Services;
 using ElbeVio.Pos.App.ViewModels;
-using ElbeVio.Pos.Data.Cash;
 using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Printing;
 using ElbeVio.Pos.Sync;
+using ElbeVio.Pos.Tests.App.TicketsCash;
 using ElbeVio.Pos.Tests.Sync;
 using static ElbeVio.Pos.Tests.App.AppHarness;
 using Program = ElbeVio.Pos.App.Program;
@@ -45,12 +45,16 @@ public sealed class ShellTests
         await Until(() => sale.SingleSearchResult is not null);
         await sale.SubmitSearchAsync();
         Assert.Single(sale.Lines);
+        // Every change is backed up: a second caña, and a line added and removed again.
+        sale.Lines[0].IncrementCommand.Execute(null);
+        await Till.AddAsync(sale, "Flan");
+        sale.Lines[1].RemoveCommand.Execute(null);
         await app.Get<CartBackupService>().FlushAsync();
 
         await app.RestartAsync();
         Assert.IsType<LoginViewModel>(app.Page);
         var parked = Assert.Single(await app.Get<ParkedTickets>().ListAsync());
-        Assert.Equal((ICartBackupStore.RecoveredLabel, 1, 250L), (parked.Label, parked.ItemCount, parked.TotalCents));
+        Assert.Equal((ICartBackupStore.RecoveredLabel, 2, 500L), (parked.Label, parked.ItemCount, parked.TotalCents));
     });
 
     [Fact]
@@ -153,7 +157,7 @@ public sealed class ShellTests
         var server = app.Get<ServerAddress>();
         var live = server.Current;
         server.Change(SyncHost.DeadAddress());
-        await app.Get<ICashRegister>().OpenAsync("usr_ana", 10000);
+        await Till.OpenSessionAsync(app);
         await Until(() => bar.ConnectionText == "Sin conexión" && bar.PendingShortText == "1 pendiente");
         server.Change(live);
         await Until(() => bar.ConnectionText == "En línea" && !bar.HasPending);
@@ -180,7 +184,7 @@ public sealed class ShellTests
         var sync = app.Get<PosSyncOptions>();
         sync.StreamReconnectDelay = sync.OutboxPollInterval = TimeSpan.FromMinutes(10);
         await app.SignInAsync();
-        await app.Get<ICashRegister>().OpenAsync("usr_ana", 10000);
+        await Till.OpenSessionAsync(app);
         await app.StubAsync("devices/revoke");
         var engine = app.Get<ISyncEngine>();
         var outbox = app.Get<IOutboxStatus>();
