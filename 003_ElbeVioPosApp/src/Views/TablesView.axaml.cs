@@ -94,6 +94,11 @@ public partial class TablesView : UserControl
         return button;
     }
 
+    /// <summary>The room tabs' panel and tab as templates; the table picker shows its rooms with them too.</summary>
+    public static ITemplate<Panel?> RoomTabsPanelTemplate { get; } = new FuncTemplate<Panel?>(CreateRoomTabsPanel);
+
+    public static IDataTemplate RoomTabTemplate { get; } = new FuncDataTemplate<TableRoomViewModel>((_, _) => CreateRoomTab());
+
     private static Control BuildCardStack()
     {
         return new StackPanel { Spacing = 10 };

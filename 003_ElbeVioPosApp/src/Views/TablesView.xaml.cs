@@ -96,8 +96,8 @@ public partial class TablesView : UserControl
 
         var roomTabs = Named(new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(CreateRoomTabsPanel),
-            ItemTemplate = new FuncDataTemplate<TableRoomViewModel>((_, _) => CreateRoomTab()),
+            ItemsPanel = RoomTabsPanelTemplate,
+            ItemTemplate = RoomTabTemplate,
         }, "RoomTabs");
         roomTabs.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rooms"));
         roomTabsStrip.Content = new Border { Classes = { "segmented", "compact" }, Child = roomTabs };
