@@ -241,7 +241,7 @@ public sealed partial class PosState
                 Modifiers = l.Modifiers.Select(m => new PreBillLineModifier { Name = m.Name, PriceCents = m.PriceCents }).ToList(),
             }).ToList(),
             SubtotalCents = order.Subtotal, DiscountCents = -order.Discount, DeliveryFeeCents = order.DeliveryFeeCents, TipCents = order.TipCents,
-            TotalCents = order.Total, PaidCents = order.PaidCents, TaxBreakdown = Taxes(order.Lines, order.Discount),
+            TotalCents = order.Total, PaidCents = order.PaidCents, TaxBreakdown = Taxes(order),
             PerGuestCents = order.Guests is > 1 and var guests ? (order.Total + guests - 1) / guests : null,
             Legend = "CUENTA — NO ES FACTURA",
         };
@@ -523,7 +523,7 @@ public sealed partial class PosState
             credit.Lines.Add(new OpenOrderLine
             {
                 Id = NewId("itm"), Name = "Gastos de envío", Quantity = 1, UnitPriceCents = order.DeliveryFeeCents, TotalCents = -order.DeliveryFeeCents,
-                TaxRate = order.Lines.Select(l => l.TaxRate).DefaultIfEmpty(21).Max(),
+                TaxRate = DeliveryFeeRate(order),
             });
         }
         var total = credit.Lines.Sum(l => l.TotalCents);
@@ -544,6 +544,9 @@ public sealed partial class PosState
             CardCents = method == "CARD" ? -total : 0, OnlineCents = method == "ONLINE" ? -total : 0, OtherCents = method == "OTHER" ? -total : 0,
         };
     }
+
+    /// <summary>The delivery fee is taxed at the lines' highest rate.</summary>
+    private static double DeliveryFeeRate(Order order) => order.Lines.Select(l => l.TaxRate).DefaultIfEmpty(21).Max();
 
     private OrderTicketInvoice IssueServerInvoice(string series, string aeatType, Order order, OrderTicketRecipient? recipient, string? substitutes)
     {
@@ -599,7 +602,7 @@ public sealed partial class PosState
             new OrderTicketRecipient { Name = request.Recipient.Name, Nif = nif, Address = address }, order.Invoice?.Number);
         Touch(order);
         var invoice = order.Invoice;
-        var taxes = Taxes(order.Lines, order.Discount);
+        var taxes = Taxes(order);
         return new InvoiceOrderResponse
         {
             Invoice = new IssuedInvoice
@@ -641,7 +644,7 @@ public sealed partial class PosState
             }).ToList(),
             DiscountCents = order.Discount,
             TotalCents = order.Total,
-            TaxBreakdown = sale?.TaxBreakdown ?? taxes ?? Taxes(order.Lines, order.Discount),
+            TaxBreakdown = sale?.TaxBreakdown ?? taxes ?? Taxes(order),
             Payments = order.Payments.ToList(),
             Invoice = order.Invoice ?? (sale is null ? null : new OrderTicketInvoice
             {

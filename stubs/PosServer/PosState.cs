@@ -756,8 +756,10 @@ public sealed partial class PosState
 
     // ------------------------------------------------------------------ helpers for orders
 
-    private static IReadOnlyList<SaleTaxBreakdownEntry> Taxes(IEnumerable<OpenOrderLine> lines, long discountCents) =>
-        TaxBreakdown.Compute(lines.Select(l => new TaxLineInput(l.TotalCents, l.TaxRate)), discountCents).Entries
+    /// <summary>The order's tax breakdown, with the delivery fee taxed as on its credit note.</summary>
+    private static IReadOnlyList<SaleTaxBreakdownEntry> Taxes(Order order) =>
+        TaxBreakdown.Compute(order.Lines.Select(l => new TaxLineInput(l.TotalCents, l.TaxRate))
+            .Append(new TaxLineInput(order.DeliveryFeeCents, DeliveryFeeRate(order))), order.Discount).Entries
             .Select(e => new SaleTaxBreakdownEntry { TaxRate = e.TaxRate, BaseCents = e.BaseCents, TaxCents = e.TaxCents })
             .ToList();
 
