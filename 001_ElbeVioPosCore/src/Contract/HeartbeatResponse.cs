@@ -4,12 +4,12 @@ namespace ElbeVio.Pos.Core.Contract;
 
 public sealed record HeartbeatResponse
 {
-    public required DateTimeOffset ServerTime { get; init; }
-    public required string CatalogEtag { get; init; }
+    public DateTimeOffset ServerTime { get; init; }
+    public string CatalogEtag { get; init; } = string.Empty;
     /// <summary>
-    /// Marked required, so System.Text.Json rejects a reply that lacks it.
+    /// Defaults to an empty string, so a reply that lacks it still deserializes.
     /// </summary>
-    public required string MinAppVersion { get; init; }
+    public string MinAppVersion { get; init; } = string.Empty;
     public string? MinClientVersion { get; init; }
     public string? LatestClientVersion { get; init; }
     /// <summary>

@@ -125,7 +125,8 @@ public sealed class PosApiClient : IPosApiClient, IDisposable
         ArgumentNullException.ThrowIfNull(request);
         var (response, meta) = await SendJsonAsync<HeartbeatResponse>(HttpMethod.Post, "heartbeat",
             PosJson.Serialize(request), authenticated: true, timeoutOverride: null, ct).ConfigureAwait(false);
-        _state.ObserveServerTime(response.ServerTime, meta.SentAt, meta.ReceivedAt);
+        // A revoked device's reply leaves serverTime out; it then tells nothing of the clock.
+        if (response.ServerTime != default) _state.ObserveServerTime(response.ServerTime, meta.SentAt, meta.ReceivedAt);
         return response;
     }
 

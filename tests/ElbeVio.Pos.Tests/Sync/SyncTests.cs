@@ -6,7 +6,10 @@ using ElbeVio.Pos.Data.Sales;
 using ElbeVio.Pos.Data.Storage;
 using ElbeVio.Pos.Sync;
 using ElbeVio.Pos.Sync.Http;
+using ElbeVio.Pos.Sync.Services;
 using ElbeVio.Pos.Tests.App;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 
 namespace ElbeVio.Pos.Tests.Sync;
 
@@ -71,7 +74,7 @@ public sealed class SyncTests
     }
 
     [Fact]
-    public async Task A_heartbeat_with_another_catalog_etag_refreshes_the_catalog()
+    public async Task A_heartbeat_with_another_catalog_etag_refreshes_the_catalog_and_one_that_says_revoked_revokes_the_till()
     {
         // The stream stays unconnected (it found the till unpaired and waits), so only the
         // heartbeat can tell of the change.
@@ -85,6 +88,19 @@ public sealed class SyncTests
 
         var catalog = t.Get<ICatalogService>();
         await AppHarness.Until(async () => (await catalog.GetLocalAsync()).Products.Single(p => p.Id == "prd_cana").PriceCents == 300);
+
+        // A revoked device's heartbeat reply carries the command alone and leaves every other field out.
+        await using var server = WebApplication.Create();
+        server.Urls.Add("http://127.0.0.1:0");
+        server.MapPost("/api/pos/v1/heartbeat", () => Results.Text("""{"commands":["revoked"]}""", "application/json"));
+        await server.StartAsync();
+        t.SetServer(new Uri(server.Urls.First()));
+
+        await t.Get<HeartbeatService>().SendAsync();
+        var state = t.Get<ISyncStatus>().Current;
+        Assert.Equal(ConnectionState.Revoked, state.Connection);
+        Assert.False(state.ClockWarning);
+        Assert.False(await t.Get<IPairingService>().IsPairedAsync());
     }
 
     [Fact]
