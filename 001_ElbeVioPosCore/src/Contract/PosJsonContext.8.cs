@@ -252,9 +252,10 @@ namespace ElbeVio.Pos.Core.Contract
             // Value types are always written, even when they hold their default. An OrderNumber of
             // 0 appears as "orderNumber":0.
             writer.WriteNumber(PropName_orderNumber, value.OrderNumber);
-            // The handler writes CreatedAt straight to the writer and does not call a converter
-            // from the options.
-            writer.WriteString(PropName_createdAt, value.CreatedAt);
+            // The handler writes CreatedAt through the DateTimeOffset type info, so a converter
+            // from the options is used.
+            writer.WritePropertyName(PropName_createdAt);
+            global::System.Text.Json.JsonSerializer.Serialize(writer, value.CreatedAt, DateTimeOffset);
             string writeValue3 = value.Type;
             if (writeValue3 is not null)
             {
