@@ -97,10 +97,11 @@ public sealed class RefundLedger
         }
 
         // Either link is enough. The number comparison covers older refunds that have no
-        // OriginalSaleId. If both sides are null, string.Equals returns true, so a refund with no
-        // Rectifies and an original with a null number would match.
+        // OriginalSaleId. A null invoice number never matches, so a refund with no Rectifies is
+        // not tied to an original that has no number.
         return string.Equals(refund.OriginalSaleId, original.SaleId, StringComparison.Ordinal)
-               || string.Equals(refund.Invoice.Rectifies?.Number, original.Invoice.Number, StringComparison.Ordinal);
+               || (original.Invoice.Number is not null
+                   && string.Equals(refund.Invoice.Rectifies?.Number, original.Invoice.Number, StringComparison.Ordinal));
     }
 
     /// <summary>
