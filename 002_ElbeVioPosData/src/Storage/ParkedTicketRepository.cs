@@ -53,8 +53,8 @@ public sealed class ParkedTicketRepository : IParkedTicketRepository
         string id = PosId.New();
         await using SqliteConnection connection = await db.OpenAsync(cancellationToken);
         await connection.ExecuteAsync(new CommandDefinition(
-            @"INSERT INTO parked_tickets (id, tpv_user_id, label, item_count, total_cents, payload_json, parked_at)
-VALUES (@id, @tpvUserId, @label, @itemCount, @totalCents, @payloadJson, @parkedAt)",
+            @"INSERT INTO parked_tickets (id, tpv_user_id, label, item_count, total_cents, payload_json, parked_at, table_id, table_name)
+VALUES (@id, @tpvUserId, @label, @itemCount, @totalCents, @payloadJson, @parkedAt, @tableId, @tableName)",
             new
             {
                 id,
@@ -64,6 +64,8 @@ VALUES (@id, @tpvUserId, @label, @itemCount, @totalCents, @payloadJson, @parkedA
                 totalCents = draft.TotalCents,
                 payloadJson = draft.PayloadJson,
                 parkedAt = PosTime.ToIso(PosTime.LocalNow(clock)),
+                tableId = draft.TableId,
+                tableName = draft.TableName,
             },
             cancellationToken: cancellationToken));
         return id;
