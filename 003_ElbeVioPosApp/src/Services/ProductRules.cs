@@ -149,7 +149,7 @@ public static class ProductRules
         // but 1 gives an error.
         var min = Math.Max(0, group.MinSelections);
         var max = Max(group);
-        var required = RequiredMin(group);
+        var required = group.Required ? RequiredMin(group) : 0;
         if (count < required)
         {
             return required == 1 ? $"Elige una opción en «{group.Name}»" : $"Elige al menos {required} en «{group.Name}»";

@@ -141,7 +141,7 @@ public sealed partial class ModifierGroupViewModel : ObservableObject
     public string DisplayName => Step is null ? Name : $"{Step}. {Name}";
     public IReadOnlyList<ModifierOptionViewModel> Options { get; }
     public int Max => ProductRules.Max(Group);
-    public bool IsRequired => ProductRules.RequiredMin(Group) > 0;
+    public bool IsRequired => Group.Required;
 
     public string RuleText
     {
@@ -149,7 +149,7 @@ public sealed partial class ModifierGroupViewModel : ObservableObject
         {
             var min = ProductRules.RequiredMin(Group);
             var max = ProductRules.Max(Group);
-            var prefix = min > 0 ? "Obligatorio" : "Opcional";
+            var prefix = IsRequired ? "Obligatorio" : "Opcional";
 
             return (min, max) switch
             {

@@ -83,6 +83,11 @@ public sealed class SellingTests
         Assert.Equal(["Al punto", "Queso"], sale.Lines[1].Modifiers.Select(m => m.Name));
         Assert.Equal("19,50 €", sale.TotalText);
 
+        // An optional group with a minimum may be left empty; once chosen from, it asks for the minimum.
+        var sauces = new CatalogModifierGroup { ProductId = "prd_burger", Name = "Salsas", MinSelections = 2 };
+        Assert.Null(ProductRules.SelectionError(sauces, 0));
+        Assert.Equal("Elige al menos 2 en «Salsas»", ProductRules.SelectionError(sauces, 1));
+
         await Till.AddAsync(sale, "Refresco");
         Assert.Equal(2, sale.Lines.Count);
 
