@@ -543,7 +543,7 @@ public sealed partial class SaleViewModel
     private IEnumerable<ChoiceOption> AccountOptions(OpenOrder account)
     {
         // One fire option appears for each pending course, in ascending order.
-        foreach (int course in account.PendingCourses.Order())
+        foreach (int course in (account.PendingCourses ?? []).Order())
         {
             yield return new ChoiceOption("fire:" + course, "Marchar " + Courses.Plural(course).ToLowerInvariant(), "La cocina empieza el pase.", ChoiceKind.Primary);
         }

@@ -166,7 +166,9 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
             && current.RequestedBillAt == loaded.RequestedBillAt
             && current.Guests == loaded.Guests
             && current.KitchenAt == loaded.KitchenAt
-            && current.PendingCourses.SequenceEqual(loaded.PendingCourses)
+            && (current.PendingCourses is null || loaded.PendingCourses is null
+                ? current.PendingCourses == loaded.PendingCourses
+                : current.PendingCourses.SequenceEqual(loaded.PendingCourses))
             && current.TableId == loaded.TableId)
             return;
         Account = current;

@@ -162,7 +162,7 @@ public sealed partial class TablesViewModel : ViewModelBase, INavigationAware, I
                 rows.Add(new TableRoundRow($"Ronda {round.Key}{when} · {items}", AccountText.Kitchen(kitchen), kitchen is "NOT_SENT" or "PARTIAL"));
             }
 
-            foreach (var course in account.PendingCourses.Order())
+            foreach (var course in (account.PendingCourses ?? []).Order())
             {
                 rows.Add(new TableRoundRow(Courses.Plural(course), "En espera", true));
             }
