@@ -127,8 +127,8 @@ public partial class CashView : UserControl
     /// </summary>
     private static void VerticalLock_PreviewWheel(object? sender, PointerWheelEventArgs e)
     {
-        // Any wheel event with a nonzero vertical component is marked handled as a whole, so only
-        // events whose Delta.Y is exactly zero reach the ScrollViewer's own wheel handling.
-        if (e.Delta.Y != 0) e.Handled = true;
+        // Only a purely vertical wheel is marked handled. A diagonal swipe or Shift+wheel (which the
+        // ScrollViewer turns horizontal) passes through, and the clamp puts any vertical part back.
+        if (e.Delta.Y != 0 && e.Delta.X == 0 && e.KeyModifiers != KeyModifiers.Shift) e.Handled = true;
     }
 }
