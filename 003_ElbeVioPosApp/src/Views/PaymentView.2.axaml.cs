@@ -25,7 +25,7 @@ public partial class PaymentView : UserControl
 
     protected override void OnDetachedFromVisualTree(Avalonia.VisualTreeAttachmentEventArgs e)
     {
-        TopLevel.GetTopLevel(this)?.RemoveHandler(InputElement.KeyDownEvent, OnKeyDown);
+        TopLevel.GetTopLevel(e.AttachmentPoint)?.RemoveHandler(InputElement.KeyDownEvent, OnKeyDown);
         base.OnDetachedFromVisualTree(e);
     }
 
