@@ -109,10 +109,12 @@ namespace ElbeVio.Pos.App.Views
 			// A grid is repopulated on every activation and layout refresh, so the handler on the
 			// collection it held before must be detached, or stale collections would keep
 			// triggering rebuilds.
-			if (grid.Tag is ObservableCollection<OrderRowVM> oldRows)
+			if (grid.Tag is INotifyCollectionChanged oldRows)
 				oldRows.CollectionChanged -= OnRowsChanged;
 
-			var observable = new ObservableCollection<OrderRowVM>(rows);
+			IEnumerable<OrderRowVM> observable = rows is INotifyCollectionChanged
+				? rows
+				: new ObservableCollection<OrderRowVM>(rows);
 
 			grid.Tag = observable;
 			grid.ItemsSource = observable;
@@ -124,7 +126,8 @@ namespace ElbeVio.Pos.App.Views
 			grid.SizeChanged -= OnGridSizeChanged;
 			grid.SizeChanged += OnGridSizeChanged;
 
-			observable.CollectionChanged += OnRowsChanged;
+			if (observable is INotifyCollectionChanged notifying)
+				notifying.CollectionChanged += OnRowsChanged;
 		}
 
 		void OnGridSizeChanged(object? sender, SizeChangedEventArgs e)
