@@ -118,12 +118,17 @@ public static class TicketImageRenderer
                 // Always place enough glyphs on each row to advance, including paired double-size glyphs.
                 for (var index = 0; index < span.Text.Length; index++)
                 {
-                    // Breaks only once at least one glyph of this span has been taken since the
-                    // last break (index > offset). Without that check, a double-width glyph on a
-                    // one-column paper would return empty rows forever.
-                    if (cells + width > _columns && index > offset)
+                    // Breaks only once at least one glyph has been taken since the last break,
+                    // either of this span (index > offset) or of earlier spans on the row. Without
+                    // that check, a double-width glyph on a one-column paper would return empty
+                    // rows forever.
+                    if (cells + width > _columns && (index > offset || row.Count > 0))
                     {
-                        row.Add(span with { Text = span.Text[offset..index] });
+                        if (index > offset)
+                        {
+                            row.Add(span with { Text = span.Text[offset..index] });
+                        }
+
                         // A row is tall when any span in it is double-height, so Measure gives
                         // every row its own height.
                         yield return new TextLineBlock([.. row], line.Align, row.Any(s => s.DoubleHeight));
