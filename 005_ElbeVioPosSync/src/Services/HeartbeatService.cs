@@ -114,13 +114,13 @@ public sealed partial class HeartbeatService
         // Si el servidor envia `resume` y hay INumberingResume registrado, se compara la
         // numeracion local con la del servidor.
         if (response.Resume is { } resume
-            && _services.GetService<INumberingResume>() is { } serieContinuator)
+            && _services.GetService<INumberingResume>() is { } numberingResume)
         {
             // Failures in the numbering check are logged and do not stop the heartbeat;
             // cancellation is still passed on to the caller.
             try
             {
-                var detail = await serieContinuator
+                var detail = await numberingResume
                     .DetectServerAheadAsync(resume, ct)
                     .ConfigureAwait(false);
 
