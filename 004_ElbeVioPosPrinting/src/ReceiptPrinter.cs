@@ -349,9 +349,9 @@ public sealed class ReceiptPrinter : IReceiptPrinter, IZReportPrinter, IPreBillP
         b.OpenDrawer(profile.DrawerPin, profile.DrawerOnTime, 250);
         if (profile.DrawerBothPins)
         {
-            // With both pins enabled the second pulse goes to the other connector: pin value 0
-            // means the first one was Pin2, so Pin5 follows, and vice versa.
-            b.OpenDrawer((byte)profile.DrawerPin == 0 ? DrawerPin.Pin5 : DrawerPin.Pin2, profile.DrawerOnTime, 250);
+            // With both pins enabled the second pulse goes to the other connector: if the first
+            // one was Pin2, Pin5 follows, and vice versa.
+            b.OpenDrawer(profile.DrawerPin == DrawerPin.Pin2 ? DrawerPin.Pin5 : DrawerPin.Pin2, profile.DrawerOnTime, 250);
         }
     }
 
