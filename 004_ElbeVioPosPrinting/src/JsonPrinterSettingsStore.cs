@@ -1,4 +1,5 @@
 using System.Text.Json;
+using ElbeVio.Pos.Printing.Transports;
 
 namespace ElbeVio.Pos.Printing;
 
@@ -48,10 +49,10 @@ public sealed class JsonPrinterSettingsStore : IPrinterSettingsStore
         // The default-printer delegate is only invoked on Windows.
         return OperatingSystem.IsWindows()
             ? new PrinterSettings(
-                PrinterTransportKind.WindowsSpooler, _defaultWindowsPrinter(), null, 9100,
+                PrinterTransportKind.WindowsSpooler, _defaultWindowsPrinter(), null, NetworkTransport.DefaultPort,
                 DefaultFileDirectory(_options), PaperWidth.Mm80, true, true)
             : new PrinterSettings(
-                PrinterTransportKind.File, null, null, 9100,
+                PrinterTransportKind.File, null, null, NetworkTransport.DefaultPort,
                 DefaultFileDirectory(_options), PaperWidth.Mm80, true, true);
     }
 
@@ -142,6 +143,6 @@ public sealed class JsonPrinterSettingsStore : IPrinterSettingsStore
             loaded = loaded with { Mode = PrintMode.EscPosText };
 
         // An out-of-range port falls back to the default ESC/POS port.
-        return loaded.Port is > 0 and <= 65535 ? loaded : loaded with { Port = 9100 };
+        return loaded.Port is > 0 and <= 65535 ? loaded : loaded with { Port = NetworkTransport.DefaultPort };
     }
 }

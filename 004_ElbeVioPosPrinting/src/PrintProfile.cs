@@ -24,7 +24,7 @@ public sealed record PrintProfile
     public int Columns { get; init; } = 48;
 
     /// <summary>ESC t n table for the default code page.</summary>
-    public byte CodePageTable { get; init; } = 19;
+    public byte CodePageTable { get; init; } = EscPosBuilder.CodePagePc858;
 
     /// <summary>Whether to cancel kanji mode at job start.</summary>
     public bool CancelKanjiMode { get; init; }

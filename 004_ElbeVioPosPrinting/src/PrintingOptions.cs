@@ -44,7 +44,7 @@ public sealed class PrintingOptions
 	/// The device's character code table (ESC <c>t</c>); see
 	/// <see cref="PrinterSettings.CodePageTable"/>.
 	/// </summary>
-	public byte CodePageTable { get; set; } = 19;
+	public byte CodePageTable { get; set; } = EscPosBuilder.CodePagePc858;
 
 	/// <summary>
 	/// Which drawer pin receives the kick pulse.
