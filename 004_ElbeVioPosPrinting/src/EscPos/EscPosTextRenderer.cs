@@ -66,13 +66,13 @@ public static class EscPosTextRenderer
                 o.AddRange(Cp858.Encode(t.Text));
                 break;
             case NewLineOp:
-                o.Add(0x0A);
+                o.Add(EscPosBuilder.Lf);
                 break;
             case SeparatorOp sep:
                 // The separator ends its own line, so its char count must not exceed the current
                 // columns or it wraps.
                 o.AddRange(Cp858.Encode(new string(sep.Char, sep.Count)));
-                o.Add(0x0A);
+                o.Add(EscPosBuilder.Lf);
                 break;
             case FeedOp f:
                 o.AddRange([Esc, 0x64, f.Lines]);
