@@ -69,7 +69,7 @@ public sealed record PrintProfile
         // The clamp keeps it between 5 and 250, so 3 ms becomes 10 ms and 600 ms becomes 500 ms.
         // An undefined Mode value falls back to EscPosText text printing. Paper is taken as
         // stored, and Columns is then checked against it.
-        var profile = new PrintProfile
+        return new PrintProfile
         {
             Mode = Enum.IsDefined(settings.Mode) ? settings.Mode : PrintMode.EscPosText,
             Paper = settings.Paper,
@@ -83,7 +83,6 @@ public sealed record PrintProfile
             QrModuleSize = Math.Clamp(settings.QrModuleSize ?? options.QrModuleSize, 1, 16),
             QrEnvironment = options.VerifactuEnvironment,
         };
-        return profile;
     }
 
     /// <summary>Chooses columns for a paper: keeps a valid choice, otherwise the paper's own.</summary>
