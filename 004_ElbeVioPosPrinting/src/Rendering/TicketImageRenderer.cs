@@ -407,11 +407,11 @@ public static class TicketImageRenderer
             QrErrorCorrection.H => QRCodeGenerator.ECCLevel.H,
             _ => QRCodeGenerator.ECCLevel.M
         };
-        using var data_ = QRCodeGenerator.GenerateQrCode(System.Text.Encoding.UTF8.GetBytes(data), level);
+        using var qrData = QRCodeGenerator.GenerateQrCode(System.Text.Encoding.UTF8.GetBytes(data), level);
         // Side length of a QR symbol: version v has 17 + 4v modules, so version 1 is 21 and
         // version 10 is 57.
-        var size = 17 + 4 * data_.Version;
-        var modules = data_.ModuleMatrix;
+        var size = 17 + 4 * qrData.Version;
+        var modules = qrData.ModuleMatrix;
         // The generated module matrix includes a quiet zone around the symbol; the offset skips
         // that border on each side so only the symbol's own modules are copied.
         var offset = (modules.Count - size) / 2;
