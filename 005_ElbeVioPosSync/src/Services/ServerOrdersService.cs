@@ -137,13 +137,13 @@ public sealed partial class ServerOrdersService : IServerOrdersService
                 return await ExistingChargeAsync(issuance.Issued, ct).ConfigureAwait(false);
             }
 
-            var deadline = _clock.GetUtcNow();
+            var startedAt = _clock.GetUtcNow();
             for (var attempt = 1; attempt <= 2; attempt++)
             {
                 // The budget is shared by both attempts. For example, with OnlineChargeTimeout at
                 // 10 s, the first attempt gets 6 s. If it fails after 6 s, the second attempt gets
                 // the remaining 4 s. If nothing is left, no second attempt is sent.
-                var remaining = _options.OnlineChargeTimeout - (_clock.GetUtcNow() - deadline);
+                var remaining = _options.OnlineChargeTimeout - (_clock.GetUtcNow() - startedAt);
                 if (remaining <= TimeSpan.Zero)
                 {
                     break;
