@@ -6,7 +6,7 @@ namespace ElbeVio.Pos.Sync;
 /// Resolves the site's product catalog for the sell screens (tiles + prices): the locally cached
 /// <c>catalog.json</c> first, refreshed from the server when the ETag changes (so a price pushed
 /// from central <c>Product</c> reaches the till on the next fetch). Self-bootstrapping — the POS
-/// runs with no SSIS bcp step. Decision: pos-refactor plan, D-POS-18.
+/// runs with no SSIS bcp step.
 /// </summary>
 public interface ICatalogService
 {
@@ -14,7 +14,7 @@ public interface ICatalogService
     /// else an empty catalog. Never throws on a missing/corrupt cache.</summary>
     Task<CatalogResponse> GetLocalAsync(CancellationToken ct = default);
 
-    /// <summary>Fetches the server catalog (<b>fresh</b>, per D-POS-18) and swaps the cache +
+    /// <summary>Fetches the server catalog (<b>fresh</b>) and swaps the cache +
     /// raises <see cref="CatalogChanged"/> when its ETag moved. Also applies the site's
     /// pay-before-kitchen flag to the persisted <c>app_settings</c>. Returns false when never
     /// paired (401). Best-effort: a transport failure throws so the caller can decide.</summary>

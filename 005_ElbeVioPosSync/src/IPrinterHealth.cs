@@ -1,7 +1,7 @@
 namespace ElbeVio.Pos.Sync;
 
 /// <summary>
-/// Latest snapshot of the kitchen-printer drain worker (docs/PERIPHERAL-PLAN.md step 5):
+/// Latest snapshot of the kitchen-printer drain worker:
 /// whether at least one kitchen printer (effective target set) printed its last drained
 /// docket, plus a short failure message when there's a gap. Drives the footer pill.
 /// </summary>

@@ -2,7 +2,7 @@ namespace ElbeVio.Pos.Sync;
 
 /// <summary>
 /// Late-binding address for the B2B server. <see cref="Http.IPosApiClient"/> is built once at
-/// startup; a cashier choosing the server URL on the settings surface (D-POS-11) must take
+/// startup; a cashier choosing the server URL on the settings surface must take
 /// effect without a process restart, so the client resolves its base URL through this per
 /// request instead of baking it in at construction.
 /// </summary>

@@ -2,7 +2,7 @@ namespace ElbeVio.Pos.Sync;
 
 /// <summary>
 /// Cached product stock — the till shows it after login, before the first server pull.
-/// Method-plan steps 0 + 2: the "low stock" POS UX (direction-calls.md §B2) — summary on
+/// The "low stock" POS UX (direction-calls.md §B2) — summary on
 /// the status window, a muted cue per quick-tile, quantity shown as integers only.
 /// </summary>
 public interface IStockService

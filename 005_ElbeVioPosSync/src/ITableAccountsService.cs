@@ -3,12 +3,12 @@ using ElbeVio.Pos.Core.Contract;
 namespace ElbeVio.Pos.Sync;
 
 /// <summary>
-/// The shared table/bill workspace's data + write surface (UX plan Phase 5
-/// step 1): the POS <-> waiter bridge tiles over server-owned Pay-Later
-/// accounts. Writes are DIRECT-ONLINE (v1 decision #4) — every mutation call
+/// The shared table/bill workspace's data + write surface:
+/// the POS <-> waiter bridge tiles over server-owned Pay-Later
+/// accounts. Writes are DIRECT-ONLINE — every mutation call
 /// throws <see cref="Http.TransportFailureException"/>(kind Offline) when the
 /// till has no route; there is no runtime offline queue and no lazy postpone
-/// door. (Association with the shared account transport, D-POS-16: these calls
+/// door. (Association with the shared account transport: these calls
 /// share the ONE client's &gt;=1s spin-up and 429-backoff state with heartbeat /
 /// cancel / invoice-order / stock-check — no toggle, no wire retry door;
 /// sync's own POST /api/sales stays exempt.)

@@ -4,7 +4,7 @@ namespace ElbeVio.Pos.Sync.Http;
 
 /// <summary>
 /// All B2B wire outcomes share the ONE transport authority, timeout, and 429 backoff
-/// (D-POS-16) — POS_FACING_CALLS (heartbeat/cancel/invoice-order/stock-check + every
+/// — POS_FACING_CALLS (heartbeat/cancel/invoice-order/stock-check + every
 /// account call) with a &gt;=1s spin-up; POST /api/sales is the SOLE sync exception and
 /// always uses its own 5s timeout and its own deferral policy. There is no wire retry
 /// door (production invariant 3).
@@ -57,7 +57,7 @@ public interface IPosApiClient
     Task<OpenOrdersResponse> GetOpenOrdersAsync(CancellationToken ct = default);
 
     /// <summary>
-    /// GET /api/sales/{saleId} (D-POS-16). An unknown — or empty — <paramref name="saleId"/>
+    /// GET /api/sales/{saleId}. An unknown — or empty — <paramref name="saleId"/>
     /// resolves as a clean <see cref="Core.Contract.SaleResult.NotFound"/> per the contract,
     /// NEVER a transport failure or a ServerApiException. 429/503/425 still throw their
     /// typed exceptions. Honours the shared 429 backoff authority — 429-activity returns the
@@ -71,7 +71,7 @@ public interface IPosApiClient
         TimeSpan? timeout = null,
         CancellationToken ct = default);
 
-    // ---- pay-later accounts (direct online account calls, v1 decision #4) ----
+    // ---- pay-later accounts (direct online account calls) ----
     // Every method below returns the wire DTO; field-level shape is in
     // ElbeVio.Pos.Core/Contract/AccountContracts.cs. Typed rejections surface
     // as ServerApiException (ErrorCode + raw message verbatim for the UI);
@@ -122,7 +122,7 @@ public interface IPosApiClient
     /// <summary>POST /api/orders/{id}/cancel. <b>Not POST /api/sales</b> — the
     /// POSTPONE/retry exemption doesn't apply; every PAID-order action here
     /// (cancel, line cancel, invoice/kitchen reprint) is DIRECT ONLINE with no
-    /// postpone door (D-POS-16). Reverses an ALREADY-ISSUED sale (refund, void-invoice
+    /// postpone door. Reverses an ALREADY-ISSUED sale (refund, void-invoice
     /// chain), so the throw list is the payment contract: ORDER_TERMINAL (completed —
     /// nothing charged, a definitive reject), INVALID_PAYMENT_METHOD (no valid cash
     /// refund basis — the cashier's lead to hand-void), HASH_MISMATCH (catalog drift
@@ -140,7 +140,7 @@ public interface IPosApiClient
         string orderId, string itemId, CancelOrderLineRequest request, CancellationToken ct = default);
 
     /// <summary>POST /api/orders/{id}/invoice-order — re-prints, never re-issues a
-    /// different invoice (D-POS-16 / CNV-EXISTING-NOT-SILENT): 422 CNV_EXISTING_NOT_SILENT
+    /// different invoice (CNV-EXISTING-NOT-SILENT): 422 CNV_EXISTING_NOT_SILENT
     /// (the error CODE, not a precondition name — a precondition body reads
     /// {"reason":"CNV_EXISTING_NOT_SILENT"}) when an issued CNV exists but no coverage
     /// proof was attached (proposal required; do not charge); stale evidence reads as
