@@ -38,160 +38,160 @@ public static class PosSyncServiceCollectionExtensions
         // ILogger<T> always resolves.
         s.TryAddSingleton(typeof(ILogger<>), typeof(Microsoft.Extensions.Logging.Abstractions.NullLogger<>));
 
-        s.TryAddSingleton(_ => new DeviceTokenCache(_.GetRequiredService<IDeviceStore>()));
+        s.TryAddSingleton(sp => new DeviceTokenCache(sp.GetRequiredService<IDeviceStore>()));
         // Host override hook; default resolves from options.
         s.TryAddSingleton<IServerEndpointProvider>(_ => new OptionsServerEndpointProvider(options));
 
         // Registered as both the concrete state and ISyncStatus so the UI and the call sites
         // share the same instance.
-        s.TryAddSingleton(_ => new SyncState(
+        s.TryAddSingleton(sp => new SyncState(
             options,
-            _.GetRequiredService<TimeProvider>(),
-            _.GetRequiredService<IDeviceStore>(),
-            _.GetRequiredService<IEventLog>(),
-            _.GetRequiredService<DeviceTokenCache>(),
-            _.GetRequiredService<ILogger<SyncState>>()));
+            sp.GetRequiredService<TimeProvider>(),
+            sp.GetRequiredService<IDeviceStore>(),
+            sp.GetRequiredService<IEventLog>(),
+            sp.GetRequiredService<DeviceTokenCache>(),
+            sp.GetRequiredService<ILogger<SyncState>>()));
         // Forwarding to the concrete singleton keeps one SyncState. A separate factory here would
         // create a second state that the UI would read while the clients write to the other one.
-        s.TryAddSingleton<ISyncStatus>(_ => _.GetRequiredService<SyncState>());
+        s.TryAddSingleton<ISyncStatus>(sp => sp.GetRequiredService<SyncState>());
 
         s.TryAddSingleton(_ => new ClientVersionPolicy(AppInfo.Version(options)));
 
-        s.TryAddSingleton(_ => new PosApiClient(
-            CreateHttpClient(options, _.GetRequiredService<ClientVersionPolicy>()),
+        s.TryAddSingleton(sp => new PosApiClient(
+            CreateHttpClient(options, sp.GetRequiredService<ClientVersionPolicy>()),
             options,
-            _.GetRequiredService<IServerEndpointProvider>(),
-            _.GetRequiredService<DeviceTokenCache>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<TimeProvider>()));
+            sp.GetRequiredService<IServerEndpointProvider>(),
+            sp.GetRequiredService<DeviceTokenCache>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<TimeProvider>()));
         // The same forwarding pattern is used for each interface below. Each one must resolve the
         // concrete singleton so callers of the interface and of the class share the same state.
-        s.TryAddSingleton<IPosApiClient>(_ => _.GetRequiredService<PosApiClient>());
+        s.TryAddSingleton<IPosApiClient>(sp => sp.GetRequiredService<PosApiClient>());
 
-        s.TryAddSingleton(_ => new SyncEngine(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<ISalesOutbox>(),
-            _.GetRequiredService<ICashOutbox>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<IOutboxStatus>(),
-            _.GetRequiredService<ILogger<SyncEngine>>()));
-        s.TryAddSingleton<ISyncEngine>(_ => _.GetRequiredService<SyncEngine>());
+        s.TryAddSingleton(sp => new SyncEngine(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<ISalesOutbox>(),
+            sp.GetRequiredService<ICashOutbox>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<IOutboxStatus>(),
+            sp.GetRequiredService<ILogger<SyncEngine>>()));
+        s.TryAddSingleton<ISyncEngine>(sp => sp.GetRequiredService<SyncEngine>());
 
-        s.TryAddSingleton(_ => new CatalogService(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<ICatalogStore>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<ILogger<CatalogService>>()));
-        s.TryAddSingleton<ICatalogService>(_ => _.GetRequiredService<CatalogService>());
+        s.TryAddSingleton(sp => new CatalogService(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<ICatalogStore>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<ILogger<CatalogService>>()));
+        s.TryAddSingleton<ICatalogService>(sp => sp.GetRequiredService<CatalogService>());
 
         // Pairing handshake; the host's pairing view resolves IPairingService.
-        s.TryAddSingleton(_ => new PairingService(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<IDeviceStore>(),
-            _.GetRequiredService<IDeviceUnpairing>(),
-            _.GetRequiredService<IOutboxStatus>(),
-            _.GetRequiredService<IEventLog>(),
-            _.GetRequiredService<CatalogService>(),
-            _.GetRequiredService<SyncState>(),
+        s.TryAddSingleton(sp => new PairingService(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<IDeviceStore>(),
+            sp.GetRequiredService<IDeviceUnpairing>(),
+            sp.GetRequiredService<IOutboxStatus>(),
+            sp.GetRequiredService<IEventLog>(),
+            sp.GetRequiredService<CatalogService>(),
+            sp.GetRequiredService<SyncState>(),
             options,
-            _.GetRequiredService<ILogger<PairingService>>()));
-        s.TryAddSingleton<IPairingService>(_ => _.GetRequiredService<PairingService>());
+            sp.GetRequiredService<ILogger<PairingService>>()));
+        s.TryAddSingleton<IPairingService>(sp => sp.GetRequiredService<PairingService>());
 
-        s.TryAddSingleton(_ => new ServerOrdersService(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<ISaleIssuer>(),
-            _.GetRequiredService<ISalesStore>(),
-            _.GetRequiredService<SyncEngine>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<IEventLog>(),
+        s.TryAddSingleton(sp => new ServerOrdersService(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<ISaleIssuer>(),
+            sp.GetRequiredService<ISalesStore>(),
+            sp.GetRequiredService<SyncEngine>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<IEventLog>(),
             options,
-            _.GetRequiredService<TimeProvider>(),
-            _.GetRequiredService<ILogger<ServerOrdersService>>()));
-        s.TryAddSingleton<IServerOrdersService>(_ => _.GetRequiredService<ServerOrdersService>());
+            sp.GetRequiredService<TimeProvider>(),
+            sp.GetRequiredService<ILogger<ServerOrdersService>>()));
+        s.TryAddSingleton<IServerOrdersService>(sp => sp.GetRequiredService<ServerOrdersService>());
 
         // Server-driven tables & accounts: one instance serves several interfaces.
-        s.TryAddSingleton(_ => new TableAccountsService(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<ICatalogService>(),
-            _.GetRequiredService<IOpenOrdersCache>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<ServerOrdersService>(),
+        s.TryAddSingleton(sp => new TableAccountsService(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<ICatalogService>(),
+            sp.GetRequiredService<IOpenOrdersCache>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<ServerOrdersService>(),
             options,
-            _.GetRequiredService<TimeProvider>(),
-            _.GetRequiredService<ILogger<TableAccountsService>>()));
-        s.TryAddSingleton<ITableAccountsService>(_ => _.GetRequiredService<TableAccountsService>());
+            sp.GetRequiredService<TimeProvider>(),
+            sp.GetRequiredService<ILogger<TableAccountsService>>()));
+        s.TryAddSingleton<ITableAccountsService>(sp => sp.GetRequiredService<TableAccountsService>());
         // These three interfaces forward to the same TableAccountsService as
         // ITableAccountsService, so they see one cache and one set of events.
-        s.TryAddSingleton<IOrderStatusService>(_ => _.GetRequiredService<TableAccountsService>());
-        s.TryAddSingleton<IServerOrderActions>(_ => _.GetRequiredService<TableAccountsService>());
-        s.TryAddSingleton<ICustomerDirectory>(_ => _.GetRequiredService<TableAccountsService>());
+        s.TryAddSingleton<IOrderStatusService>(sp => sp.GetRequiredService<TableAccountsService>());
+        s.TryAddSingleton<IServerOrderActions>(sp => sp.GetRequiredService<TableAccountsService>());
+        s.TryAddSingleton<ICustomerDirectory>(sp => sp.GetRequiredService<TableAccountsService>());
 
         // Floor stock: the server's remaining-stock view of its tracked dishes, cached locally.
-        s.TryAddSingleton(_ => new StockService(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<IStockCacheStore>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<ServerOrdersService>(),
-            _.GetRequiredService<CatalogService>(),
+        s.TryAddSingleton(sp => new StockService(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<IStockCacheStore>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<ServerOrdersService>(),
+            sp.GetRequiredService<CatalogService>(),
             options,
-            _.GetRequiredService<TimeProvider>(),
-            _.GetRequiredService<ILogger<StockService>>()));
-        s.TryAddSingleton<IStockService>(_ => _.GetRequiredService<StockService>());
+            sp.GetRequiredService<TimeProvider>(),
+            sp.GetRequiredService<ILogger<StockService>>()));
+        s.TryAddSingleton<IStockService>(sp => sp.GetRequiredService<StockService>());
 
         // The service provider itself is passed in, so HeartbeatService can resolve dependencies
         // later. Versions is set through the initializer, after the constructor runs.
-        s.TryAddSingleton(_ => new HeartbeatService(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<ISalesStore>(),
-            _.GetRequiredService<IOutboxStatus>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<CatalogService>(),
+        s.TryAddSingleton(sp => new HeartbeatService(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<ISalesStore>(),
+            sp.GetRequiredService<IOutboxStatus>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<CatalogService>(),
             options,
-            _,
-            _.GetRequiredService<ILogger<HeartbeatService>>())
-        { Versions = _.GetRequiredService<ClientVersionPolicy>() });
+            sp,
+            sp.GetRequiredService<ILogger<HeartbeatService>>())
+        { Versions = sp.GetRequiredService<ClientVersionPolicy>() });
 
-        s.TryAddSingleton(_ => new StreamWorker(
-            _.GetRequiredService<IPosApiClient>(),
-            _.GetRequiredService<SyncEngine>(),
-            _.GetRequiredService<SyncState>(),
-            _.GetRequiredService<CatalogService>(),
-            _.GetRequiredService<ServerOrdersService>(),
+        s.TryAddSingleton(sp => new StreamWorker(
+            sp.GetRequiredService<IPosApiClient>(),
+            sp.GetRequiredService<SyncEngine>(),
+            sp.GetRequiredService<SyncState>(),
+            sp.GetRequiredService<CatalogService>(),
+            sp.GetRequiredService<ServerOrdersService>(),
             options,
-            _.GetRequiredService<IServerEndpointProvider>(),
-            _.GetRequiredService<TimeProvider>(),
-            _.GetRequiredService<ILogger<StreamWorker>>()));
+            sp.GetRequiredService<IServerEndpointProvider>(),
+            sp.GetRequiredService<TimeProvider>(),
+            sp.GetRequiredService<ILogger<StreamWorker>>()));
 
         // Workers are only added when this flag is set at registration time. Changing it later has
         // no effect, and the services above still resolve without them.
         if (options.RunBackgroundWorkers)
         {
-            s.AddHostedService(_ => new OutboxWorker(
-                _.GetRequiredService<SyncEngine>(),
-                _.GetRequiredService<SyncState>(),
+            s.AddHostedService(sp => new OutboxWorker(
+                sp.GetRequiredService<SyncEngine>(),
+                sp.GetRequiredService<SyncState>(),
                 options,
-                _.GetRequiredService<ILogger<OutboxWorker>>()));
-            s.AddHostedService(_ => new HeartbeatWorker(
-                _.GetRequiredService<SyncEngine>(),
-                _.GetRequiredService<HeartbeatService>(),
-                _.GetRequiredService<SyncState>(),
+                sp.GetRequiredService<ILogger<OutboxWorker>>()));
+            s.AddHostedService(sp => new HeartbeatWorker(
+                sp.GetRequiredService<SyncEngine>(),
+                sp.GetRequiredService<HeartbeatService>(),
+                sp.GetRequiredService<SyncState>(),
                 options,
-                _.GetRequiredService<ILogger<HeartbeatWorker>>()));
-            s.AddHostedService(_ => new CatalogWorker(
-                _.GetRequiredService<SyncEngine>(),
-                _.GetRequiredService<CatalogService>(),
-                _.GetRequiredService<SyncState>(),
-                _.GetRequiredService<ILogger<CatalogWorker>>()));
+                sp.GetRequiredService<ILogger<HeartbeatWorker>>()));
+            s.AddHostedService(sp => new CatalogWorker(
+                sp.GetRequiredService<SyncEngine>(),
+                sp.GetRequiredService<CatalogService>(),
+                sp.GetRequiredService<SyncState>(),
+                sp.GetRequiredService<ILogger<CatalogWorker>>()));
             // StreamWorker is resolved from its singleton rather than constructed here, so the
             // hosted instance is the same one other code can resolve. A new instance here would
             // run a second stream.
-            s.AddHostedService(_ => _.GetRequiredService<StreamWorker>());
-            s.AddHostedService(_ => new StockWorker(
-                _.GetRequiredService<SyncEngine>(),
-                _.GetRequiredService<StockService>(),
-                _.GetRequiredService<SyncState>(),
+            s.AddHostedService(sp => sp.GetRequiredService<StreamWorker>());
+            s.AddHostedService(sp => new StockWorker(
+                sp.GetRequiredService<SyncEngine>(),
+                sp.GetRequiredService<StockService>(),
+                sp.GetRequiredService<SyncState>(),
                 options,
-                _.GetRequiredService<ILogger<StockWorker>>()));
+                sp.GetRequiredService<ILogger<StockWorker>>()));
         }
 
         // Every registration above uses TryAdd, so anything the host registered earlier wins, and
