@@ -14,7 +14,7 @@ using ElbeVio.Pos.Tests.App.TicketsCash;
 
 namespace ElbeVio.Pos.Tests.App.Selling;
 
-/// <summary>Selling at the counter (issue 11): catalog, ticket, park, charge, receipt and upload, through the program's host.</summary>
+/// <summary>Selling at the counter: catalog, ticket, park, charge, receipt and upload, through the program's host.</summary>
 public sealed class SellingTests
 {
     [Fact]

@@ -9,7 +9,7 @@ using static ElbeVio.Pos.Tests.App.TicketsCash.Till;
 
 namespace ElbeVio.Pos.Tests.App.Settings;
 
-/// <summary>Settings (issue 14): printer, display, catalog and device pages, through the program's own host.</summary>
+/// <summary>Settings: printer, display, catalog and device pages, through the program's own host.</summary>
 public sealed class SettingsTests
 {
     private static async Task<SettingsViewModel> SettingsAsync(AppHarness app, string page)

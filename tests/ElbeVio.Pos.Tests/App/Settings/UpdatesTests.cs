@@ -14,7 +14,7 @@ using static ElbeVio.Pos.Tests.App.TicketsCash.Till;
 namespace ElbeVio.Pos.Tests.App.Settings;
 
 /// <summary>
-/// Updates (issue 14) through AppUpdateService and the program's Velopack backend. This process counts as
+/// Updates through AppUpdateService and the program's Velopack backend. This process counts as
 /// installed version 1.0.0 through Velopack's own test locator; the feed is a folder named in updates.json
 /// holding a 9.9.9 release, and the updater is a script that writes down how Velopack launched it.
 /// </summary>

@@ -14,7 +14,7 @@ using Program = ElbeVio.Pos.App.Program;
 
 namespace ElbeVio.Pos.Tests.App.Shell;
 
-/// <summary>Start, pairing, sign-in and the shell (issue 10), through the program's own host.</summary>
+/// <summary>Start, pairing, sign-in and the shell, through the program's own host.</summary>
 public sealed class ShellTests
 {
     [Fact]

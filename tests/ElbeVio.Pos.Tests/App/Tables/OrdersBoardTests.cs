@@ -9,7 +9,7 @@ using ElbeVio.Pos.Tests.Sync;
 
 namespace ElbeVio.Pos.Tests.App.Tables;
 
-/// <summary>The online orders board and the Sale side panel (issue 12), with orders placed through the stand-in's /stub/orders.</summary>
+/// <summary>The online orders board and the Sale side panel, with orders placed through the stand-in's /stub/orders.</summary>
 public sealed class OrdersBoardTests
 {
     [Fact]

@@ -12,7 +12,7 @@ using ElbeVio.Pos.Tests.App.TicketsCash;
 
 namespace ElbeVio.Pos.Tests.App.Tables;
 
-/// <summary>Table accounts and the Tables screen (issue 12), through the program's host against the stand-in server.</summary>
+/// <summary>Table accounts and the Tables screen, through the program's host against the stand-in server.</summary>
 public sealed class TablesTests
 {
     [Fact]

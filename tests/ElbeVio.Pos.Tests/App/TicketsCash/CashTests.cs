@@ -9,7 +9,7 @@ using static ElbeVio.Pos.Tests.App.TicketsCash.Till;
 
 namespace ElbeVio.Pos.Tests.App.TicketsCash;
 
-/// <summary>The Cash screen (issue 13): the drawer session from its float to its Z, and its history.</summary>
+/// <summary>The Cash screen: the drawer session from its float to its Z, and its history.</summary>
 public sealed class CashTests
 {
     private static async Task<CashViewModel> CashAsync(AppHarness app)

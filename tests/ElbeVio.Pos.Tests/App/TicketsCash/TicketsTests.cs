@@ -9,7 +9,7 @@ using static ElbeVio.Pos.Tests.App.TicketsCash.Till;
 
 namespace ElbeVio.Pos.Tests.App.TicketsCash;
 
-/// <summary>The Tickets screen (issue 13): this till's tickets, refunds, invoices and the venue's history.</summary>
+/// <summary>The Tickets screen: this till's tickets, refunds, invoices and the venue's history.</summary>
 public sealed class TicketsTests
 {
     private static async Task<TicketsViewModel> TicketsAsync(AppHarness app, int rows)
