@@ -239,7 +239,7 @@ public sealed partial class TableAccountsService : IServerOrderActions, ICustome
         string q = (query ?? string.Empty).Trim();
         // Queries shorter than two characters after trimming never reach the server; null counts
         // as empty.
-        if (q.Length < 2)
+        if (q.Length < ICustomerDirectory.MinQueryLength)
         {
             return [];
         }
