@@ -9,7 +9,7 @@ namespace ElbeVio.Pos.Core.Cash;
 public static class CashEvents
 {
     /// <summary>Obergrenze für Beträge in Cent.</summary>
-    private const long OpeningMaxCents = 100000000L;
+    private const long MaxAmountCents = 100000000L;
 
     /// <summary>Höchstlänge für Begründungen und Notizen.</summary>
     private const int ReasonMaxLength = 500;
@@ -20,7 +20,7 @@ public static class CashEvents
     {
         // Zero opening float is allowed; the upper bound is checked too, although the message only
         // mentions negatives.
-        if (openingCents is < 0 or > OpeningMaxCents)
+        if (openingCents is < 0 or > MaxAmountCents)
             throw new PosException("CASH_INVALID", "El fondo de caja no puede ser negativo.");
 
         return new CashOpenEvent
@@ -39,7 +39,7 @@ public static class CashEvents
     {
         // A movement must be at least one cent; the sign comes from direction, never from the
         // amount.
-        if (amountCents is < 1 or > OpeningMaxCents)
+        if (amountCents is < 1 or > MaxAmountCents)
             throw new PosException("CASH_INVALID", "El importe del movimiento tiene que ser mayor que 0.");
 
         // The length limit applies to the trimmed text, so a reason of only spaces is rejected.
@@ -64,7 +64,7 @@ public static class CashEvents
         // The Z report is mandatory, while notes are optional.
         ArgumentNullException.ThrowIfNull(zReport);
         // Zero counted cash is valid, so an empty drawer can be closed.
-        if (countedCents is < 0 or > OpeningMaxCents)
+        if (countedCents is < 0 or > MaxAmountCents)
             throw new PosException("CASH_INVALID", "El efectivo contado no puede ser negativo.");
 
         // Notes are cleaned before building the event, so an empty note is stored as null, not an

@@ -58,16 +58,16 @@ public static partial class TaxIdValidator
 
         // Upper-case and drop blanks, hyphens, slashes, dots and underscores, so
         // "es-12 345 678z" validates exactly like "ES12345678Z".
-        var out2 = new System.Text.StringBuilder(raw!.Length);
+        var cleaned = new System.Text.StringBuilder(raw!.Length);
         // Upper-case first so the patterns, which only accept A–Z, also match lower-case entries.
         var upper = raw.ToUpperInvariant();
         for (int i = 0; i < upper.Length; i++)
         {
             char c = upper[i];
             if (!(JsMath.IsJsWhiteSpace(c) || c is '-' or '.' or '/' or '_'))
-                out2.Append(c);
+                cleaned.Append(c);
         }
-        return out2.ToString();
+        return cleaned.ToString();
     }
 
     /// <summary>Validates a raw entry, returning the cleaned value or why it fails.</summary>

@@ -143,16 +143,16 @@ public static class RefundDrafts
             // by the quantity.
             var unitSale = line.UnitPriceCents + line.Modifiers.Sum(m => m.PriceCents);
             var preGross = unitSale * quantity;
-            var originalGross = Math.Abs(line.DiscountCents);
+            var originalDiscount = Math.Abs(line.DiscountCents);
             var accumulated = done.RefundedQuantity + quantity;
             // Reparto proporcional del descuento de línea según las unidades abonadas en total, menos lo
             // ya abonado, acotado a lo pendiente de abonar y al importe de la línea.
-            var share = accumulated >= sold ? originalGross : JsMath.RoundToLong((double)originalGross * accumulated / sold);
+            var share = accumulated >= sold ? originalDiscount : JsMath.RoundToLong((double)originalDiscount * accumulated / sold);
             // Only the part not yet refunded is applied. It is kept at or above 0 and never
             // exceeds what is still pending or the gross of these units, so a refund line never
             // goes negative.
             var discount = Math.Clamp(share - done.RefundedDiscountCents,
-                0L, Math.Max(0L, Math.Min(originalGross - done.RefundedDiscountCents, preGross)));
+                0L, Math.Max(0L, Math.Min(originalDiscount - done.RefundedDiscountCents, preGross)));
             refundedLinesTotal += preGross - discount;
 
             refundLines.Add(new SaleLineDraft

@@ -53,12 +53,12 @@ public static class SaleCalculator
 
         var discountCents = Math.Abs(draft.DiscountCents) * sign;
         var tipCents = Math.Abs(draft.TipCents) * sign;
-        var total2 = linesTotal - discountCents + tipCents;
+        var saleTotal = linesTotal - discountCents + tipCents;
 
         var breakdown = TaxBreakdown.Compute(
             lines.Select(l => new TaxLineInput(l.TotalCents, l.Draft.TaxRate)),
             Math.Abs(discountCents));
 
-        return new SaleTotals(draft.Kind, lines, linesTotal, discountCents, tipCents, total2, breakdown);
+        return new SaleTotals(draft.Kind, lines, linesTotal, discountCents, tipCents, saleTotal, breakdown);
     }
 }

@@ -413,11 +413,11 @@ public static partial class SaleValidator
         // Scaling by 100 turns "at most two decimals" into "is a whole number": 21.5 gives 2150
         // and passes, 10.005 gives 1000.5 and fails. The 1e-9 tolerance absorbs binary rounding,
         // so 21.1 * 100 = 2110.0000000000002 still passes.
-        var millesimils = value * 100;
+        var basisPoints = value * 100;
         // Non-finite values are rejected first; NaN would otherwise fail every range comparison
         // and slip through the "< 0 or > 100" pattern.
         if (!double.IsFinite(value) || value is < 0 or > 100
-            || Math.Abs(millesimils - JsMath.Round(millesimils)) >= 1e-9)
+            || Math.Abs(basisPoints - JsMath.Round(basisPoints)) >= 1e-9)
         {
             Schema(path, "Tipo de IVA no valido (0-100, maximo dos decimales)", issues);
         }

@@ -377,7 +377,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
             new CommandDefinition(selectSql, new { eventIds }, tx, cancellationToken: cancellationToken)).ConfigureAwait(false);
         // The tuple deconstructs positionally: the first element is the event id and the second
         // the attempt count used for the delay.
-        foreach (var (ev, id) in rows)
+        foreach (var (eventId, attempts) in rows)
         {
             const string updateSql = """
                 UPDATE cash_events SET sync_status = 'PENDING', next_attempt_at = @next, last_error_code = @errorCode,
@@ -385,7 +385,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
                 WHERE event_id = @eventId
                 """;
             await connection.ExecuteAsync(new CommandDefinition(updateSql,
-                new { eventId = ev, errorCode, message, next = DbTime.SortableUtc(_clock.GetUtcNow() + RetryPolicy.DelayFor((int)id)) },
+                new { eventId, errorCode, message, next = DbTime.SortableUtc(_clock.GetUtcNow() + RetryPolicy.DelayFor((int)attempts)) },
                 tx, cancellationToken: cancellationToken)).ConfigureAwait(false);
         }
         await tx.CommitAsync(cancellationToken).ConfigureAwait(false);

@@ -194,12 +194,12 @@ public sealed class PosDatabase : IPosDatabase
                     "    applied_at TEXT NOT NULL\n" +
                     ");\n" +
                     "SELECT COUNT(*) FROM schema_migrations;";
-                var left = await cmd.ExecuteScalarAsync(cancellationToken).ConfigureAwait(false);
+                var recordedCount = await cmd.ExecuteScalarAsync(cancellationToken).ConfigureAwait(false);
                 // An empty schema_migrations table on a database whose user_version is already
                 // above zero means the version history was never recorded. Every embedded
                 // migration up to that version is marked as done, so its script does not run a
                 // second time.
-                if (Convert.ToInt32(left, CultureInfo.InvariantCulture) == 0)
+                if (Convert.ToInt32(recordedCount, CultureInfo.InvariantCulture) == 0)
                     foreach (var (Version, Name, Script) in migrations.Where(v => v.Version <= current))
                         await RecordAsync(connection, (SqliteTransaction)tx, Version, Name, cancellationToken)
                             .ConfigureAwait(false);
