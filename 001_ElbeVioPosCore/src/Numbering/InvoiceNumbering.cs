@@ -50,13 +50,12 @@ public static partial class InvoiceNumbering
         // arm.
         ArgumentNullException.ThrowIfNull(series);
         // `SeriesLetterFor` throws for unknown types, so the default arm only ever receives R.
-        var value = SeriesLetterFor(type) switch
+        return SeriesLetterFor(type) switch
         {
             SeriesLetter.T => series.Simplified,
             SeriesLetter.F => series.Complete,
             _ => series.Rectifying,
         };
-        return value;
     }
 
     /// <summary>True si es un prefijo de terminal valido (T, F o R seguido de 1 a 8 alfanumericos).</summary>

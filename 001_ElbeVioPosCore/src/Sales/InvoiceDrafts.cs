@@ -45,7 +45,7 @@ public static class InvoiceDrafts
         EnsureCanSubstitute(ticket);
         ArgumentNullException.ThrowIfNull(recipient);
 
-        var draft = new SaleDraft
+        return new SaleDraft
         {
             Kind = SaleKind.Sale,
             TpvUserId = tpvUserId,
@@ -70,7 +70,6 @@ public static class InvoiceDrafts
                 ? null
                 : ticket.Customer with { CustomerId = customerId ?? ticket.Customer.CustomerId },
         };
-        return draft;
     }
 
     /// <summary>
