@@ -60,7 +60,7 @@ public static partial class SaleValidator
 
         // A count outside 1..500 is reported once here, and every line is still visited below, so
         // a list over the limit also gets its per-line issues.
-        if (sale.Lines.Count is < 1 or > 500)
+        if (sale.Lines.Count is < 1 or > ContractLimits.MaxSaleLines)
         {
             Schema("lines", "De 1 a 500 lineas", issues);
         }
@@ -73,19 +73,19 @@ public static partial class SaleValidator
             Text($"lines.{index}.name", line.Name, 200, issues);
             // Quantity may be negative but never zero; the magnitude is capped at 10000, so -3
             // passes and both 0 and 10001 fail.
-            if (line.Quantity == 0 || Math.Abs(line.Quantity) > 10000)
+            if (line.Quantity == 0 || Math.Abs(line.Quantity) > ContractLimits.MaxLineQuantity)
             {
                 Schema($"lines.{index}.quantity", "La cantidad no puede ser 0 ni superar 10000", issues);
             }
 
             // Unit price, unlike the other amounts checked with Money, may not be negative: the
             // range is 0 to 100000000 cents.
-            if (line.UnitPriceCents is < 0 or > 100000000)
+            if (line.UnitPriceCents is < 0 or > ContractLimits.MaxAbsCents)
             {
                 Schema($"lines.{index}.unitPriceCents", "El precio unitario es positivo", issues);
             }
 
-            if (line.Modifiers.Count > 50)
+            if (line.Modifiers.Count > ContractLimits.MaxLineModifiers)
             {
                 Schema($"lines.{index}.modifiers", "Demasiados modificadores", issues);
             }
@@ -118,7 +118,7 @@ public static partial class SaleValidator
         Money("discountCents", sale.DiscountCents, issues);
         Money("tipCents", sale.TipCents, issues);
         Money("totalCents", sale.TotalCents, issues);
-        if (sale.TaxBreakdown.Count > 20)
+        if (sale.TaxBreakdown.Count > ContractLimits.MaxTaxBreakdownEntries)
         {
             Schema("taxBreakdown", "Demasiados tipos en el desglose", issues);
         }
@@ -130,7 +130,7 @@ public static partial class SaleValidator
             Money($"taxBreakdown.{index}.taxCents", sale.TaxBreakdown[index].TaxCents, issues);
         }
 
-        if (sale.Payments.Count > 20)
+        if (sale.Payments.Count > ContractLimits.MaxPayments)
         {
             Schema("payments", "Demasiados pagos", issues);
         }
@@ -142,12 +142,12 @@ public static partial class SaleValidator
             Money($"payments.{index}.amountCents", payment.AmountCents, issues);
             // Tendered and change amounts are non-negative, while amountCents goes through Money
             // and may be negative.
-            if (payment.TenderedCents is < 0 or > 100000000)
+            if (payment.TenderedCents is < 0 or > ContractLimits.MaxAbsCents)
             {
                 Schema($"payments.{index}.tenderedCents", "Entregado fuera de rango", issues);
             }
 
-            if (payment.ChangeCents is < 0 or > 100000000)
+            if (payment.ChangeCents is < 0 or > ContractLimits.MaxAbsCents)
             {
                 Schema($"payments.{index}.changeCents", "Cambio fuera de rango", issues);
             }
@@ -171,7 +171,7 @@ public static partial class SaleValidator
             Schema("invoice.fiscalYear", "Ano fiscal no valido", issues);
         }
 
-        if (invoice.Sequence is < 1 or > 999999)
+        if (invoice.Sequence is < 1 or > InvoiceNumbering.MaxSequence)
         {
             Schema("invoice.sequence", "Secuencia no valida", issues);
         }
@@ -402,7 +402,7 @@ public static partial class SaleValidator
     private static void Money(string path, long value, List<CoherenceIssue> issues)
     {
         // Limit is on the magnitude, so amounts from -100000000 to 100000000 cents pass.
-        if (Math.Abs(value) > 100000000)
+        if (Math.Abs(value) > ContractLimits.MaxAbsCents)
         {
             Schema(path, "Importe fuera de rango", issues);
         }

@@ -260,7 +260,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
     }
 
     public async Task<IReadOnlyList<OutboxCashEvent>> GetDueAsync(
-        int max = 100, CancellationToken cancellationToken = default)
+        int max = ContractLimits.CashBatchMax, CancellationToken cancellationToken = default)
     {
         await using var connection = await _db.OpenAsync(cancellationToken).ConfigureAwait(false);
         // Returns PENDING events whose retry time has passed, oldest first. A CLOSE event is held
@@ -286,7 +286,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
         // format that ApplyResultAsync and MarkAttemptFailedAsync write. The batch size is clamped
         // to 1..100 whatever the caller asks for.
         var rows = await connection.QueryAsync<OutboxRow>(
-                new CommandDefinition(sql, new { now = DbTime.SortableUtc(_clock.GetUtcNow()), max = Math.Clamp(max, 1, 100) },
+                new CommandDefinition(sql, new { now = DbTime.SortableUtc(_clock.GetUtcNow()), max = Math.Clamp(max, 1, ContractLimits.CashBatchMax) },
                     cancellationToken: cancellationToken))
             .ConfigureAwait(false);
 

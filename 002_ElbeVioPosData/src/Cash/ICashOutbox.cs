@@ -9,7 +9,7 @@ namespace ElbeVio.Pos.Data.Cash;
 /// </summary>
 public interface ICashOutbox
 {
-    Task<IReadOnlyList<OutboxCashEvent>> GetDueAsync(int max = 100, CancellationToken cancellationToken = default);
+    Task<IReadOnlyList<OutboxCashEvent>> GetDueAsync(int max = ContractLimits.CashBatchMax, CancellationToken cancellationToken = default);
     Task MarkSendingAsync(IReadOnlyCollection<string> eventIds, CancellationToken cancellationToken = default);
     Task<SyncStatus> ApplyResultAsync(CashResult result, CancellationToken cancellationToken = default);
     Task MarkAttemptFailedAsync(IReadOnlyCollection<string> eventIds, string errorCode, string message, CancellationToken cancellationToken = default);

@@ -11,7 +11,7 @@ public interface ISalesOutbox
     /// <summary>
     /// Takes at most 50 due sales by default.
     /// </summary>
-    Task<IReadOnlyList<OutboxSale>> GetDueAsync(int max = 50, CancellationToken cancellationToken = default);
+    Task<IReadOnlyList<OutboxSale>> GetDueAsync(int max = ContractLimits.SalesBatchMax, CancellationToken cancellationToken = default);
     Task MarkSendingAsync(IReadOnlyCollection<string> saleIds, CancellationToken cancellationToken = default);
     Task<SyncStatus> ApplyResultAsync(SaleResult result, CancellationToken cancellationToken = default);
     Task MarkAttemptFailedAsync(IReadOnlyCollection<string> saleIds, string errorCode, string message, CancellationToken cancellationToken = default);

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using ElbeVio.Pos.Core;
 using ElbeVio.Pos.Core.Contract;
+using ElbeVio.Pos.Core.Numbering;
 using ElbeVio.Pos.Core.Sales;
 using ElbeVio.Pos.Core.Verifactu;
 using ElbeVio.Pos.Data.Storage;
@@ -183,7 +184,7 @@ public sealed class SaleIssuer : ISaleIssuer
 
         // Sequences stop at 999999: a stored 999999 throws rather than producing 1000000. The
         // check also guards the int cast below.
-        if (lastSequence >= 999999L)
+        if (lastSequence >= InvoiceNumbering.MaxSequence)
         {
             throw new InvoiceSequenceExhaustedException(series, fiscalYear);
         }

@@ -116,7 +116,7 @@ public sealed class SalesRepository : ISalesStore, ISalesOutbox
             new { saleId, now = Now() }, cancellationToken: cancellationToken)).ConfigureAwait(false);
     }
 
-    public async Task<IReadOnlyList<OutboxSale>> GetDueAsync(int max = 50, CancellationToken cancellationToken = default)
+    public async Task<IReadOnlyList<OutboxSale>> GetDueAsync(int max = ContractLimits.SalesBatchMax, CancellationToken cancellationToken = default)
     {
         await using var connection = await _database.OpenAsync(cancellationToken).ConfigureAwait(false);
         // Excluye las ventas cuyo turno aún tiene el OPEN sin sincronizar; se reintentan
@@ -136,7 +136,7 @@ public sealed class SalesRepository : ISalesStore, ISalesOutbox
                 ORDER BY s.chain_sequence
                 LIMIT @max
                 """,
-                new { now = NowUtcSortable(), max = Math.Clamp(max, 1, 50) },
+                new { now = NowUtcSortable(), max = Math.Clamp(max, 1, ContractLimits.SalesBatchMax) },
                 cancellationToken: cancellationToken)).ConfigureAwait(false);
 
         return rows.Select(r => new OutboxSale(r.SaleId, r.ChainSequence, r.CashSessionId, r.PayloadJson, (int)r.Attempts)).ToList();

@@ -197,7 +197,7 @@ public sealed partial class NumberingResumeStore : INumberingResume
             string.Equals(counter.Series, series.Complete, StringComparison.Ordinal) ||
             string.Equals(counter.Series, series.Rectifying, StringComparison.Ordinal)) &&
         counter.FiscalYear is >= 2000 and <= 9999 &&
-        counter.LastSequence is >= 1 and <= 999999;
+        counter.LastSequence is >= 1 and <= InvoiceNumbering.MaxSequence;
 
     private static bool IsValidChain(TerminalResumeChain chain) =>
         chain.LastChainSequence >= 1 &&

@@ -289,7 +289,7 @@ public sealed class ParkedTicketStore : IParkedTicketStore
         {
             return null;
         }
-        return value.Length <= 60 ? value : value[..60];
+        return value.Length <= IParkedTicketStore.MaxLabelLength ? value : value[..IParkedTicketStore.MaxLabelLength];
     }
 
     /// <summary>
