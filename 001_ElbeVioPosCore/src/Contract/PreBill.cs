@@ -1,7 +1,7 @@
 namespace ElbeVio.Pos.Core.Contract;
 
 /// <summary>
-/// v0.3.6 (<c>VNEXT-REAL-PRINT</c>) — full receipt snapshot for the
+/// v0.3.6 — full receipt snapshot for the
 /// <c>cashier.print.prebill</c> action. Computed server-side from the
 /// cached open order; the cash-drawer app stuffs it verbatim into the
 /// <c>receipts</c> table on the outbox row and forwards it to
@@ -80,7 +80,7 @@ public sealed record PreBill
     public long? PerGuestCents { get; init; }
 
     /// <summary>
-    /// VNEXT-BUG-FIXES §2.1 (2026-05-15) — dynamic per-receipt
+    /// Dynamic per-receipt
     /// footer / marketing text loaded from the
     /// <c>saas_venue_photo_settings.prebill_legend</c> column the SaaS
     /// cloud admin Gallery Settings modal edits. <c>null</c> when the

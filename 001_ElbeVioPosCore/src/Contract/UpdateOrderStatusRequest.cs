@@ -4,8 +4,7 @@ namespace ElbeVio.Pos.Core.Contract;
 /// v0.3.1 — body of <c>POST /api/v1/pos/orders/{id}/update-status</c>.
 /// Thin projection of the legacy
 /// <c>GET /api/update_account.php?action=&lt;x&gt;&amp;reason=…&amp;ref=…</c>
-/// query-string convention (see W1 receipt §2.13) — but bodied per the
-/// W2 fix-up brief.
+/// query-string convention, but sent as a request body.
 ///
 /// <para>
 /// <b>Action enum</b>:
