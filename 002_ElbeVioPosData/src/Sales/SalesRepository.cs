@@ -182,14 +182,14 @@ public sealed class SalesRepository : ISalesStore, ISalesOutbox
 
         // Cada venta sigue su propio calendario de reintentos según sus intentos acumulados:
         // varias pendientes con historial distinto no pueden compartir espera.
-        var attempts = await connection.QueryAsync<(string SaleId, long Attempts)>(
+        var rows = await connection.QueryAsync<(string SaleId, long Attempts)>(
             new CommandDefinition(
                 "SELECT sale_id, attempts FROM sales WHERE sale_id IN @saleIds AND sync_status IN ('PENDING', 'SENDING')",
                 new { saleIds }, transaction: tx, cancellationToken: cancellationToken)).ConfigureAwait(false);
 
         // Each sale's wait grows with its own attempt count, so two sales failing together can get
         // different next_attempt_at values.
-        foreach (var (saleId, attempted) in attempts)
+        foreach (var (saleId, attempted) in rows)
             await connection.ExecuteAsync(new CommandDefinition(
                 """
                 UPDATE sales SET sync_status = 'PENDING', next_attempt_at = @next, last_error_code = @errorCode,
