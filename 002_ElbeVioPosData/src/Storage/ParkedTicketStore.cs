@@ -228,7 +228,7 @@ public sealed class ParkedTicketStore : IParkedTicketStore
         {
             // These timestamps are read once and reused for every session-less ticket. The query
             // runs only when such tickets exist.
-            var closedAt = (await connection.QueryAsync<string>(new CommandDefinition(
+            var closedSessionsOpenedAt = (await connection.QueryAsync<string>(new CommandDefinition(
                 "SELECT opened_at FROM cash_sessions WHERE status = 'CLOSED'",
                 transaction: tx, cancellationToken: cancellationToken)).ConfigureAwait(false))
                 .Select(PosTime.ParseIso).ToList();
@@ -239,7 +239,7 @@ public sealed class ParkedTicketStore : IParkedTicketStore
                 // after its parked time, so a ticket parked during no open session is outlived by
                 // a later session that has since closed. Tickets parked after every closed session
                 // opened stay active.
-                if (!closedAt.Any(opened => opened >= at))
+                if (!closedSessionsOpenedAt.Any(opened => opened >= at))
                 {
                     continue;
                 }
