@@ -9,7 +9,7 @@ namespace ElbeVio.Pos.Core.Cash;
 public static class CashEvents
 {
     /// <summary>Obergrenze für Beträge in Cent.</summary>
-    private const long MaxAmountCents = 100000000L;
+    private const long MaxAmountCents = ContractLimits.MaxAbsCents;
 
     /// <summary>Höchstlänge für Begründungen und Notizen.</summary>
     private const int ReasonMaxLength = 500;
