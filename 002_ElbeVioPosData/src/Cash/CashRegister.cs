@@ -260,7 +260,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
     }
 
     public async Task<IReadOnlyList<OutboxCashEvent>> GetDueAsync(
-        int max = 100, CancellationToken cancellationToken = default)
+        int max = ContractLimits.CashBatchMax, CancellationToken cancellationToken = default)
     {
         await using var connection = await _db.OpenAsync(cancellationToken).ConfigureAwait(false);
         // Returns PENDING events whose retry time has passed, oldest first. A CLOSE event is held
@@ -286,7 +286,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
         // format that ApplyResultAsync and MarkAttemptFailedAsync write. The batch size is clamped
         // to 1..100 whatever the caller asks for.
         var rows = await connection.QueryAsync<OutboxRow>(
-                new CommandDefinition(sql, new { now = DbTime.SortableUtc(_clock.GetUtcNow()), max = Math.Clamp(max, 1, 100) },
+                new CommandDefinition(sql, new { now = DbTime.SortableUtc(_clock.GetUtcNow()), max = Math.Clamp(max, 1, ContractLimits.CashBatchMax) },
                     cancellationToken: cancellationToken))
             .ConfigureAwait(false);
 
@@ -377,7 +377,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
             new CommandDefinition(selectSql, new { eventIds }, tx, cancellationToken: cancellationToken)).ConfigureAwait(false);
         // The tuple deconstructs positionally: the first element is the event id and the second
         // the attempt count used for the delay.
-        foreach (var (ev, id) in rows)
+        foreach (var (eventId, attempts) in rows)
         {
             const string updateSql = """
                 UPDATE cash_events SET sync_status = 'PENDING', next_attempt_at = @next, last_error_code = @errorCode,
@@ -385,7 +385,7 @@ public sealed class CashRegister : ICashRegister, ICashOutbox
                 WHERE event_id = @eventId
                 """;
             await connection.ExecuteAsync(new CommandDefinition(updateSql,
-                new { eventId = ev, errorCode, message, next = DbTime.SortableUtc(_clock.GetUtcNow() + RetryPolicy.DelayFor((int)id)) },
+                new { eventId, errorCode, message, next = DbTime.SortableUtc(_clock.GetUtcNow() + RetryPolicy.DelayFor((int)attempts)) },
                 tx, cancellationToken: cancellationToken)).ConfigureAwait(false);
         }
         await tx.CommitAsync(cancellationToken).ConfigureAwait(false);

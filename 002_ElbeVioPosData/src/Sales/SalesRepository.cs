@@ -116,7 +116,7 @@ public sealed class SalesRepository : ISalesStore, ISalesOutbox
             new { saleId, now = Now() }, cancellationToken: cancellationToken)).ConfigureAwait(false);
     }
 
-    public async Task<IReadOnlyList<OutboxSale>> GetDueAsync(int max = 50, CancellationToken cancellationToken = default)
+    public async Task<IReadOnlyList<OutboxSale>> GetDueAsync(int max = ContractLimits.SalesBatchMax, CancellationToken cancellationToken = default)
     {
         await using var connection = await _database.OpenAsync(cancellationToken).ConfigureAwait(false);
         // Excluye las ventas cuyo turno aún tiene el OPEN sin sincronizar; se reintentan
@@ -136,7 +136,7 @@ public sealed class SalesRepository : ISalesStore, ISalesOutbox
                 ORDER BY s.chain_sequence
                 LIMIT @max
                 """,
-                new { now = NowUtcSortable(), max = Math.Clamp(max, 1, 50) },
+                new { now = NowUtcSortable(), max = Math.Clamp(max, 1, ContractLimits.SalesBatchMax) },
                 cancellationToken: cancellationToken)).ConfigureAwait(false);
 
         return rows.Select(r => new OutboxSale(r.SaleId, r.ChainSequence, r.CashSessionId, r.PayloadJson, (int)r.Attempts)).ToList();
@@ -182,14 +182,14 @@ public sealed class SalesRepository : ISalesStore, ISalesOutbox
 
         // Cada venta sigue su propio calendario de reintentos según sus intentos acumulados:
         // varias pendientes con historial distinto no pueden compartir espera.
-        var attempts = await connection.QueryAsync<(string SaleId, long Attempts)>(
+        var rows = await connection.QueryAsync<(string SaleId, long Attempts)>(
             new CommandDefinition(
                 "SELECT sale_id, attempts FROM sales WHERE sale_id IN @saleIds AND sync_status IN ('PENDING', 'SENDING')",
                 new { saleIds }, transaction: tx, cancellationToken: cancellationToken)).ConfigureAwait(false);
 
         // Each sale's wait grows with its own attempt count, so two sales failing together can get
         // different next_attempt_at values.
-        foreach (var (saleId, attempted) in attempts)
+        foreach (var (saleId, attempted) in rows)
             await connection.ExecuteAsync(new CommandDefinition(
                 """
                 UPDATE sales SET sync_status = 'PENDING', next_attempt_at = @next, last_error_code = @errorCode,
