@@ -10,14 +10,14 @@ namespace ElbeVio.Pos.App.Views
 {
     public partial class SaleView : UserControl
     {
-        private partial class XamlClosure_20
+        private partial class ItemBuilders
         {
             /// <summary>
             /// Builds one category button for the sale screen. Every binding is relative to the
             /// button's DataContext, so each item must expose the bound names; a missing one only
             /// fails the binding instead of throwing.
             /// </summary>
-            public static object Build_4(IServiceProvider serviceProvider)
+            public static object BuildCategoryButton(IServiceProvider serviceProvider)
             {
                 var button = new Button();
                 button.Classes.Add("category");
@@ -135,7 +135,7 @@ namespace ElbeVio.Pos.App.Views
             /// Builds the horizontal panel with a spacing of 6. Template priority lets a style or
             /// local value override these defaults.
             /// </summary>
-            public static object Build_5(IServiceProvider serviceProvider)
+            public static object BuildSiblingCategoriesPanel(IServiceProvider serviceProvider)
             {
                 var panel = new StackPanel();
                 // Values set at Template priority are overridden by local values and styles.

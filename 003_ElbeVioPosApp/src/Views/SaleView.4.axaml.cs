@@ -9,13 +9,13 @@ namespace ElbeVio.Pos.App.Views;
 
 public partial class SaleView : UserControl
 {
-    private partial class XamlClosure_20
+    private partial class ItemBuilders
     {
         /// <summary>
         /// Builds one category tile as a new control tree each call and returns the button; the
         /// service provider is not used here.
         /// </summary>
-        public static object Build_8(global::System.IServiceProvider serviceProvider)
+        public static object BuildCategoryTile(global::System.IServiceProvider serviceProvider)
         {
             // The tile carries its own name scope, so the same names can be registered once per
             // built tile without clashing.

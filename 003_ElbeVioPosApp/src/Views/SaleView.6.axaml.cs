@@ -15,7 +15,7 @@ using ElbeVio.Pos.App.ViewModels;
 
 public partial class SaleView : UserControl
 {
-    private partial class XamlClosure_20
+    private partial class ItemBuilders
     {
         /// <summary>
         /// Builds one product tile: a Button whose data context is a single product item, so every
@@ -23,7 +23,7 @@ public partial class SaleView : UserControl
         /// are both always built and sit in the same Panel; only the IsImageLayout and
         /// IsCompactLayout flags decide which one shows.
         /// </summary>
-        public static object Build_10(IServiceProvider param)
+        public static object BuildProductTile(IServiceProvider param)
         {
             // Each tile gets its own NameScope, so the names registered below stay unique per tile
             // even when many tiles are generated from this template.
