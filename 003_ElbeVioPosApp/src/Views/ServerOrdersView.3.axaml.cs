@@ -13,14 +13,14 @@ namespace ElbeVio.Pos.App.Views;
 
 public partial class ServerOrdersView : UserControl
 {
-    private partial class XamlClosure_23
+    private partial class OrderColumnBuilder
     {
         /// <summary>
         /// Builds one order column and returns its root Border; the bindings resolve against the
         /// column's DataContext, which must expose Title, CountText, IsEmpty, IsBrand, IsInk,
         /// IsMuted and Pager.
         /// </summary>
-        public static object Build_4(IServiceProvider serviceProvider)
+        public static object BuildOrderColumn(IServiceProvider serviceProvider)
         {
             var nameScope = new NameScope();
 
@@ -164,8 +164,8 @@ public partial class ServerOrdersView : UserControl
             {
                 VerticalAlignment = VerticalAlignment.Top,
                 Name = "OrderCards",
-                ItemsPanel = new FuncTemplate<Panel?>(() => (Panel?)Build_5(serviceProvider)),
-                ItemTemplate = new FuncDataTemplate<ServerOrderRowViewModel>((_, _) => (Control)Build_6(serviceProvider))
+                ItemsPanel = new FuncTemplate<Panel?>(() => (Panel?)BuildCardsPanel(serviceProvider)),
+                ItemTemplate = new FuncDataTemplate<ServerOrderRowViewModel>((_, _) => (Control)BuildCard(serviceProvider))
             };
             // Binds only the current page's items, never the full order list, so the list shows
             // one page of cards at a time.
@@ -199,7 +199,7 @@ public partial class ServerOrdersView : UserControl
         }
 
         /// <summary>The cards of one page, laid out by the column's pager.</summary>
-        private static object Build_5(IServiceProvider serviceProvider)
+        private static object BuildCardsPanel(IServiceProvider serviceProvider)
         {
             var grid = new FitGrid { Background = Brushes.Transparent };
             grid.Bind(FitGrid.PagerProperty, new Binding("Pager"));
@@ -207,6 +207,6 @@ public partial class ServerOrdersView : UserControl
         }
 
         /// <summary>One order card, with its own name scope.</summary>
-        private static object Build_6(IServiceProvider serviceProvider) => BuildOrderCard(new NameScope());
+        private static object BuildCard(IServiceProvider serviceProvider) => BuildOrderCard(new NameScope());
     }
 }

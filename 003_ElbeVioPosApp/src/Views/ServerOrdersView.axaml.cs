@@ -139,7 +139,7 @@ public partial class ServerOrdersView : UserControl
         {
             Name = "OrderColumns",
             ItemsPanel = CreateSummaryPanelTemplate(),
-            ItemTemplate = new FuncDataTemplate<OrderColumnViewModel>((_, _) => (Control)XamlClosure_23.Build_4(null!))
+            ItemTemplate = new FuncDataTemplate<OrderColumnViewModel>((_, _) => (Control)OrderColumnBuilder.BuildOrderColumn(null!))
         };
         Grid.SetRow(orderColumns, 2);
         orderColumns.Bind(ItemsControl.ItemsSourceProperty, new Binding("Columns"));

@@ -9,13 +9,13 @@ namespace ElbeVio.Pos.App.Views
 
     public partial class TicketsView : UserControl
     {
-        private partial class XamlClosure_29
+        private partial class TicketRowBuilder
         {
             /// <summary>
             /// Builds one ticket row; every binding resolves against the row's data context,
             /// expected to be a TicketRowViewModel.
             /// </summary>
-            public static object Build_10(IServiceProvider serviceProvider)
+            public static object BuildTicketRow(IServiceProvider serviceProvider)
             {
                 var row = new Button { MinHeight = 60.0 };
                 row.Classes.Add("row");

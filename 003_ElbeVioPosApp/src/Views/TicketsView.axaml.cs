@@ -14,6 +14,6 @@ public partial class TicketsView : UserControl
     {
         // Loads the XAML layout, so named controls are null until this runs.
         InitializeComponent();
-        TicketsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_29.Build_10(null!));
+        TicketsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)TicketRowBuilder.BuildTicketRow(null!));
     }
 }
