@@ -14,7 +14,7 @@ public partial class CashView : UserControl
     public CashView()
     {
         InitializeComponent();
-        ShiftHoursList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDeviceItem());
+        ShiftHoursList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildHourBar());
     }
 
     // Pins the shift-summary scrollers vertically while letting them scroll

@@ -13,7 +13,7 @@ public partial class CashView : UserControl
     /// Builds one gauge per hour bar; all three bindings resolve against the inherited
     /// DataContext, so the item must expose Label, Percent and ValueText.
     /// </summary>
-    private static Control BuildDeviceItem()
+    private static Control BuildHourBar()
     {
         return new StackPanel
         {

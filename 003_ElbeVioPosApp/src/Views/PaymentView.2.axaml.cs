@@ -132,7 +132,7 @@ public partial class PaymentView : UserControl
         return border;
     }
 
-    private static WrapPanel BuildSplitPartsPanel()
+    private static WrapPanel BuildTipOptionsPanel()
     {
         var panel = new WrapPanel();
         // Spacing is set at template priority, so a style or local value on the panel overrides

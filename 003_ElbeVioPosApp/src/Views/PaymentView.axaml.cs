@@ -128,7 +128,7 @@ public partial class PaymentView : UserControl
         EqualSplitList.ItemsPanel = HorizontalItemsPanel;
         EqualSplitList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildEqualSplitButton());
         SplitPartsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildSplitPartRow());
-        TipOptionsList.ItemsPanel = new FuncTemplate<Panel?>(BuildSplitPartsPanel);
+        TipOptionsList.ItemsPanel = new FuncTemplate<Panel?>(BuildTipOptionsPanel);
         TipOptionsList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildOptionButton());
     }
 }

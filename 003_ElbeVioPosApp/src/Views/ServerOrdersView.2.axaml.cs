@@ -30,7 +30,7 @@ public partial class ServerOrdersView : UserControl
   /// <summary>
   /// With one row, the item count sets the column count, giving every item an equal-width column.
   /// </summary>
-  private static ITemplate<Panel> CreateSummaryPanelTemplate() => new FuncTemplate<Panel>(() => new UniformGrid
+  private static ITemplate<Panel> CreateColumnsPanelTemplate() => new FuncTemplate<Panel>(() => new UniformGrid
   {
     Rows = 1,
     ColumnSpacing = 16.0

@@ -138,7 +138,7 @@ public partial class ServerOrdersView : UserControl
         var orderColumns = new ItemsControl
         {
             Name = "OrderColumns",
-            ItemsPanel = CreateSummaryPanelTemplate(),
+            ItemsPanel = CreateColumnsPanelTemplate(),
             ItemTemplate = new FuncDataTemplate<OrderColumnViewModel>((_, _) => (Control)OrderColumnBuilder.BuildOrderColumn(null!))
         };
         Grid.SetRow(orderColumns, 2);
