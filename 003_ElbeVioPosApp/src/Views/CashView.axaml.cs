@@ -62,8 +62,8 @@ public partial class CashView : UserControl
         panel.Measure(Avalonia.Size.Infinity);
         // The margin is 4 units, or 30% of the width when that is smaller. A width of 200 gives a
         // margin of 4 and rows 196 wide. A width of 10 gives a margin of 3 and rows 7 wide.
-        var green = System.Math.Min(4.0, panel.DesiredSize.Width * 0.3);
-        LastCloseRows.Width = System.Math.Max(0, panel.DesiredSize.Width - green);
+        var margin = System.Math.Min(4.0, panel.DesiredSize.Width * 0.3);
+        LastCloseRows.Width = System.Math.Max(0, panel.DesiredSize.Width - margin);
     }
 
     private static void HookScrollerClamp(ScrollViewer? sv)

@@ -38,16 +38,16 @@ namespace ElbeVio.Pos.App.Views
                 };
                 grid.Children.Add(info);
 
-                var label = new TextBlock { FontWeight = FontWeight.SemiBold };
-                label.Bind(TextBlock.FontSizeProperty, label.GetResourceObservable("FontSizeBodyLarge"));
-                label.Bind(TextBlock.TextProperty, new Binding("Number"));
-                info.Children.Add(label);
+                var number = new TextBlock { FontWeight = FontWeight.SemiBold };
+                number.Bind(TextBlock.FontSizeProperty, number.GetResourceObservable("FontSizeBodyLarge"));
+                number.Bind(TextBlock.TextProperty, new Binding("Number"));
+                info.Children.Add(number);
 
-                var saleNumber = new TextBlock();
-                saleNumber.Classes.Add("muted");
-                saleNumber.Classes.Add("small");
-                saleNumber.Bind(TextBlock.TextProperty, new Binding("TimeText"));
-                info.Children.Add(saleNumber);
+                var time = new TextBlock();
+                time.Classes.Add("muted");
+                time.Classes.Add("small");
+                time.Bind(TextBlock.TextProperty, new Binding("TimeText"));
+                info.Children.Add(time);
 
                 var notice = new TextBlock
                 {
