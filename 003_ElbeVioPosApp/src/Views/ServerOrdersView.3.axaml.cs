@@ -17,8 +17,8 @@ public partial class ServerOrdersView : UserControl
     {
         /// <summary>
         /// Builds one order column and returns its root Border; the bindings resolve against the
-        /// column's DataContext, which must expose Title, CountText, IsEmpty, IsBrand, IsInk,
-        /// IsMuted and Pager.
+        /// column's DataContext, which must expose Title, Count, IsEmpty, IsNew, IsPreparing,
+        /// IsReady and Pager.
         /// </summary>
         public static object BuildOrderColumn(IServiceProvider serviceProvider)
         {

@@ -137,7 +137,7 @@ public partial class ServerOrdersView : UserControl
         action.BindClass("primary", new Binding("ActionIsPrimary"), null!);
         action.Bind(ContentControl.ContentProperty, new Binding("ActionText"));
         action.Bind(Button.CommandProperty, new Binding("PrimaryCommand"));
-        // The action button stays in the layout tree but is hidden whenever HasAction is false.
+        // The action button stays in the layout tree but is hidden whenever HasPrimaryAction is false.
         action.Bind(Visual.IsVisibleProperty, new Binding("HasPrimaryAction"));
         action.Name = "OrderCardAction";
         // Every card registers the same name, so each card needs its own name scope. Registering

@@ -123,7 +123,7 @@ public partial class TablesView : UserControl
         var note = new TextBlock();
         Grid.SetColumn(note, 1);
         note.Classes.Add("muted");
-        // Adds "brand" on top of "muted" while IsBrand is true, so brand styles must be able to
+        // Adds "brand" on top of "muted" while IsHighlighted is true, so brand styles must be able to
         // override muted ones.
         note.BindClass("brand", new Binding("IsHighlighted"), null!);
         note.FontSize = 14;
