@@ -138,8 +138,8 @@ public partial class ServerOrdersView : UserControl
         var orderColumns = new ItemsControl
         {
             Name = "OrderColumns",
-            ItemsPanel = CreateSummaryPanelTemplate(),
-            ItemTemplate = new FuncDataTemplate<OrderColumnViewModel>((_, _) => (Control)XamlClosure_23.Build_4(null!))
+            ItemsPanel = CreateColumnsPanelTemplate(),
+            ItemTemplate = new FuncDataTemplate<OrderColumnViewModel>((_, _) => (Control)OrderColumnBuilder.BuildOrderColumn(null!))
         };
         Grid.SetRow(orderColumns, 2);
         orderColumns.Bind(ItemsControl.ItemsSourceProperty, new Binding("Columns"));
