@@ -39,7 +39,6 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     private long _discountFixedCents;
     private string? _lastSaleId;
     private DateTimeOffset? _startedAt;
-    private SaleOrderType _orderType = SaleOrderType.Counter;
     private DisplaySettings? _display;
     private const double ProductSpacing = 12;
     private const double CategorySpacing = 14;
