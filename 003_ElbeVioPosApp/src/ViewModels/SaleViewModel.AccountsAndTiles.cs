@@ -607,11 +607,11 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
 
     /// <summary>The product area's fit.</summary>
     public FitPager<ProductTileViewModel> ProductPager { get; } = new(
-        GridFit.ForTiles(preferredWidth: 150, baseHeight: 76, aspect: 0.72, maxColumns: 6, spacing: 12, minWidthFloor: 0, minHeightFloor: 96));
+        GridFit.ForTiles(preferredWidth: 150, baseHeight: 76, aspect: 0.72, maxColumns: 6, spacing: ProductSpacing, minWidthFloor: 0, minHeightFloor: 96));
 
     /// <summary>The category area owns its own fit, with up to two lines.</summary>
     public FitPager<CategoryItemViewModel> CategoryPager { get; } = new(
-        GridFit.ForTiles(preferredWidth: 220, baseHeight: 0, aspect: 0.68, maxColumns: 5, spacing: 14, minWidthFloor: 0, minHeightFloor: 96));
+        GridFit.ForTiles(preferredWidth: 220, baseHeight: 0, aspect: 0.68, maxColumns: 5, spacing: CategorySpacing, minWidthFloor: 0, minHeightFloor: 96));
 
     /// <summary>productId to its rank among the top sellers.</summary>
     private Dictionary<string, int> _topSellerRank = new(StringComparer.Ordinal);

@@ -59,7 +59,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         {
             try
             {
-                var since = PosTime.LocalNow(_clock).AddDays(-30);
+                var since = PosTime.LocalNow(_clock).AddDays(-TopSellersDays);
                 var ranked = await _ranking.TopProductsAsync(since, TopSellersMax);
                 ids.AddRange(ranked.Select(r => r.ProductId));
             }

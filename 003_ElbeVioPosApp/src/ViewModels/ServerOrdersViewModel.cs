@@ -82,7 +82,7 @@ public sealed partial class ServerOrdersViewModel : ViewModelBase, Navigation.IN
 
     /// <summary>The panel's pager — the shared fit-the-space/auto behaviour.</summary>
     public FitPager<ServerOrderRowViewModel> PanelPager { get; } = new(
-        new GridFitSpec(220, 120, PanelRowHeight, 0, PanelRowHeight, 1, 0, 1, 64, 1, 1));
+        new GridFitSpec(220, 120, PanelRowHeight, 0, PanelRowHeight, 1, 0, 1, GridFit.DefaultPagerHeight, 1, 1));
 
     [ObservableProperty] public partial string PanelTitle { get; private set; } = "Pedidos";
 
