@@ -100,8 +100,7 @@ public static class GridFit
         {
             // Fit returns PageSize = count already; PageCount and Mode are set here again for the
             // full-grid result.
-            var fill = full with { PageSize = count, PageCount = 1, Mode = GridFitMode.Fitted };
-            return fill;
+            return full with { PageSize = count, PageCount = 1, Mode = GridFitMode.Fitted };
         }
 
         var pagerReserve = Math.Max(0, spec.PagerHeight);
@@ -123,9 +122,8 @@ public static class GridFit
         fitted = Fit(width, availableHeight, pageSize, spec, columns, true);
         // When no column count fits the page, the grid falls back to minimum-size tiles at the
         // widest column count, so it still draws.
-        var sized = (fitted ?? new GridFitLayout(maxColumns, maxFullRows, ItemWidth(width, maxColumns, spacing, spec.MinWidth), spec.MinHeight, pageSize, pageCount, GridFitMode.Paged))
+        return (fitted ?? new GridFitLayout(maxColumns, maxFullRows, ItemWidth(width, maxColumns, spacing, spec.MinWidth), spec.MinHeight, pageSize, pageCount, GridFitMode.Paged))
             with { PageSize = pageSize, PageCount = pageCount, Mode = GridFitMode.Paged };
-        return sized;
     }
 
     /// <summary>

@@ -596,8 +596,7 @@ public sealed class OrderActionsFlow
             var snapshot = await _catalog.GetLocalAsync().ConfigureAwait(true);
             // Printing runs on the thread pool. Every exception is turned into a failed
             // PrintResult so callers only check Ok.
-            var result = await Task.Run(() => _ticketPrinter.PrintOrderTicketAsync(ticket, snapshot, copy)).ConfigureAwait(true);
-            return result;
+            return await Task.Run(() => _ticketPrinter.PrintOrderTicketAsync(ticket, snapshot, copy)).ConfigureAwait(true);
         }
         catch (Exception ex)
         {

@@ -97,8 +97,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
 
     public async Task LoadCatalogAsync()
     {
-        var catalog = await _catalogService.GetLocalAsync(CancellationToken.None);
-        _catalog = catalog;
+        _catalog = await _catalogService.GetLocalAsync(CancellationToken.None);
 
         if (_catalog is null)
         {
