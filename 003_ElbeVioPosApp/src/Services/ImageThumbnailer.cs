@@ -207,9 +207,9 @@ public static class ImageThumbnailer
 
         // This is the full-size decode, used when there is no useful scaled size or the scaled
         // decode failed.
-        var info2 = new SKImageInfo(info.Width, info.Height, SKColorType.Rgba8888, SKAlphaType.Premul);
-        var bitmap = new SKBitmap(info2);
-        if (codec.GetPixels(info2, bitmap.GetPixels()) is SKCodecResult.Success or SKCodecResult.IncompleteInput)
+        var fullInfo = new SKImageInfo(info.Width, info.Height, SKColorType.Rgba8888, SKAlphaType.Premul);
+        var bitmap = new SKBitmap(fullInfo);
+        if (codec.GetPixels(fullInfo, bitmap.GetPixels()) is SKCodecResult.Success or SKCodecResult.IncompleteInput)
             return bitmap;
         bitmap.Dispose();
         return null;

@@ -120,11 +120,11 @@ public sealed record PaymentLineViewModel(string Quantity, string Name, string D
 /// <summary>One payment covering an exact subset of the sale, added during a split.</summary>
 public sealed partial class SplitPartViewModel : ObservableObject
 {
-	private readonly Action<SplitPartViewModel> @remove;
+	private readonly Action<SplitPartViewModel> remove;
 
-	public SplitPartViewModel(PaymentMethod method, long amountCents, Action<SplitPartViewModel> @remove)
+	public SplitPartViewModel(PaymentMethod method, long amountCents, Action<SplitPartViewModel> remove)
 	{
-		this.@remove = @remove;
+		this.remove = remove;
 		Method = method;
 		AmountCents = amountCents;
 	}
@@ -142,7 +142,7 @@ public sealed partial class SplitPartViewModel : ObservableObject
 	};
 
 	[RelayCommand]
-	private void Remove() => @remove(this);
+	private void Remove() => remove(this);
 }
 
 /// <summary>The lines and method of one validated partial refund.</summary>
