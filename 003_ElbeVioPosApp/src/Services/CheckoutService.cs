@@ -12,11 +12,11 @@ using Microsoft.Extensions.Logging;
 
 namespace ElbeVio.Pos.App.Services;
 
-/// <summary>Flujo de cobro y cierre del TPV (UI-PLAN §6.2, §6.13, §8.1).</summary>
+/// <summary>Flujo de cobro y cierre del TPV.</summary>
 /// <remarks>
-/// Emitir = escribir en la base local y poner en cola el evento de venta (TPV-M5-PLAN §3); la
+/// Emitir = escribir en la base local y poner en cola el evento de venta; la
 /// impresión del ticket es aparte y sus fallos no revierten una venta ya emitida. Abrir el cajón
-/// según el método de pago y el ajuste (UI-PLAN §6.5) tiene su propio entrypoint
+/// según el método de pago y el ajuste tiene su propio entrypoint
 /// (<see cref="OpenDrawerForAsync"/>): la venta y el ticket no lo llevan dentro.
 /// </remarks>
 public sealed class CheckoutService
@@ -81,7 +81,7 @@ public sealed class CheckoutService
     }
 
     /// <summary>
-    /// Factura el ticket <paramref name="ticketSaleId"/> (FIS-M2-PLAN §3.7, ADR-002) a nombre de la
+    /// Factura el ticket <paramref name="ticketSaleId"/> (ADR-002) a nombre de la
     /// persona usuaria con sesión. Precondición: la persona usuaria tiene el permiso y el
     /// servidor tiene subida la configuración (secuencia y sello).
     /// </summary>
@@ -126,7 +126,7 @@ public sealed class CheckoutService
 
     /// <summary>
     /// Abre el cajón del dispositivo si el método de pago de la venta lo pide y el ajuste está
-    /// activo (UI-PLAN §6.5). Nunca lanza: un local sin cajón cableado sigue cobrando.
+    /// activo. Nunca lanza: un local sin cajón cableado sigue cobrando.
     /// </summary>
     public async Task<PrintResult> OpenDrawerForAsync(Sale sale, CancellationToken ct = default)
     {
@@ -156,7 +156,7 @@ public sealed class CheckoutService
         }
         catch (Exception ex)
         {
-            // Un fallo del cajón no detiene el flujo: el cajón es accesorio (UI-PLAN §6.13).
+            // Un fallo del cajón no detiene el flujo: el cajón es accesorio.
             log.LogWarning(ex, "No se pudo abrir el cajon");
             return new PrintResult(false, ex.Message);
         }
@@ -170,8 +170,8 @@ public sealed class CheckoutService
         try
         {
             // Emitir y cobrar = persona con sesión, con turno de caja abierto,
-            // precondición del servidor (POS-M1-PLAN §3). Si no hay caja abierta se ofrece abrirla
-            // con un toque y se reintenta: el cajero no pierde el cobro (TPV-M5-PLAN §3.5).
+            // precondición del servidor. Si no hay caja abierta se ofrece abrirla
+            // con un toque y se reintenta: el cajero no pierde el cobro.
             return await overlay.RunWithProgressAsync(
                 "Cobrando en la caja",
                 () => issuer.IssueAsync(fixedDraft, ct)).ConfigureAwait(true);
@@ -221,8 +221,8 @@ public sealed class CheckoutService
     }
 
     /// <summary>
-    /// Abre la caja con el fondo declarado por <b>el mismo cajero sesionado</b> (TPV-M5-PLAN §3.6,
-    /// §8). Cancelar no abre.
+    /// Abre la caja con el fondo declarado por <b>el mismo cajero sesionado</b>.
+    /// Cancelar no abre.
     /// </summary>
     public async Task<bool> OpenCashAsync()
     {
@@ -260,7 +260,7 @@ public sealed class CheckoutService
     }
 
     /// <summary>
-    /// Imprime el ticket que ya está en la base local frente al snapshot de catálogo (TPV-M5-PLAN §3.4). No vuelve a
+    /// Imprime el ticket que ya está en la base local frente al snapshot de catálogo. No vuelve a
     /// emitir: reimprimir un ticket antiguo no genera una venta nueva.
     /// </summary>
     public async Task<PrintResult> PrintSaleAsync(string saleId, bool copy, CancellationToken ct = default)
@@ -295,7 +295,7 @@ public sealed class CheckoutService
     }
 
     /// <summary>
-    /// Cobro de una cuenta del servidor (SRV-M1-PLAN §10) con el diálogo de cobro. Si no hay caja
+    /// Cobro de una cuenta del servidor con el diálogo de cobro. Si no hay caja
     /// abierta se ofrece abrirla y se reintenta con el mismo borrador, así que no se cobra dos veces.
     /// </summary>
     public async Task<PaymentOutcome?> ChargeServerAccountAsync(OpenOrder order, string title, string subtitle)
@@ -349,7 +349,7 @@ public sealed class CheckoutService
 
     /// <summary>
     /// Imprime la pre-cuenta de una barra frente al snapshot del catálogo: no es un
-    /// ticket fiscal (SRV-M1-PLAN §10.3). Nunca lanza: un fallo de impresora o catálogo devuelve
+    /// ticket fiscal. Nunca lanza: un fallo de impresora o catálogo devuelve
     /// el resultado para que la vista lo avise.
     /// </summary>
     public async Task<PrintResult> PrintPreBillAsync(PreBill bill, CancellationToken ct = default)
@@ -368,7 +368,7 @@ public sealed class CheckoutService
         }
     }
 
-    /// <summary>Cierre Z frente al catálogo que rija ahora (POS-M1-PLAN §7.2). Nunca lanza.</summary>
+    /// <summary>Cierre Z frente al catálogo que rija ahora. Nunca lanza.</summary>
     public async Task<PrintResult> PrintZReportAsync(ZReport z, ZReportPrintContext context, CancellationToken ct = default)
     {
         try

@@ -37,7 +37,7 @@ public static class DisplayText
     /// <summary>Hora de un instante, con su propio desfase.</summary>
     public static string Time(DateTimeOffset value) => value.ToString("HH:mm", Spanish);
 
-    /// <summary>Hora en el huso del dispositivo, la única que ve el cajero (POS-M3-PLAN §9.2).</summary>
+    /// <summary>Hora en el huso del dispositivo, la única que ve el cajero.</summary>
     public static string LocalTime(DateTimeOffset value, TimeProvider clock)
     {
         ArgumentNullException.ThrowIfNull(clock);

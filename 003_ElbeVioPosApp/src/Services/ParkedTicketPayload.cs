@@ -26,40 +26,40 @@ public sealed record ParkedTicketPayload
     /// <summary>Descuento fijo (en céntimos) del ticket completo (v2); 0 = ninguno.</summary>
     public long DiscountFixedCents { get; init; }
 
-    /// <summary>Nombre del cliente asociado al ticket aparcado (fase 39, v3).</summary>
+    /// <summary>Nombre del cliente asociado al ticket aparcado (v3).</summary>
     public string? CustomerName { get; init; }
 
-    /// <summary>Id del cliente de ElbeVio opcional (fase 39, v3).</summary>
+    /// <summary>Id del cliente de ElbeVio opcional (v3).</summary>
     public string? CustomerId { get; init; }
 
-    /// <summary>Telefono del cliente asociado (fase 39, v3).</summary>
+    /// <summary>Telefono del cliente asociado (v3).</summary>
     public string? CustomerPhone { get; init; }
 
-    /// <summary>Email del cliente asociado (fase 39, v3).</summary>
+    /// <summary>Email del cliente asociado (v3).</summary>
     public string? CustomerEmail { get; init; }
 
-    /// <summary>Nombre fiscal del cliente asociado (fase 39, v3).</summary>
+    /// <summary>Nombre fiscal del cliente asociado (v3).</summary>
     public string? FiscalName { get; init; }
 
-    /// <summary>NIF/CIF del cliente asociado (fase 39, v3).</summary>
+    /// <summary>NIF/CIF del cliente asociado (v3).</summary>
     public string? FiscalNif { get; init; }
 
-    /// <summary>Direccion fiscal del cliente asociado (fase 39, v3).</summary>
+    /// <summary>Direccion fiscal del cliente asociado (v3).</summary>
     public string? FiscalAddress { get; init; }
 
     /// <summary>
-    /// Datos de entrega a domicilio/recoger (fase 9a-4, payload v3). Ausente en payloads
+    /// Datos de entrega a domicilio/recoger (payload v3). Ausente en payloads
     /// v1/v2 y en tickets sin entrega.
     /// </summary>
     public DeliveryDetails? Delivery { get; init; }
 
     /// <summary>
-    /// Cuándo se abrió el ticket aparcado (fase 9d): origen del tiempo en mesa cuando se vuelve a cargar la
+    /// Cuándo se abrió el ticket aparcado: origen del tiempo en mesa cuando se vuelve a cargar la
     /// espera. Ausente en payloads antiguos.
     /// </summary>
     public DateTimeOffset? StartedAt { get; init; }
 
-    /// <summary>Comensales de la cuenta aparcada (fase 9b): origen al re-reservar la mesa al retomar. Payloads antiguos → null.</summary>
+    /// <summary>Comensales de la cuenta aparcada: origen al re-reservar la mesa al retomar. Payloads antiguos → null.</summary>
     public int? Guests { get; init; }
 
     /// <summary>
@@ -116,7 +116,7 @@ public sealed record ParkedTicketLine
     /// </summary>
     public string? KdsRouting { get; init; }
 
-    /// <summary>Tiempo del menú de la línea (fase 9-C2); null = sin tiempo.</summary>
+    /// <summary>Tiempo del menú de la línea; null = sin tiempo.</summary>
     public int? Course { get; init; }
 
     /// <summary>

@@ -3,7 +3,7 @@ using ElbeVio.Pos.Sync;
 
 namespace ElbeVio.Pos.App.Services;
 
-/// <summary>Estado de las impresoras para el informe de salud (TPV-M5-PLAN §3.4).</summary>
+/// <summary>Estado de las impresoras para el informe de salud.</summary>
 public sealed class PrinterHealthBridge(IPrinterStatusProvider status) : IPrinterHealth
 {
     /// <summary>

@@ -20,7 +20,7 @@ namespace ElbeVio.Pos.App.ViewModels;
 /// y para la venta de mostrador.
 ///
 /// Cuando la venta es de un cliente con datos fiscales, sale una factura completa (F1) en
-/// lugar del ticket simplificado (plan v0.3 §5.3).
+/// lugar del ticket simplificado.
 /// </summary>
 public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, IKeypadHost
 {
@@ -77,7 +77,7 @@ public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, 
     private long _tipCents;
     private string? _tipKey;
 
-    // Datos del receptor pendientes de sellar (plan v0.3 §5.3.2, §6). Son los que se
+    // Datos del receptor pendientes de sellar. Son los que se
     // guardan y se dan desglosados (nombre/NIF/dirección) — no el texto ya armado.
     private RecipientInput? _recipientInput;
     private readonly InvoiceCustomerService? _invoiceCustomers;
@@ -201,7 +201,7 @@ public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, 
 
     public string TipText => HasTip ? "Propina " + Money.FromCents(_tipCents).ToDisplayString() : "Sin propina";
 
-    /// <summary>Total del documento: venta + propina (plan v0.3 §5.2). Es lo que cobra y lo que se factura.</summary>
+    /// <summary>Total del documento: venta + propina. Es lo que cobra y lo que se factura.</summary>
     public long DocumentTotalCents => BaseTotalCents + _tipCents;
 
     /// <summary>
@@ -406,7 +406,7 @@ public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, 
     [RelayCommand]
     private void RemoveTip() => SetTip(0);
 
-    /// <summary>Emite la factura completa a este receptor (plan v0.3 §5.3.2).</summary>
+    /// <summary>Emite la factura completa a este receptor.</summary>
     public void SetRecipient(InvoiceRecipient? recipient)
     {
         Recipient = recipient;
@@ -436,7 +436,7 @@ public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, 
             // dialog shows it again.
             _recipientInput = dialog.Input;
             // Guardarle la ficha nueva NO depende de que al final se emita la factura:
-            // no confirmar no devuelve el dinero ni descarta el trabajo (v0.5.0-preview.6).
+            // no confirmar no devuelve el dinero ni descarta el trabajo.
             _invoiceCustomers?.Report(dialog);
 
             // Only a saved record that has an identifier updates the customer. Unsaved data is
@@ -445,8 +445,8 @@ public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, 
             {
                 _invoiceCustomer = saved;
                 // Sin pedido guardado, la venta lleva el cliente: el borrador se cierra con
-                // él y el servidor emite la factura a la ficha, no al texto libre
-                // (plan v0.3 §5.3.2, §9.3). Con pedido, este le gana (su COALESCE).
+                // él y el servidor emite la factura a la ficha, no al texto libre.
+                // Con pedido, este le gana (su COALESCE).
                 if (_draft.ServerOrderId is null)
                 {
                     // When the draft is tied to a server order it keeps its customer, and the
@@ -688,7 +688,7 @@ public sealed partial class PaymentViewModel : DialogViewModel<PaymentOutcome>, 
         {
             // Va SIEMPRE con método Other aunque el servidor original guardara Bizum,
             // transferencia o ticket restaurante: este cobro posterior no conoce el
-            // medio real de aquel cobro (plan v0.6 §§5.2, 12). Convertirlo a Cash
+            // medio real de aquel cobro. Convertirlo a Cash
             // registraría caja y cambio para un importe pagado por otra vía.
             payments.Add(new SalePaymentDraft(PaymentMethod.Other, PrepaidCents, null, null));
         }

@@ -135,8 +135,8 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     }
 
     /// <summary>
-    /// Menú del ticket (v0.2.13): tipo de servicio, cliente, descuento, reimpresión y vaciar. Una cuenta
-    /// abierta trae encima lo que aplica a toda la cuenta (v0.3.3).
+    /// Menú del ticket: tipo de servicio, cliente, descuento, reimpresión y vaciar. Una cuenta
+    /// abierta trae encima lo que aplica a toda la cuenta.
     /// </summary>
     [RelayCommand]
     private async Task TicketOptionsAsync()
@@ -180,7 +180,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
 
         switch (pick)
         {
-            // Las tres entregas (v0.3.12): este mismo menú, como el resto de órdenes del ticket.
+            // Las tres entregas: este mismo menú, como el resto de órdenes del ticket.
             case "counter": SetCounter(); break;
             case "takeaway": SetTakeaway(); break;
             case "delivery": await SetDeliveryAsync(); break;
@@ -199,7 +199,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
             return;
         }
 
-        // Nombre opcional (v0.3.14): vacío aparca igual que hasta ahora.
+        // Nombre opcional: vacío aparca igual que hasta ahora.
         var label = await _overlay.ShowAsync<string>(new TextDialogViewModel(
             "Aparcar ticket",
             "Nombre o nota para encontrarlo (opcional). Se guarda en este TPV y caduca al cerrar la caja.",
@@ -224,7 +224,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     {
         try
         {
-            // En una mesa el ticket se guarda para esa mesa (v0.3.15).
+            // En una mesa el ticket se guarda para esa mesa.
             await _parked.ParkAsync(_session.RequireUser().Id, label, ToParkedPayload(), NewLinesTotalCents(), tableId: Table?.Id, tableName: Table?.Name);
         }
         catch (Exception ex)
@@ -270,7 +270,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         }
     }
 
-    /// <summary>Mensaje que se enseña cuando falla recuperar un ticket aparcado (pública para el contrato de textos, v0.3.14).</summary>
+    /// <summary>Mensaje que se enseña cuando falla recuperar un ticket aparcado (pública para el contrato de textos).</summary>
     public static string RecoverFailedText(Exception ex)
     {
         ArgumentNullException.ThrowIfNull(ex);
@@ -318,7 +318,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         CartLineViewModel? last = null;
         foreach (var (p, modifiers) in parsed)
         {
-            // La similar se detecta por producto, precio y modificadores (v0.1.29): así un aparcado con
+            // La similar se detecta por producto, precio y modificadores: así un aparcado con
             // modificadores y otro sin ellos no se unen aunque el producto sea el mismo.
             var similar = string.IsNullOrWhiteSpace(p.Notes)
                 ? Lines.FirstOrDefault(l => l.IsSameAs(p.ProductId, p.UnitPriceCents, modifiers))
@@ -345,7 +345,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
 
     /// <summary>
     /// Lo que va a «Aparcados»: tipo de venta, descuento, cliente, comensales de la mesa, líneas con cantidades
-    /// y modificadores. El cliente viaja completo (CRM v0.3.16): ficha del directorio, contacto y datos fiscales.
+    /// y modificadores. El cliente viaja completo: ficha del directorio, contacto y datos fiscales.
     /// </summary>
     public ParkedTicketPayload ToParkedPayload()
     {
@@ -418,18 +418,18 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         return new SaleDraft
         {
             TpvUserId = tpvUserId,
-            // Una mesa siempre es para comer en el local; sin mesa manda el tipo de servicio (v0.3.12).
+            // Una mesa siempre es para comer en el local; sin mesa manda el tipo de servicio.
             OrderType = Table is null ? OrderType : SaleOrderType.Table,
             TableId = Table?.Id,
             Lines = Lines.Select(l => l.ToDraft()).ToList(),
             DiscountCents = DiscountCents(linesTotal),
-            // A cocina solo si lo pide el reparto de algún producto (v0.3.8).
+            // A cocina solo si lo pide el reparto de algún producto.
             SendToKitchen = ProductRules.NeedsKitchen(Lines.Select(l => l.KdsRouting)),
             Customer = BuildSaleCustomer(),
         };
     }
 
-    /// <summary>Cliente del ticket (v0.3.13): el que va con la venta + la entrega a domicilio.</summary>
+    /// <summary>Cliente del ticket: el que va con la venta + la entrega a domicilio.</summary>
     private SaleCustomer? BuildSaleCustomer()
     {
         var delivery = IsDelivery ? Delivery : null;
@@ -465,7 +465,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     {
         var draft = BuildDraft(_session.CurrentUser?.Id ?? "-");
         var totals = SaleCalculator.Calculate(draft);
-        // El total suma lo pendiente de la cuenta y lo nuevo (v0.3.5).
+        // El total suma lo pendiente de la cuenta y lo nuevo.
         var openBalance = Account is { } acc ? Math.Max(0L, acc.TotalCents - acc.PaidCents) : 0L;
         TotalCents = totals.TotalCents + openBalance;
         TotalText = Money.FromCents(TotalCents).ToDisplayString();
@@ -479,7 +479,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         // lines, replacing the one set just above.
         if (Account is { DiscountCents: > 0 } withDiscount)
         {
-            // Con descuento en la cuenta (v0.3.9): subtotal de la cuenta + lo nuevo.
+            // Con descuento en la cuenta: subtotal de la cuenta + lo nuevo.
             SubtotalText = Money.FromCents(withDiscount.SubtotalCents + totals.LinesTotalCents).ToDisplayString();
         }
 
@@ -515,7 +515,7 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
         SaveBackup();
     }
 
-    /// <summary>Respaldo del pendiente cada cambio (v0.2.9): un reinicio del POS no pierde el ticket.</summary>
+    /// <summary>Respaldo del pendiente cada cambio: un reinicio del POS no pierde el ticket.</summary>
     private void SaveBackup()
     {
         _backup.Save(BuildBackup());
@@ -546,13 +546,13 @@ public sealed partial class SaleViewModel : ViewModelBase, INavigationAware, ISe
     [RelayCommand(CanExecute = nameof(CanCharge))]
     private async Task ChargeAsync()
     {
-        // A domicilio: completa los datos de entrega antes de seguir (v0.3.13).
+        // A domicilio: completa los datos de entrega antes de seguir.
         if (Account is null && !await EnsureDeliveryDataAsync())
         {
             return;
         }
 
-        // Una cuenta abierta se cobra por su propio flujo (v0.3.5).
+        // Una cuenta abierta se cobra por su propio flujo.
         if (Account is { } account)
         {
             await ChargeAccountAsync();
