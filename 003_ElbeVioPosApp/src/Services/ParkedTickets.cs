@@ -17,11 +17,11 @@ public sealed partial class ParkedTickets : ObservableObject
     /// Every public operation delegates to this store; the counters below only reflect it after a
     /// recount.
     /// </summary>
-    private IParkedTicketStore dtx;
+    private IParkedTicketStore _store;
 
     public ParkedTickets(IParkedTicketStore store)
     {
-        dtx = store;
+        _store = store;
     }
 
     /// <summary>Nº de tickets activos (cualquiera de los dos tipos). Alimenta el botón de la barra.</summary>
@@ -119,14 +119,14 @@ public sealed partial class ParkedTickets : ObservableObject
     {
         // Expiry must run before the recount; otherwise tickets older than the last cash close
         // would still be counted.
-        int expired = await dtx.ExpireAfterCashCloseAsync(ct).ConfigureAwait(true);
+        int expired = await _store.ExpireAfterCashCloseAsync(ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return expired;
     }
 
     public Task<IReadOnlyList<ParkedTicket>> ListAsync(CancellationToken ct = default)
     {
-        return dtx.ListActiveAsync(ct);
+        return _store.ListActiveAsync(ct);
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ public sealed partial class ParkedTickets : ObservableObject
     public async System.Threading.Tasks.Task<IReadOnlyList<ParkedTicket>> ListForTablesAsync(
         CancellationToken ct = default)
     {
-        IReadOnlyList<ParkedTicket> active = await dtx.ListActiveAsync(ct).ConfigureAwait(true);
+        IReadOnlyList<ParkedTicket> active = await _store.ListActiveAsync(ct).ConfigureAwait(true);
         // Filters the same active list the counters use, so its length matches ForTablesCount
         // after a recount.
         return [.. active.Where(static p => p.IsForTable)];
@@ -149,7 +149,7 @@ public sealed partial class ParkedTickets : ObservableObject
     {
         // Both counters come from a single query so Count and ForTablesCount never reflect
         // different snapshots.
-        IReadOnlyList<ParkedTicket> active = await dtx.ListActiveAsync(ct).ConfigureAwait(true);
+        IReadOnlyList<ParkedTicket> active = await _store.ListActiveAsync(ct).ConfigureAwait(true);
         Count = active.Count;
         ForTablesCount = active.Count(static p => p.IsForTable);
         // Changed fires after both properties are set, so handlers read consistent values.
@@ -184,7 +184,7 @@ public sealed partial class ParkedTickets : ObservableObject
         ArgumentNullException.ThrowIfNull(payload);
         // Total quantity is the sum over lines, for example 2 + 1 + 3 gives 6; payload.Lines must
         // not be null here, since Serialize/Deserialize only normalise it on the read side.
-        ParkedTicket parked = await dtx.ParkAsync(
+        ParkedTicket parked = await _store.ParkAsync(
             new ParkedTicketDraft(tpvUserId, label, payload.Lines.Sum(static l => l.Quantity), totalCents,
                 Serialize(payload)) { TableId = tableId, TableName = tableName },
             ct).ConfigureAwait(true);
@@ -196,7 +196,7 @@ public sealed partial class ParkedTickets : ObservableObject
 
     public async Task<ParkedTicket> TakeAsync(string parkedId, string tpvUserId, CancellationToken ct = default)
     {
-        ParkedTicket taken = await dtx.TakeAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
+        ParkedTicket taken = await _store.TakeAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return taken;
     }
@@ -206,14 +206,14 @@ public sealed partial class ParkedTickets : ObservableObject
     /// </summary>
     public async Task<bool> ReactivateAsync(string parkedId, string? reason, CancellationToken ct = default)
     {
-        bool done = await dtx.ReactivateAsync(parkedId, reason, ct).ConfigureAwait(true);
+        bool done = await _store.ReactivateAsync(parkedId, reason, ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return done;
     }
 
     public async Task<bool> DiscardAsync(string parkedId, string tpvUserId, CancellationToken ct = default)
     {
-        bool done = await dtx.DiscardAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
+        bool done = await _store.DiscardAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return done;
     }
