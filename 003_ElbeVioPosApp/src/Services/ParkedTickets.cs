@@ -31,7 +31,7 @@ public sealed partial class ParkedTickets : ObservableObject
 
     public bool HasAny => Count > 0;
 
-    #region Mapeo ticket ↔ payload (P4.3)
+    #region Mapeo ticket ↔ payload
 
     /// <summary>Serializa el payload de un ticket aparcado (misma política que los demás payloads).</summary>
     public static string Serialize(ParkedTicketPayload payload)
@@ -42,7 +42,7 @@ public sealed partial class ParkedTickets : ObservableObject
     /// <summary>
     /// Reconstruye el payload de un ticket aparcado. Tolerante a campos ausentes (todo opcional:
     /// devuelve lo que venga) y estricto con el JSON malformado: <see cref="JsonException"/> con un
-    /// mensaje usuario-friendly que la vista mostrará en el toast (P4.3).
+    /// mensaje usuario-friendly que la vista mostrará en el toast.
     /// </summary>
     public static ParkedTicketPayload Deserialize(string json)
     {
@@ -112,7 +112,7 @@ public sealed partial class ParkedTickets : ObservableObject
     #region Refresco y consultas
 
     /// <summary>
-    /// Recalcula <see cref="Count"/> descartando antes los tickets caducados (P4.4: tras cerrar caja,
+    /// Recalcula <see cref="Count"/> descartando antes los tickets caducados (tras cerrar caja,
     /// aparcados anteriores a la caja dejan de contar y se marcan <c>expired</c>).
     /// </summary>
     public async System.Threading.Tasks.Task<int> RefreshAsync(CancellationToken ct = default)
@@ -144,7 +144,7 @@ public sealed partial class ParkedTickets : ObservableObject
     #endregion
     #region Contadores
 
-    /// <summary>Recalcula los contadores y notifica (P4.2).</summary>
+    /// <summary>Recalcula los contadores y notifica.</summary>
     private async Task RecountAsync(CancellationToken ct)
     {
         // Both counters come from a single query so Count and ForTablesCount never reflect
@@ -158,7 +158,7 @@ public sealed partial class ParkedTickets : ObservableObject
 
 
     #endregion
-    #region Contador de aparcados de mesa (P-mesas/ticket)
+    #region Contador de aparcados de mesa
 
     /// <summary>
     /// Aparcados activos asignables a mesa.</summary>
@@ -169,7 +169,7 @@ public sealed partial class ParkedTickets : ObservableObject
     public bool HasForTables => ForTablesCount > 0;
 
     #endregion
-    #region Eventos (P4.2)
+    #region Eventos
 
     public event EventHandler? Changed;
 

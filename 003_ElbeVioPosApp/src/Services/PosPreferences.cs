@@ -93,7 +93,7 @@ public sealed partial class PosPreferences : ObservableObject
     public partial bool TicketOnLeft { get; set; }
 
     /// <summary>
-    /// Columna de órdenes web/apps (P9.2). Por defecto oculta; la preferencia persiste entre
+    /// Columna de órdenes web/apps. Por defecto oculta; la preferencia persiste entre
     /// aperturas.
     /// </summary>
     [ObservableProperty]
