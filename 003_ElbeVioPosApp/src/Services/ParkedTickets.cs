@@ -17,11 +17,11 @@ public sealed partial class ParkedTickets : ObservableObject
     /// Every public operation delegates to this store; the counters below only reflect it after a
     /// recount.
     /// </summary>
-    private IParkedTicketStore dtx;
+    private IParkedTicketStore _store;
 
     public ParkedTickets(IParkedTicketStore store)
     {
-        dtx = store;
+        _store = store;
     }
 
     /// <summary>Nº de tickets activos (cualquiera de los dos tipos). Alimenta el botón de la barra.</summary>
@@ -31,7 +31,7 @@ public sealed partial class ParkedTickets : ObservableObject
 
     public bool HasAny => Count > 0;
 
-    #region Mapeo ticket ↔ payload (P4.3)
+    #region Mapeo ticket ↔ payload
 
     /// <summary>Serializa el payload de un ticket aparcado (misma política que los demás payloads).</summary>
     public static string Serialize(ParkedTicketPayload payload)
@@ -42,7 +42,7 @@ public sealed partial class ParkedTickets : ObservableObject
     /// <summary>
     /// Reconstruye el payload de un ticket aparcado. Tolerante a campos ausentes (todo opcional:
     /// devuelve lo que venga) y estricto con el JSON malformado: <see cref="JsonException"/> con un
-    /// mensaje usuario-friendly que la vista mostrará en el toast (P4.3).
+    /// mensaje usuario-friendly que la vista mostrará en el toast.
     /// </summary>
     public static ParkedTicketPayload Deserialize(string json)
     {
@@ -112,21 +112,21 @@ public sealed partial class ParkedTickets : ObservableObject
     #region Refresco y consultas
 
     /// <summary>
-    /// Recalcula <see cref="Count"/> descartando antes los tickets caducados (P4.4: tras cerrar caja,
+    /// Recalcula <see cref="Count"/> descartando antes los tickets caducados (tras cerrar caja,
     /// aparcados anteriores a la caja dejan de contar y se marcan <c>expired</c>).
     /// </summary>
     public async System.Threading.Tasks.Task<int> RefreshAsync(CancellationToken ct = default)
     {
         // Expiry must run before the recount; otherwise tickets older than the last cash close
         // would still be counted.
-        int expired = await dtx.ExpireAfterCashCloseAsync(ct).ConfigureAwait(true);
+        int expired = await _store.ExpireAfterCashCloseAsync(ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return expired;
     }
 
     public Task<IReadOnlyList<ParkedTicket>> ListAsync(CancellationToken ct = default)
     {
-        return dtx.ListActiveAsync(ct);
+        return _store.ListActiveAsync(ct);
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ public sealed partial class ParkedTickets : ObservableObject
     public async System.Threading.Tasks.Task<IReadOnlyList<ParkedTicket>> ListForTablesAsync(
         CancellationToken ct = default)
     {
-        IReadOnlyList<ParkedTicket> active = await dtx.ListActiveAsync(ct).ConfigureAwait(true);
+        IReadOnlyList<ParkedTicket> active = await _store.ListActiveAsync(ct).ConfigureAwait(true);
         // Filters the same active list the counters use, so its length matches ForTablesCount
         // after a recount.
         return [.. active.Where(static p => p.IsForTable)];
@@ -144,12 +144,12 @@ public sealed partial class ParkedTickets : ObservableObject
     #endregion
     #region Contadores
 
-    /// <summary>Recalcula los contadores y notifica (P4.2).</summary>
+    /// <summary>Recalcula los contadores y notifica.</summary>
     private async Task RecountAsync(CancellationToken ct)
     {
         // Both counters come from a single query so Count and ForTablesCount never reflect
         // different snapshots.
-        IReadOnlyList<ParkedTicket> active = await dtx.ListActiveAsync(ct).ConfigureAwait(true);
+        IReadOnlyList<ParkedTicket> active = await _store.ListActiveAsync(ct).ConfigureAwait(true);
         Count = active.Count;
         ForTablesCount = active.Count(static p => p.IsForTable);
         // Changed fires after both properties are set, so handlers read consistent values.
@@ -158,7 +158,7 @@ public sealed partial class ParkedTickets : ObservableObject
 
 
     #endregion
-    #region Contador de aparcados de mesa (P-mesas/ticket)
+    #region Contador de aparcados de mesa
 
     /// <summary>
     /// Aparcados activos asignables a mesa.</summary>
@@ -169,7 +169,7 @@ public sealed partial class ParkedTickets : ObservableObject
     public bool HasForTables => ForTablesCount > 0;
 
     #endregion
-    #region Eventos (P4.2)
+    #region Eventos
 
     public event EventHandler? Changed;
 
@@ -184,7 +184,7 @@ public sealed partial class ParkedTickets : ObservableObject
         ArgumentNullException.ThrowIfNull(payload);
         // Total quantity is the sum over lines, for example 2 + 1 + 3 gives 6; payload.Lines must
         // not be null here, since Serialize/Deserialize only normalise it on the read side.
-        ParkedTicket parked = await dtx.ParkAsync(
+        ParkedTicket parked = await _store.ParkAsync(
             new ParkedTicketDraft(tpvUserId, label, payload.Lines.Sum(static l => l.Quantity), totalCents,
                 Serialize(payload)) { TableId = tableId, TableName = tableName },
             ct).ConfigureAwait(true);
@@ -196,7 +196,7 @@ public sealed partial class ParkedTickets : ObservableObject
 
     public async Task<ParkedTicket> TakeAsync(string parkedId, string tpvUserId, CancellationToken ct = default)
     {
-        ParkedTicket taken = await dtx.TakeAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
+        ParkedTicket taken = await _store.TakeAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return taken;
     }
@@ -206,14 +206,14 @@ public sealed partial class ParkedTickets : ObservableObject
     /// </summary>
     public async Task<bool> ReactivateAsync(string parkedId, string? reason, CancellationToken ct = default)
     {
-        bool done = await dtx.ReactivateAsync(parkedId, reason, ct).ConfigureAwait(true);
+        bool done = await _store.ReactivateAsync(parkedId, reason, ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return done;
     }
 
     public async Task<bool> DiscardAsync(string parkedId, string tpvUserId, CancellationToken ct = default)
     {
-        bool done = await dtx.DiscardAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
+        bool done = await _store.DiscardAsync(parkedId, tpvUserId, ct).ConfigureAwait(true);
         await RecountAsync(ct).ConfigureAwait(true);
         return done;
     }
