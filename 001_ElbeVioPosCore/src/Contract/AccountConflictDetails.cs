@@ -1,7 +1,7 @@
 namespace ElbeVio.Pos.Core.Contract;
 
 /// <summary>
-/// v0.3.1 — detail surfaced with <c>409 DeviceRejoinConflict</c> AND
+/// Detail surfaced with <c>409 DeviceRejoinConflict</c> AND
 /// <c>409 AssignException</c> when
 /// <c>POST /api/v1/pos/display/open-account</c> observes that ANOTHER
 /// device owns the active-order slot. Mirrors the legacy

@@ -1,7 +1,7 @@
 namespace ElbeVio.Pos.Core.Contract;
 
 /// <summary>
-/// v0.3.6 — full receipt snapshot for the
+/// Full receipt snapshot for the
 /// <c>cashier.print.prebill</c> action. Computed server-side from the
 /// cached open order; the cash-drawer app stuffs it verbatim into the
 /// <c>receipts</c> table on the outbox row and forwards it to

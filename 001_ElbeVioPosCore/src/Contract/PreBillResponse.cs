@@ -1,7 +1,7 @@
 namespace ElbeVio.Pos.Core.Contract;
 
 /// <summary>
-/// v0.3.6 — envelope returned by the two
+/// Envelope returned by the two
 /// pre-bill wire endpoints (<c>POST /api/v1/pos/display/pre-bill</c>
 /// and <c>POST /api/v1/pos/orders/{id}/print-prebill</c>).
 ///

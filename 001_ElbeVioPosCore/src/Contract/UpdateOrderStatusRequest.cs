@@ -1,7 +1,7 @@
 namespace ElbeVio.Pos.Core.Contract;
 
 /// <summary>
-/// v0.3.1 — body of <c>POST /api/v1/pos/orders/{id}/update-status</c>.
+/// Body of <c>POST /api/v1/pos/orders/{id}/update-status</c>.
 /// Thin projection of the legacy
 /// <c>GET /api/update_account.php?action=&lt;x&gt;&amp;reason=…&amp;ref=…</c>
 /// query-string convention, but sent as a request body.

@@ -1,7 +1,7 @@
 namespace ElbeVio.Pos.Core.Contract;
 
 /// <summary>
-/// v0.3.1 — response for <c>POST /api/v1/pos/orders/{id}/update-status</c>.
+/// Response for <c>POST /api/v1/pos/orders/{id}/update-status</c>.
 /// </summary>
 public sealed record UpdateOrderStatusResponse
 {
