@@ -12,8 +12,8 @@ namespace ElbeVio.Pos.Core.Contract;
 public sealed record Sale(
 	[property: JsonPropertyName("idempotencyKey")] string IdempotencyKey,
 	[property: JsonPropertyName("ticketNumber")] string TicketNumber,
-	[property: JsonPropertyName("openedAt")] DateOnly? OpenedAt,
-	[property: JsonPropertyName("closedAt")] DateOnly? ClosedAt,
+	[property: JsonPropertyName("openedAt")] DateTimeOffset? OpenedAt,
+	[property: JsonPropertyName("closedAt")] DateTimeOffset? ClosedAt,
 	[property: JsonPropertyName("total")] string Total,
 	[property: JsonPropertyName("paymentMethod")] PaymentMethod PaymentMethod);
 
@@ -51,7 +51,7 @@ public sealed record SaleLookupResponse(
 
 /// <summary>
 /// A cash movement other than a sale total. PaymentMethod and SaleId are nullable, so an event need
-/// not be tied to a sale or method. Unlike Sale, the timestamp is a full DateTimeOffset, while
+/// not be tied to a sale or method. As in Sale, the timestamp is a full DateTimeOffset, while
 /// ScheduledFor is date-only.
 /// </summary>
 public sealed record CashEvent(
