@@ -50,7 +50,7 @@ public sealed class ParkedTicketRepository : IParkedTicketRepository
 
         // The id is created here rather than by the database, so it can be returned without a
         // read-back.
-        string id = PosId.New();
+        string id = PosIds.New();
         await using SqliteConnection connection = await db.OpenAsync(cancellationToken);
         await connection.ExecuteAsync(new CommandDefinition(
             @"INSERT INTO parked_tickets (id, tpv_user_id, label, item_count, total_cents, payload_json, parked_at, table_id, table_name)
@@ -160,6 +160,6 @@ VALUES (@id, @tpvUserId, @label, @itemCount, @totalCents, @payloadJson, @parkedA
         /// else.
         /// </summary>
         public static ParkedTicket ToModel(ParkedTicketRow r) =>
-            new(r.Id, r.TpvUserId, r.Label, r.ItemCount, r.TotalCents, r.PayloadJson, PosTime.ParseIso(r.ParkedAt));
+            new(r.Id, ParkedTicketStatus.Active, r.Label, r.TpvUserId, null, PosTime.ParseIso(r.ParkedAt), r.ItemCount, r.TotalCents, r.PayloadJson);
     }
 }
