@@ -11,7 +11,7 @@ namespace ElbeVio.Pos.Printing.Templates;
 /// <param name="SubstitutesTicket">Nº de ticket que sustituye.</param>
 public sealed record SaleTicketInput(
     Sale Sale,
-    CatalogResponse? Catalog,
+    CatalogResponse Catalog,
     bool Copy = false,
     bool PrintQr = true,
     int? OrderNumber = null,
